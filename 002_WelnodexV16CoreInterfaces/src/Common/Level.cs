@@ -1,0 +1,17 @@
+using Welnodex.V16.Core.Interfaces.Services;
+
+namespace Welnodex.V16.Core.Interfaces.Common
+{
+    /// <summary>
+    /// Log severity, ordered from least to most severe. Any threshold comparison depends on this
+    /// declaration order.
+    /// </summary>
+    public enum Level
+    {
+        Dev,
+        Info,
+        Warning,
+        Error,
+        Fatal
+    }
+}

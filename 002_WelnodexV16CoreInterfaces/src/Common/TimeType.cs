@@ -1,0 +1,12 @@
+namespace Welnodex.V16.Core.Interfaces.Common
+{
+    /// <summary>
+    /// Tells whether a time is a fixed clock time or follows sunrise or sunset.
+    /// </summary>
+    public enum TimeType
+    {
+        Time,
+        Sunrise,
+        Sunset
+    }
+}

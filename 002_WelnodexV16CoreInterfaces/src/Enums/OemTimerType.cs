@@ -1,0 +1,29 @@
+namespace Welnodex.V16.Core.Interfaces.Enums
+{
+    /// <summary>
+    /// Detailed OEM timer type. The first six names match TimerType, and the rest exist only here.
+    /// </summary>
+    public enum OemTimerType
+    {
+        //Up to now declared as B10
+        B10,
+        /// <summary>
+        /// Like the other entries, kept in this order because the numeric value may be stored.
+        /// </summary>
+        B15,
+        B25,
+        C15,
+        C25,
+        S25,
+        W1,
+        W2,
+        A1,
+        A2,
+        FMDC15,
+        tacticC15,
+        tacticC25,
+        tasuB25,
+        topicaC15,
+        Unknown,
+    }
+}

@@ -1,0 +1,29 @@
+using Welnodex.V16.Core.Interfaces.Common;
+
+namespace Welnodex.V16.Core.Interfaces.Helper
+{
+    /// <summary>
+    /// Parameters that select and zoom chart data.
+    /// </summary>
+    public enum ChartParameterType
+    {
+        Channel,
+        Year,
+        Week,
+        Day,
+        DateRange,
+        ZoomStart,
+        ZoomEnd
+    }
+
+    /// <summary>
+    /// Axes along which a chart may zoom.
+    /// </summary>
+    public enum ZoomMode
+    {
+        None,
+        xAxis,
+        yAxis,
+        Both
+    }
+}
