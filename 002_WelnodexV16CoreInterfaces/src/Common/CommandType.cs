@@ -11,6 +11,16 @@ namespace Welnodex.V16.Core.Interfaces.Common
 		Impulse,
 		Cycle,
 		RandomOn,
-		RandomOff
+		RandomOff,
+		Dim,
+		Sequence,
+		CyclingUp,
+		CyclingDown,
+
+		// Other names of the kinds above, as the callers write them.
+		HoldOnState = On,
+		Permanent = Impulse,
+		Pulse = Cycle,
+		Random = RandomOn
 	}
 }

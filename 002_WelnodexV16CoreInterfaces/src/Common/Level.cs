@@ -12,6 +12,19 @@ namespace Welnodex.V16.Core.Interfaces.Common
         Info,
         Warning,
         Error,
-        Fatal
+        Fatal,
+
+        // Other names of the levels above, as the callers write them.
+        Trace = Dev,
+        TRACE = Dev,
+        Verbose = Dev,
+        Debug = Dev,
+        DEBUG = Dev,
+        Information = Info,
+        INFO = Info,
+        Normal = Info,
+        Warn = Warning,
+        WARNING = Warning,
+        ERROR = Error
     }
 }

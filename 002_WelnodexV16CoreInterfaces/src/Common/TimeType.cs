@@ -7,6 +7,14 @@ namespace Welnodex.V16.Core.Interfaces.Common
     {
         Time,
         Sunrise,
-        Sunset
+        Sunset,
+
+        // Other names of the kinds above, as the callers write them.
+        Clock = Time,
+        TimeOfDay = Time,
+        SunRise = Sunrise,
+        SunSet = Sunset,
+        Sun = Sunrise,
+        Moon = Sunset
     }
 }

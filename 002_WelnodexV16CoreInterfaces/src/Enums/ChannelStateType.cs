@@ -24,6 +24,14 @@ namespace Welnodex.V16.Core.Interfaces.Enums
         /// <summary>
         /// State could not be read.
         /// </summary>
-        Unknown
+        Unknown,
+
+        // Other names of the states above, as the callers write them.
+        Auto = AUTO,
+        Override = OVR,
+        FixedOn = FixON,
+        FixOn = FixON,
+        FixedOff = FixOFF,
+        FixOff = FixOFF
     }
 }

@@ -10,5 +10,11 @@ namespace Welnodex.V16.Core.Interfaces.Enums
         FIX,
         FLOATING,
         MANUAL,
+
+        // Other names of the kinds above, as the callers write them.
+        All = ALL,
+        Fix = FIX,
+        Floating = FLOATING,
+        None = MANUAL,
     }
 }

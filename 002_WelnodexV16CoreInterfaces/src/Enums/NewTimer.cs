@@ -6,6 +6,8 @@ namespace Welnodex.V16.Core.Interfaces.Enums
     public enum NewTimer
     {
         StartSearching,
-        StopSearching
+        StopSearching,
+        Start = StartSearching,
+        Stop = StopSearching
     }
 }

@@ -9,5 +9,14 @@ namespace Welnodex.V16.Core.Interfaces.Enums
         Dalvera,
         TALLARA,
         Unknown,
+        DEV,
+        Solbenex,
+        WelnodexGMBH,
+
+        // Other names of the versions above, as the callers write them.
+        WELNODEX = Welnodex,
+        DALVERA = Dalvera,
+        Talento = Welnodex,
+        none = Unknown,
     }
 }

@@ -22,5 +22,7 @@ namespace Welnodex.V16.Core.Interfaces.Enums
         /// Reached through a LAN gateway.
         /// </summary>
         Lan,
+        Available = Online,
+        TimerTemplate = Template,
     }
 }

@@ -11,6 +11,15 @@ namespace Welnodex.V16.Core.Interfaces.Enums
         C15,
         C25,
         S25,
-        Unknown
+        Unknown,
+        Easy,
+        Essential,
+        Compact_Exclusiv,
+        Plus,
+        Premium_2_channel,
+        Premium_3_plus_channel,
+        LanController,
+        TimerWithExtensions,
+        V16
     }
 }

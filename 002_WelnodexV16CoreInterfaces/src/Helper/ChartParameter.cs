@@ -13,7 +13,14 @@ namespace Welnodex.V16.Core.Interfaces.Helper
         Day,
         DateRange,
         ZoomStart,
-        ZoomEnd
+        ZoomEnd,
+
+        // Other names of the parameters above, as the callers write them.
+        ChannelParameter = Channel,
+        ChannelIndex = Channel,
+        YearParameter = Year,
+        WeekDayParameter = Week,
+        StartDay = Day
     }
 
     /// <summary>

@@ -13,5 +13,9 @@ namespace Welnodex.V16.Core.Interfaces.Utils
         /// No daylight saving adjustment.
         /// </summary>
         None,
+
+        // The two modes in which the user picks the switch dates.
+        ManualStart = Kalib1,
+        ManualStartEnd = Kalib2,
     }
 }

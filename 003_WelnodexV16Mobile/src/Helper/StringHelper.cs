@@ -301,7 +301,7 @@ namespace Welnodex.V16.Mobile.Helper
             return sb.ToString();
         }
 
-        public static string TimerDetailText(ITimer timer)
+        public static string TimerDetailText(this ITimer timer)
         {
             var sb = new StringBuilder();
             var newLine = "\r\n";
