@@ -241,10 +241,10 @@ namespace Welnodex.V16.Core.Services
         public void CreateTemplateFromTimer(ITimer timer)
         {
             var template = timer.CloneTimerAsTemplate();
-            // AddTimer stores the clone under its copied name. The name is then made unique among
-            // templates and saved again, so the stored file ends up with the final name.
-            AddTimer(template);
+            // The name is made unique among the templates before the clone joins them, so it is
+            // not compared with itself.
             template.Name = DataHelper.DefaultTimerName(template.Name, Templates);
+            AddTimer(template);
             SaveTimer(template);
         }
 

@@ -1,0 +1,49 @@
+using System.Xml.Linq;
+using Welnodex.V16.Core.Base.Helper;
+using Welnodex.V16.Core.Interfaces.Common;
+
+namespace Welnodex.V16.Core.Base
+{
+    /// <summary>
+    /// The customer data a timer keeps.
+    /// </summary>
+    public class CustomerInfo : ICustomerInfo
+    {
+        /// <summary>Customer number.</summary>
+        public string CustomerNumber { get; set; }
+
+        /// <summary>Customer name.</summary>
+        public string CustomerName { get; set; }
+
+        /// <summary>Customer address.</summary>
+        public string CustomerAddress { get; set; }
+
+        /// <summary>Free text.</summary>
+        public string CustomerAdditionalInfo { get; set; }
+
+        /// <summary>PIN of the customer.</summary>
+        public string PIN { get; set; }
+
+        /// <summary>A copy of the data.</summary>
+        public ICustomerInfo Clone()
+        {
+            return (ICustomerInfo)MemberwiseClone();
+        }
+
+        internal static XElement ToXml(ICustomerInfo c)
+        {
+            return c == null ? null : new XElement(nameof(CustomerInfo), XmlHelper.A("Number", c.CustomerNumber),
+                XmlHelper.A("Name", c.CustomerName), XmlHelper.A("Address", c.CustomerAddress),
+                XmlHelper.A("Info", c.CustomerAdditionalInfo), XmlHelper.A("Pin", c.PIN));
+        }
+
+        internal static CustomerInfo FromXml(XElement e)
+        {
+            return e == null ? new CustomerInfo() : new CustomerInfo
+            {
+                CustomerNumber = e.S("Number"), CustomerName = e.S("Name"), CustomerAddress = e.S("Address"),
+                CustomerAdditionalInfo = e.S("Info"), PIN = e.S("Pin")
+            };
+        }
+    }
+}
