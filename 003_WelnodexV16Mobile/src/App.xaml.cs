@@ -289,7 +289,7 @@ namespace Welnodex.V16.Mobile
         {
             // The device comes from the XLabs resolver, which the platform project has to set up
             // before OnStart.
-            var device = Resolver.Resolve<IDevice>();
+            var device = Resolver.Resolve<XLabs.Platform.Device.IDevice>();
             _container.RegisterInstance(device);
         }
 

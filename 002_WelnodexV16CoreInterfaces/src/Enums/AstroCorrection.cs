@@ -21,5 +21,11 @@ namespace Welnodex.V16.Core.Interfaces.Enums
         BeforeSunset,
 
         AfterSunset,
+
+        // Other names of the values above, as the callers write them.
+        SunrisePre = BeforeSunrise,
+        SunrisePost = AfterSunrise,
+        SunsetPre = BeforeSunset,
+        SunsetPost = AfterSunset,
     }
 }

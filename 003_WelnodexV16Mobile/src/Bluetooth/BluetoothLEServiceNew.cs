@@ -15,6 +15,7 @@ using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.EventArgs;
 using Xamarin.Forms;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.Bluetooth
 {

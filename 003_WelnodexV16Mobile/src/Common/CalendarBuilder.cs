@@ -68,7 +68,7 @@ namespace Welnodex.V16.Mobile.Common
                 }
                 catch (Exception ex)
                 {
-                    Logger.Write(Level.Error, $"{nameof(CalendarBuilder)}->{nameof(SetDate)}: {ex}");
+                    Core.Interfaces.Utils.Logging.Logger.Write(Level.Error, $"{nameof(CalendarBuilder)}->{nameof(SetDate)}: {ex}");
                 }
 
                 return _commandList != null && _relaisStateMap != null;

@@ -474,7 +474,7 @@ namespace Welnodex.V16.Mobile.Common
 
         private void OnTimerConnected(object sender, DeviceConnectionEventArgs e)
         {
-            Logger.Write(Level.TRACE, "ConnectionManagerMobile->OnTimerConnected: " + e.BluetoothAddress + " | " + e.TimerName);
+            Core.Interfaces.Utils.Logging.Logger.Write(Level.TRACE, "ConnectionManagerMobile->OnTimerConnected: " + e.BluetoothAddress + " | " + e.TimerName);
             IsTimerConnecting = false;
             TimerConnected?.Invoke(sender, e);
         }
@@ -493,7 +493,7 @@ namespace Welnodex.V16.Mobile.Common
         {
             if (IsTimerConnecting)
                 TimerConnectionFailed?.Invoke(sender, new DeviceConnectionEventArgs(e.DeviceName, e.Address));
-            Logger.Write(Level.TRACE, "ConnectionManagerMobile->OnTimerDisconnected: " + e.Address + " | " + e.DeviceName);
+            Core.Interfaces.Utils.Logging.Logger.Write(Level.TRACE, "ConnectionManagerMobile->OnTimerDisconnected: " + e.Address + " | " + e.DeviceName);
             IsTimerConnecting = false;
             TimerDisconnected?.Invoke(sender, new DeviceConnectionEventArgs(e.DeviceName,e.Address));
         }
@@ -507,7 +507,7 @@ namespace Welnodex.V16.Mobile.Common
            
                 _rebootBLEAdapterMobile.RebootBLEAdapter();
             
-            Logger.Write(Level.WARNING, "ConnectionManagerMobile->OnTimerConnectionFailed: " + e.BluetoothAddress + " | " + e.TimerName);
+            Core.Interfaces.Utils.Logging.Logger.Write(Level.WARNING, "ConnectionManagerMobile->OnTimerConnectionFailed: " + e.BluetoothAddress + " | " + e.TimerName);
             IsTimerConnecting = false;
             IsTimerConnectionFailed = true;
             TimerConnectionFailed?.Invoke(sender, e);
@@ -515,7 +515,7 @@ namespace Welnodex.V16.Mobile.Common
 
         private void OnExtensionConnected(object sender, DeviceConnectionEventArgs e)
         {
-            Logger.Write(Level.TRACE, "ConnectionManagerMobile->OnExtensionConnected: " + e.BluetoothAddress + " | " + e.TimerName);
+            Core.Interfaces.Utils.Logging.Logger.Write(Level.TRACE, "ConnectionManagerMobile->OnExtensionConnected: " + e.BluetoothAddress + " | " + e.TimerName);
             IsExtensionConnecting = false;
             ExtensionConnected?.Invoke(sender, e);
         }
@@ -527,21 +527,21 @@ namespace Welnodex.V16.Mobile.Common
 
         private void OnExtensionDisconnected(object sender, DeviceDisconnectedEventArgs e)
         {
-            Logger.Write(Level.TRACE, "ConnectionManagerMobile->OnExtensionDisconnected: " + e.Address + " | " + e.DeviceName);
+            Core.Interfaces.Utils.Logging.Logger.Write(Level.TRACE, "ConnectionManagerMobile->OnExtensionDisconnected: " + e.Address + " | " + e.DeviceName);
             IsExtensionConnecting = false;
             ExtensionDisconnected?.Invoke(sender, new DeviceConnectionEventArgs(e.DeviceName, e.Address));
         }
 
         private void OnExtensionConnectionFailed(object sender, DeviceConnectionEventArgs e)
         {
-            Logger.Write(Level.WARNING, "ConnectionManagerMobile->OnExtensionConnectionFailed: " + e.BluetoothAddress + " | " + e.TimerName);
+            Core.Interfaces.Utils.Logging.Logger.Write(Level.WARNING, "ConnectionManagerMobile->OnExtensionConnectionFailed: " + e.BluetoothAddress + " | " + e.TimerName);
             IsExtensionConnecting = false;
             ExtensionConnectionFailed?.Invoke(sender, e);
         }
 
         private void OnPinFailed(object sender, DeviceConnectionEventArgs e)
         {
-            Logger.Write(Level.WARNING, "ConnectionManagerMobile->OnPinFailed: " + e.BluetoothAddress + " | " + e.TimerName);
+            Core.Interfaces.Utils.Logging.Logger.Write(Level.WARNING, "ConnectionManagerMobile->OnPinFailed: " + e.BluetoothAddress + " | " + e.TimerName);
             PinFailed?.Invoke(sender, e);
         }
 
@@ -550,13 +550,13 @@ namespace Welnodex.V16.Mobile.Common
             // Timer must be non-null when a PIN request arrives. The flag is stored on the shared
             // timer object.
             Timer.IsPinProtected = true;
-            Logger.Write(Level.TRACE, "ConnectionManagerMobile->OnPinRequired: " + e.BluetoothAddress + " | " + e.TimerName + " | " + e.Message);
+            Core.Interfaces.Utils.Logging.Logger.Write(Level.TRACE, "ConnectionManagerMobile->OnPinRequired: " + e.BluetoothAddress + " | " + e.TimerName + " | " + e.Message);
             PinRequired?.Invoke(sender, e);
         }
 
         private void OnPinSuccessful(object sender, DeviceConnectionEventArgs e)
         {
-            Logger.Write(Level.TRACE, "ConnectionManagerMobile->OnPinSuccessful: " + e.BluetoothAddress + " | " + e.TimerName);
+            Core.Interfaces.Utils.Logging.Logger.Write(Level.TRACE, "ConnectionManagerMobile->OnPinSuccessful: " + e.BluetoothAddress + " | " + e.TimerName);
             PinSuccessful?.Invoke(sender, e);
         }
 

@@ -18,7 +18,12 @@ namespace Welnodex.V16.Mobile.Common
         {
             Complete,
             HeaderOnly,
-            Nothing
+            Nothing,
+
+            // Other names of the states above, as the callers write them.
+            Closed = HeaderOnly,
+            InvisibleRight = Complete,
+            VisibleUp = HeaderOnly
         }
 
         public enum Headers
@@ -234,7 +239,7 @@ namespace Welnodex.V16.Mobile.Common
         /// </summary>
         public void UpdateHeader(bool showAllButtons = false)
         {
-            Logger.Write(Level.Info, $"{nameof(DropdownStack)}->{nameof(UpdateHeader)}: Show all buttons: {showAllButtons}");
+            Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, $"{nameof(DropdownStack)}->{nameof(UpdateHeader)}: Show all buttons: {showAllButtons}");
             HeaderGrid = GetBarGrid();
             // The gateway header always uses its fixed image and delete layout. The showAllButtons
             // flag and the collapsed-state filtering only apply to the other header type.
@@ -253,7 +258,7 @@ namespace Welnodex.V16.Mobile.Common
             {
                 UpdateBarImages();
             }
-            Logger.Write(Level.Info, $"{nameof(DropdownStack)}->{nameof(UpdateHeader)}: isonline: {IsOnline}");
+            Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, $"{nameof(DropdownStack)}->{nameof(UpdateHeader)}: isonline: {IsOnline}");
             // The header text is added after the icons. It takes its own column, so it does not
             // collide with the icon columns filled from the right.
             SetBarHeaderText(HeaderText, SubHeaderText, IsOnline, IsLanOnline, IsAwsOnline, IsPinProtected, Pin);
@@ -347,7 +352,7 @@ namespace Welnodex.V16.Mobile.Common
         /// </summary>
         public void UpdateHeaderIcons(bool isElementSelected = false)
         {
-            Logger.Write(Level.Info, $"{nameof(DropdownStack)}->{nameof(UpdateHeaderIcons)}: Element selected: {isElementSelected}");
+            Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, $"{nameof(DropdownStack)}->{nameof(UpdateHeaderIcons)}: Element selected: {isElementSelected}");
             if (HeaderGrid == null)
             {
                 UpdateHeader();

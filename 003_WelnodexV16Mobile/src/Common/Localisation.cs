@@ -9,7 +9,7 @@ namespace Welnodex.V16.Mobile.Common
         /// maxChars is replaced by the translation of key + "_short", which is not itself
         /// length-checked.
         /// </summary>
-        public static string Translate(string key, int maxChars = -1)
+        public static string Translate(this string key, int maxChars = -1)
         {
             var trans = new TranslateExtension { Text = key };
             var locText = trans.ProvideValue(null).ToString();

@@ -1,6 +1,5 @@
 using Welnodex.V16.Core.Base;
 using Welnodex.V16.Core.Interfaces.Common;
-using Welnodex.V16.Core.Interfaces.Domain;
 using Welnodex.V16.Core.Interfaces.Services;
 using Welnodex.V16.Core.Interfaces.Utils;
 using Welnodex.V16.Core.Interfaces.Utils.AppVersion;
@@ -11,7 +10,6 @@ using Welnodex.V16.Mobile.Helper;
 using Welnodex.V16.Mobile.Interfaces;
 using Welnodex.V16.Mobile.ViewModels;
 using Welnodex.V16.Mobile.Views;
-using Welnodex.V16.Mobile.Views.Base;
 using Welnodex.V16.Mobile.Views.Helper;
 using Rg.Plugins.Popup.Extensions;
 using System;
@@ -82,12 +80,12 @@ namespace Welnodex.V16.Mobile.Common
 
         private async void ShowPage(Page page)
         {
-            Logger.Write(Level.Info, $"{nameof(PageManager)}=>{nameof(ShowPage)}1:  {page?.GetType()} | {page?.Title}");
+            Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, $"{nameof(PageManager)}=>{nameof(ShowPage)}1:  {page?.GetType()} | {page?.Title}");
             // This overload is used only for tabbed containers. It compares the instance, not the
             // type, so a container that is already on top is not pushed again.
             if (page != MainPage.CurrentPage)
             {
-                Logger.Write(Level.Info, $"{nameof(PageManager)}=>{nameof(ShowPage)}1:  {page?.GetType()} | {page?.Title}");
+                Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, $"{nameof(PageManager)}=>{nameof(ShowPage)}1:  {page?.GetType()} | {page?.Title}");
                 NavigationPage.SetHasNavigationBar(page, true);
                 await MainPage.PushAsync(page, false);
             }
@@ -100,7 +98,7 @@ namespace Welnodex.V16.Mobile.Common
             // tab change, is ignored.
             if (page != null && HasPageNewContent(page))
             {
-                Logger.Write(Level.Info, $"{nameof(PageManager)}=>{nameof(ShowPage)}2:  {page?.GetType()} | {page?.PageName}");
+                Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, $"{nameof(PageManager)}=>{nameof(ShowPage)}2:  {page?.GetType()} | {page?.PageName}");
                 NavigationPage.SetHasNavigationBar(page, true);
                 // Handlers are added on every push of this instance. A page instance pushed twice
                 // gets each handler twice.
@@ -115,7 +113,7 @@ namespace Welnodex.V16.Mobile.Common
                 }
                 catch (Exception e)
                 {
-                    Logger.Write(Level.Error, $"{nameof(PageManager)}=>{nameof(ShowPage)}2: {e}");
+                    Core.Interfaces.Utils.Logging.Logger.Write(Level.Error, $"{nameof(PageManager)}=>{nameof(ShowPage)}2: {e}");
                 }
             }
         }
@@ -131,7 +129,7 @@ namespace Welnodex.V16.Mobile.Common
         {
             if (HasDataChanged)
             {
-                Logger.Write(
+                Core.Interfaces.Utils.Logging.Logger.Write(
                     Level.Info, $"{nameof(PageManager)}=>{nameof(HandleEventSaveData)}: CurrentPage {MainPage.CurrentPage}");
                 var timer = DataService.SelectedTimer;
                 if (timer == null) return;
@@ -149,16 +147,16 @@ namespace Welnodex.V16.Mobile.Common
             // be a tabbed container, and its selected tab's toolbar is copied onto it.
             if (CheckCurrentPageType(typeof(BaseContentPage)))
             {
-                Logger.Write(Level.Info, "PageManager->HandleEventRefreshNavigationBar: Handle BaseContentPage Refresh");
-                Logger.Write(
+                Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, "PageManager->HandleEventRefreshNavigationBar: Handle BaseContentPage Refresh");
+                Core.Interfaces.Utils.Logging.Logger.Write(
                     Level.Info, $"{nameof(PageManager)}->{nameof(HandleEventRefreshNavigationBar)}: {MainPage.CurrentPage.GetType()}");
 
                 UpdateNavigationBar(MainPage.CurrentPage as BaseContentPage);
             }
             else
             {
-                Logger.Write(Level.Info, "PageManager->HandleEventRefreshNavigationBar: Handle TabbedPage Refresh");
-                Logger.Write(
+                Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, "PageManager->HandleEventRefreshNavigationBar: Handle TabbedPage Refresh");
+                Core.Interfaces.Utils.Logging.Logger.Write(
                     Level.Info, $"{nameof(PageManager)}->{nameof(HandleEventRefreshNavigationBar)}: {MainPage.CurrentPage.GetType()}");
                 UpdateNavigationBar(MainPage.CurrentPage as TabbedPage);
             }
@@ -252,7 +250,7 @@ namespace Welnodex.V16.Mobile.Common
             }
             catch (Exception e)
             {
-                Logger.Write(Level.Error, $"{nameof(PageManager)}->{nameof(HandleEventCloseCurrentPage)}: {e}");
+                Core.Interfaces.Utils.Logging.Logger.Write(Level.Error, $"{nameof(PageManager)}->{nameof(HandleEventCloseCurrentPage)}: {e}");
             }
 
             // Set even when the pop threw, so a waiting open never has to sit out the full
@@ -263,7 +261,7 @@ namespace Welnodex.V16.Mobile.Common
         private async void HandleEventCloseAllPages(object sender, EventArgs args)
         {
             _tsc = new TaskCompletionSource<bool>();
-            Logger.Write(Level.Info, "PageManager->HandleEventCloseAllPages: Pop to root");
+            Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, "PageManager->HandleEventCloseAllPages: Pop to root");
             // Any exception from the pop is not caught here, so _tsc is then never completed and a
             // waiting open resumes only after its three-second delay.
             await MainPage.PopToRootAsync();
@@ -279,13 +277,13 @@ namespace Welnodex.V16.Mobile.Common
         {
             if (_tsc != null)
             {
-                Logger.Write(Level.Info, $"{nameof(PageManager)}=>{nameof(HandleEventOpenPage)}:  Wait for task or 3 sek");
+                Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, $"{nameof(PageManager)}=>{nameof(HandleEventOpenPage)}:  Wait for task or 3 sek");
                 // Handlers that open a page wait for the last close to finish, or at most 3000 ms,
                 // so the new page is not pushed while a pop is still running. If no close has ever
                 // run, _tsc is null and the page opens at once.
                 await Task.WhenAny(_tsc.Task, Task.Delay(3000));
             }
-            Logger.Write(Level.Info, $"{nameof(PageManager)}=>{nameof(HandleEventOpenPage)}:  Show page {args.GetType()}");
+            Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, $"{nameof(PageManager)}=>{nameof(HandleEventOpenPage)}:  Show page {args.GetType()}");
             ShowPage(CreatePage(args as ControlEventArgs));
         }
 
@@ -412,7 +410,7 @@ namespace Welnodex.V16.Mobile.Common
             }
             catch (Exception e)
             {
-                Logger.Write(Level.Error, $"{nameof(PageManager)}->{nameof(GetPage)}: {e}");
+                Core.Interfaces.Utils.Logging.Logger.Write(Level.Error, $"{nameof(PageManager)}->{nameof(GetPage)}: {e}");
                 // On a resolve error the current page is kept and shown the message. Because of
                 // the type check in ShowPage it is then not pushed again. If the stack is empty,
                 // this falls back to resolving the base page itself.

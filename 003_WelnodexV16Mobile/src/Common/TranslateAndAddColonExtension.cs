@@ -49,7 +49,7 @@ namespace Welnodex.V16.Mobile.Common
                     // A missing key shows as the upper-cased key in brackets, e.g. "[SAVE]", and
                     // is logged so the gap can be found.
                     text = "[" + Text.ToUpper() + "]";
-                    Logger.Write(Level.Info, "Translation missed: " + Text);
+                    Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, "Translation missed: " + Text);
                 }
             }
 

@@ -43,7 +43,7 @@ namespace Welnodex.V16.Mobile.Common
                     // A missing translation is shown as "[KEY]" in upper case and logged, instead
                     // of leaving the label blank.
                     text = "[" + Text.ToUpper() + "]";
-                    Logger.Write(Level.Info, "Translation missed: " + Text);
+                    Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, "Translation missed: " + Text);
                 }
             }
 

@@ -1,5 +1,4 @@
 using Welnodex.V16.Core.Interfaces.Common;
-using Welnodex.V16.Core.Interfaces.Resources;
 using Welnodex.V16.Core.Interfaces.Utils.Logging;
 using Welnodex.V16.Mobile.Extensions;
 using System;

@@ -2,7 +2,6 @@ using Welnodex.V16.Core.Interfaces.Common;
 using Welnodex.V16.Mobile.Definitions;
 using Welnodex.V16.Mobile.ViewModels.Helper;
 using Welnodex.V16.Mobile.Views.Helper;
-using Welnodex.V16.Mobile.Views.Resources;
 using System;
 using Xamarin.Forms;
 

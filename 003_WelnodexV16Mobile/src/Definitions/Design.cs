@@ -14,6 +14,10 @@ namespace Welnodex.V16.Mobile.Definitions
         /// </summary>
         public static Color HeadlineTextColor = App.GetResource<Color>("TextColorChapter");
         public static Color ChapterTextColor = App.GetResource<Color>("TextColorChapter");
+        public static Color BackgroundColorApplication = App.GetResource<Color>(nameof(BackgroundColorApplication));
+        public static Color OemColorButtonText = App.GetResource<Color>(nameof(OemColorButtonText));
+        public static Color OemColorMain = App.GetResource<Color>(nameof(OemColorMain));
+        public static Color OemColorSecondary = App.GetResource<Color>(nameof(OemColorSecondary));
         public static Color TextColor = Color.FromRgb(99, 102, 106);
         /// <summary>
         /// Color is a struct, so this copies TextColor's value at startup. Reassigning TextColor

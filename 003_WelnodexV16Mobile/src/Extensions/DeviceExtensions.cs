@@ -1,5 +1,4 @@
 using System;
-using Welnodex.V16.Core.Helper;
 using Xamarin.Forms;
 using XLabs.Platform.Device;
 

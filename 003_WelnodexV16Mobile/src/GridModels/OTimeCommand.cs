@@ -3,6 +3,7 @@ using Welnodex.V16.Core.Base;
 using Welnodex.V16.Core.Interfaces.Common;
 using Welnodex.V16.Mobile.Definitions;
 using Welnodex.V16.Mobile.Helper;
+using CommandAstroCorrection = Welnodex.V16.Core.Interfaces.Enums.AstroCorrection;
 
 namespace Welnodex.V16.Mobile.GridModels
 {

@@ -125,6 +125,8 @@ namespace Welnodex.V16.Mobile.Helper
         public static readonly string SOURCE_TIMER_DEVICE_TASU_ONLINE = "tasu_smart_online.png";
         public static readonly string SOURCE_TIMER_DEVICE_TOPICA_ONLINE = "topica_smart_online.png";
         public static readonly string SOURCE_TIMER_DEVICE_B10 = "B10_timer.png";
+        public static readonly string SOURCE_TIMER_DEVICE_GARDEVAN_OFFLINE = "gardevan_smart_offline.png";
+        public static readonly string SOURCE_TIMER_DEVICE_GARDEVAN_ONLINE = "gardevan_smart_online.png";
         /// <summary>
         /// The table variants are the _small versions of the device and template icons above. Keep
         /// each pair in step when adding a device.
@@ -154,6 +156,7 @@ namespace Welnodex.V16.Mobile.Helper
         public static readonly string SOURCE_TABLE_TIMER_TEMPLATE_TASU = "tasu_vektor_small.png";
         public static readonly string SOURCE_TIMER_TEMPLATE_TOPICA = "topica_vektor.png";
         public static readonly string SOURCE_TABLE_TIMER_TEMPLATE_TOPICA = "topica_vektor_small.png";
+        public static readonly string SOURCE_TIMER_TEMPLATE_GARDEVAN = "gardevan_vektor.png";
         public static readonly string SOURCE_TOOL_BAR_SETTINGS = "tool_bar_settings.png";
         public static readonly string SOURCE_TOOL_BAR_START_SEARCHING = "tool_bar_start_searching.png";
         public static readonly string SOURCE_TOOL_BAR_START_SEARCHING_INACTIVE = "tool_bar_start_searching_inactive.png";

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Welnodex.V16.Core.Base;
 using Welnodex.V16.Core.Interfaces.Common;
-using Welnodex.V16.Core.Interfaces.Outputs;
 using Welnodex.V16.Mobile.Common;
 using Welnodex.V16.Mobile.Definitions;
 using Welnodex.V16.Mobile.MeldatoForms;
@@ -261,7 +260,7 @@ namespace Welnodex.V16.Mobile.Helper
         /// <param name="device">The device.</param>
         /// <param name="height">The height.</param>
         /// <returns></returns>
-        public static double GetHeightByDevice(Device device, float height)
+        public static double GetHeightByDevice(this Device device, float height)
         {
             // if the device is large enough, the height is multiplied by the zoom factor
             if (CalculateDeviceSize(device) > Const.LARGE_DEVICE_MINIMUM_SIZE)
@@ -501,7 +500,7 @@ namespace Welnodex.V16.Mobile.Helper
         /// <param name="yearWildcard">if set to <c>true</c> [year wildcard].</param>
         /// <param name="monthWildcard">The month wildcard.</param>
         /// <returns></returns>
-        public static string ConvertDateToString(DateTime date, bool yearWildcard, bool monthWildcard)
+        public static string ConvertDateToString(this DateTime date, bool yearWildcard, bool monthWildcard)
         {
             var sb = new StringBuilder();
             // Produces day.month.year. For example, 5 March 2024 with a month wildcard gives

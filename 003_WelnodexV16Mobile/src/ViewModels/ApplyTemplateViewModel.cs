@@ -10,6 +10,8 @@ using Welnodex.V16.Core.Interfaces.Utils.Logging;
 using Welnodex.V16.Mobile.Common;
 using Welnodex.V16.Mobile.Enums;
 using Unity;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
+using TimerType = Welnodex.V16.Core.Interfaces.Enums.TimerType;
 
 namespace Welnodex.V16.Mobile.ViewModels
 {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Welnodex.V16.Core.Interfaces;
 using Welnodex.V16.Core.Interfaces.Common;
 using Welnodex.V16.Core.Interfaces.Devices;
-using Welnodex.V16.Core.Interfaces.Extensions;
 using Welnodex.V16.Core.Interfaces.Services;
 using Welnodex.V16.Mobile.Common;
 using Welnodex.V16.Mobile.Enums;

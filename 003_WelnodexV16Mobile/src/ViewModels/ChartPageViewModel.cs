@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using Welnodex.V16.Core.Base.Draw;
@@ -11,6 +12,7 @@ using Welnodex.V16.Mobile.Definitions;
 using Xamarin.Forms;
 using NGraphics;
 using Unity;
+using Xamarin.Essentials;
 using Point = Xamarin.Forms.Point;
 
 namespace Welnodex.V16.Mobile.ViewModels
@@ -133,6 +135,21 @@ namespace Welnodex.V16.Mobile.ViewModels
         public Margin ChartMargin => _chartCreator == null ? new Margin() : _chartCreator.ChartMargin;
 
         public NGraphics.Point ControlSize { get; set; }
+
+        /// <summary>
+        /// The chart drawn at ControlSize, shown as the picture of the SVG file it is written to.
+        /// </summary>
+        public View ChartImageSource
+        {
+            get
+            {
+                var canvas = new SvgCanvas(ControlSize.X, ControlSize.Y);
+                _chartCreator.Draw(canvas, new NGraphics.Rect(0, 0, ControlSize.X, ControlSize.Y));
+                var path = Path.Combine(FileSystem.CacheDirectory, "chart.svg");
+                File.WriteAllText(path, canvas.ToSvg());
+                return new Image { Source = ImageSource.FromFile(path) };
+            }
+        }
 
         public bool IsDrawing
         {

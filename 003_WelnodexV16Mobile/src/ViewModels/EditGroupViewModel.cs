@@ -7,6 +7,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Unity;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.ViewModels
 {

@@ -20,6 +20,7 @@ using Welnodex.V16.Mobile.Enums;
 using Welnodex.V16.Mobile.Helper;
 using Welnodex.V16.Mobile.Interfaces;
 using Welnodex.V16.Mobile.Resources.Localization;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.ViewModels
 {

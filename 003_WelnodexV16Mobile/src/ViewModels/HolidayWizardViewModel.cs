@@ -6,17 +6,16 @@ using System.Windows.Input;
 using Welnodex.V16.Core.Base;
 using Welnodex.V16.Core.Interfaces.Common;
 using Welnodex.V16.Core.Interfaces.Enums;
-using Welnodex.V16.Core.Interfaces.Exceptions;
 using Welnodex.V16.Core.Interfaces.Services;
 using Welnodex.V16.Core.Interfaces.Utils.Logging;
 using Welnodex.V16.Core.Interfaces.Utils.Sorting.Comparer;
 using Welnodex.V16.Mobile.Common;
 using Welnodex.V16.Mobile.Definitions;
 using Welnodex.V16.Mobile.Enums;
-using Welnodex.V16.Mobile.Utils.UtilityExtension;
 using Unity;
 using Xamarin.Forms;
 using XLabs.Ioc;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.ViewModels
 {

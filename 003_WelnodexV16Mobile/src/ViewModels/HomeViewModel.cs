@@ -16,9 +16,9 @@ namespace Welnodex.V16.Mobile.ViewModels
     {
       // Device and template views share TimerViewModel and differ only in the Modus passed through
       // the "parameters" constructor argument.
-      DeviceViewModel = container.Resolve<TimerViewModel>(GetOverrideParameter(TimerType.Device));
+      DeviceViewModel = container.Resolve<TimerViewModel>(GetOverrideParameter(TimerType.Device).OnType<TimerViewModel>());
       LanGatewayViewModel = container.Resolve<LanGatewayViewModel>();
-      TemplateViewModel = container.Resolve<TimerViewModel>(GetOverrideParameter(TimerType.Template));
+      TemplateViewModel = container.Resolve<TimerViewModel>(GetOverrideParameter(TimerType.Template).OnType<TimerViewModel>());
       SettingsViewModel = container.Resolve<ApplicationSettingsViewModel>();
     }
 

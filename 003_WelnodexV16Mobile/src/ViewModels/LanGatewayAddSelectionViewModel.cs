@@ -11,6 +11,7 @@ using Welnodex.V16.Mobile.Common;
 using Welnodex.V16.Mobile.Interfaces;
 using Unity;
 using Xamarin.Forms;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.ViewModels
 {

@@ -20,6 +20,7 @@ using Welnodex.V16.Core.Interfaces.Utils.Connection.Events;
 using Welnodex.V16.Core.Interfaces.Utils.Logging;
 using Welnodex.V16.Mobile.Enums;
 using Welnodex.V16.Mobile.Interfaces;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.ViewModels
 {

@@ -25,6 +25,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using TimeZone = Welnodex.V16.Core.Base.TimeZone;
 using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
+using DataHelper = Welnodex.V16.Core.Base.Helper.DataHelper;
 
 namespace Welnodex.V16.Mobile.ViewModels
 {

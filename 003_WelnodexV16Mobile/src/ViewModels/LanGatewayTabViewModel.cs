@@ -17,7 +17,7 @@ namespace Welnodex.V16.Mobile.ViewModels
             // the container supplies them.
             LanGatewaySettingsViewModel = parameters != null
                 ? container.Resolve<LanGatewaySettingsViewModel>(new ParameterOverrides
-                    {{"parameters", parameters}})
+                    {{"parameters", parameters}}.OnType<LanGatewaySettingsViewModel>())
                 : container.Resolve<LanGatewaySettingsViewModel>();
 
             LanGatewayNetworkConfigViewModel = container.Resolve<LanGatewayNetworkConfigViewModel>();
@@ -28,5 +28,9 @@ namespace Welnodex.V16.Mobile.ViewModels
         public LanGatewaySettingsViewModel LanGatewaySettingsViewModel { get; }
         public LanGatewayNetworkConfigViewModel LanGatewayNetworkConfigViewModel { get; }
         public LanGatewayConnectionViewModel LanGatewayConnectionViewModel { get; }
+
+        public string Title => Localisation.Translate("lanGateway");
+
+        public object SelectedItem { get; set; }
     }
 }

@@ -14,13 +14,14 @@ using Welnodex.V16.Core.Interfaces.Utils.Connection;
 using Welnodex.V16.Core.Interfaces.Utils.Definitions;
 using Welnodex.V16.Core.Interfaces.Utils.Logging;
 using Welnodex.V16.Mobile.Common;
-using Welnodex.V16.Mobile.Common.UI;
 using Welnodex.V16.Mobile.Definitions;
 using Welnodex.V16.Mobile.Enums;
 using Welnodex.V16.Mobile.Helper;
 using Welnodex.V16.Mobile.Interfaces;
 using Unity;
 using Xamarin.Forms;
+using Const = Welnodex.V16.Core.Interfaces.Utils.Definitions.Const;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 namespace Welnodex.V16.Mobile.ViewModels {
   #region Source: ./LanGatewayViewModel.cs
 
@@ -103,7 +104,7 @@ namespace Welnodex.V16.Mobile.ViewModels {
     int _systemCount;
 
     public LanPinViewModel(IUnityContainer container, IDataService dataService,
-      FormParameters parameters) : base(container, dataService) {
+      FormParameters parameters) : base(container, dataService, parameters) {
       SetPinModus(parameters);
       SetSystemCount(parameters);
       SetLanGatewayName(parameters);
@@ -367,7 +368,7 @@ namespace Welnodex.V16.Mobile.ViewModels {
 
     public LoginViewModel(IUnityContainer container, IDataService dataService,
       FormParameters parameters)
-      : base(container, dataService) {
+      : base(container, dataService, parameters) {
       _connectionManager = ConnectionManagerMobile.Instance;
       IsLogin = true;
     }
@@ -645,7 +646,7 @@ namespace Welnodex.V16.Mobile.ViewModels {
 
     public SwitchingProgramListViewModel(IUnityContainer container,
       IDataService dataService)
-      : base(container, dataService) {
+      : base(container, dataService, null) {
       DataService.PropertyChanged -= DataServiceOnPropertyChanged;
       DataService.PropertyChanged += DataServiceOnPropertyChanged;
       DataService.ResetLastChangedInfo();

@@ -11,6 +11,7 @@ using Welnodex.V16.Mobile.Definitions;
 using Welnodex.V16.Mobile.Enums;
 using Unity;
 using Xamarin.Forms;
+using TimerType = Welnodex.V16.Core.Interfaces.Enums.TimerType;
 
 
 namespace Welnodex.V16.Mobile.ViewModels

@@ -16,6 +16,7 @@ using Welnodex.V16.Mobile.Helper;
 using Unity;
 using Xamarin.Forms;
 using static Welnodex.V16.Mobile.Helper.ImageHelper;
+using Const = Welnodex.V16.Core.Interfaces.Utils.Definitions.Const;
 
 namespace Welnodex.V16.Mobile.ViewModels
 {
@@ -705,7 +706,7 @@ namespace Welnodex.V16.Mobile.ViewModels
         /// The command type table has three button rows in advanced mode and one otherwise.
         /// </summary>
         public int TableCommandTypeHeight => (Timer.TimerProperties.AdvancedMode ? 3 : 1) * DefaultButtonHeight;
-        public int DefaultButtonHeight => Const.DEFAULT_BUTTON_HEIGHT;
+        public int DefaultButtonHeight => Definitions.Const.DEFAULT_BUTTON_HEIGHT;
 
         #endregion
 

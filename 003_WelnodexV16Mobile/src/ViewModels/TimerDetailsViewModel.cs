@@ -26,6 +26,9 @@ using Unity;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;
+using DataHelper = Welnodex.V16.Core.Base.Helper.DataHelper;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
+using TimerType = Welnodex.V16.Core.Interfaces.Enums.TimerType;
 
 namespace Welnodex.V16.Mobile.ViewModels
 {

@@ -26,7 +26,11 @@ using Welnodex.V16.Mobile.Interfaces;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using XLabs.Platform.Services.Geolocation;
+using ITimer = Welnodex.V16.Core.Interfaces.Devices.ITimer;
 using Unity;
+using DataHelper = Welnodex.V16.Core.Base.Helper.DataHelper;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
+using TimerType = Welnodex.V16.Core.Interfaces.Enums.TimerType;
 
 namespace Welnodex.V16.Mobile.ViewModels
 {
@@ -56,7 +60,7 @@ namespace Welnodex.V16.Mobile.ViewModels
         /// </summary>
         public TimerSettingsViewModel(IUnityContainer container,
             IDataService dataService, FormParameters parameters) : base(
-            container, dataService)
+            container, dataService, parameters)
         {
             var timerId = (Guid)parameters.Parameters[PageParameter.TimerId];
             // Must run before InitData, because TimerSettings and every property below read

@@ -17,8 +17,10 @@ using Welnodex.V16.Mobile.Definitions;
 using Welnodex.V16.Mobile.Enums;
 using Welnodex.V16.Mobile.Helper;
 using Welnodex.V16.Mobile.Interfaces;
+using TimerType = Welnodex.V16.Mobile.Enums.TimerType;
 using Unity;
 using Xamarin.Forms;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.ViewModels
 {

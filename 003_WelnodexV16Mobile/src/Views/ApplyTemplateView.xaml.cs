@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Welnodex.V16.Mobile.Views
 {
-    [XamlFilePath("Views\\ApplyTemplateView.xaml")]
     public partial class ApplyTemplateView : BaseContentPage
     {
         /// <summary>

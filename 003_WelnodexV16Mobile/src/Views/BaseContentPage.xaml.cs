@@ -7,6 +7,7 @@ using Welnodex.V16.Mobile.Common;
 using Welnodex.V16.Mobile.Enums;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.Views
 {

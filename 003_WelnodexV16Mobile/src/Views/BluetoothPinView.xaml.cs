@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Welnodex.V16.Mobile.Views
 {
-    [XamlFilePath("Views\\BluetoothPinView.xaml")]
     public partial class BluetoothPinView : BaseContentPage
     {
         public BluetoothPinView(BluetoothPinViewModel model)

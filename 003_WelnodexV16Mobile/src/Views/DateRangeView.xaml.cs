@@ -2,7 +2,6 @@ using Welnodex.V16.Core.Interfaces;
 using Welnodex.V16.Core.Interfaces.Common;
 using Welnodex.V16.Mobile.Common;
 using Welnodex.V16.Mobile.Definitions;
-using Welnodex.V16.Mobile.Entities;
 using Welnodex.V16.Mobile.Enums;
 using Welnodex.V16.Mobile.Helper;
 using Welnodex.V16.Mobile.ViewModels;

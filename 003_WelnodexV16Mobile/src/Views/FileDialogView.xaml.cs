@@ -4,10 +4,6 @@ using Welnodex.V16.Mobile.Common;
 using Welnodex.V16.Mobile.ViewModels;
 using Welnodex.V16.Core.Interfaces.Common;
 using Welnodex.V16.Mobile.Enums;
-using Welnodex.V16.Mobile.Utils;
-using Welnodex.V16.Mobile.Connect.ViewModels;
-using Welnodex.V16.Core.Common;
-using Welnodex.V16.Core.Interfaces.Converter;
 using Welnodex.V16.Mobile.Interfaces;
 
 namespace Welnodex.V16.Mobile.Views

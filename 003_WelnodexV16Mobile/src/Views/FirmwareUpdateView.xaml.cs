@@ -1,14 +1,12 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using Welnodex.V16.Core.Common;
 using Welnodex.V16.Core.Interfaces.Common;
 using Welnodex.V16.Core.Interfaces.Utils.Logging;
 using Welnodex.V16.Mobile.Common;
-using Welnodex.V16.Mobile.Connect.ViewModels;
 using Welnodex.V16.Mobile.Enums;
-using Welnodex.V16.Mobile.Utils;
 using Welnodex.V16.Mobile.ViewModels;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.Views
 {

@@ -13,10 +13,10 @@ using Welnodex.V16.Mobile.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MenuItem = Xamarin.Forms.MenuItem;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.Views
 {
-    [XamlFilePath("Views\\HolidayWizardView.xaml")]
     public partial class HolidayWizardView : BaseContentPage
     {
         private List<View> _controls;

@@ -8,6 +8,7 @@ using System;
 using Messier16.Forms.Controls;
 using Xamarin.Forms.Xaml;
 using Welnodex.V16.Core.Base;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.Views
 {

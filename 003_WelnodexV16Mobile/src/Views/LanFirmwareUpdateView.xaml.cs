@@ -5,6 +5,7 @@ using Welnodex.V16.Mobile.ViewModels;
 using System;
 using System.Linq;
 using Xamarin.Forms;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.Views
 {

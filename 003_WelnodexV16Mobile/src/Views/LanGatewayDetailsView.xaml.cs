@@ -13,6 +13,7 @@ using Welnodex.V16.Mobile.Interfaces;
 using Welnodex.V16.Mobile.ViewModels;
 using Welnodex.V16.Mobile.Views.Controls;
 using Xamarin.Forms;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.Views
 {

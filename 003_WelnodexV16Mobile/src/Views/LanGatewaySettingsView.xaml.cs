@@ -10,10 +10,10 @@ using Welnodex.V16.Mobile.Views.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TimeZone = Welnodex.V16.Core.Base.TimeZone;
+using Const = Welnodex.V16.Core.Interfaces.Utils.Definitions.Const;
 
 namespace Welnodex.V16.Mobile.Views
 {
-    [XamlFilePath("Views\\LanGatewaySettingsView.xaml")]
     public partial class LanGatewaySettingsView
     {
         /// <summary>

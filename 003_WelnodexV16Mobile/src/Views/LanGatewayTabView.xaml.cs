@@ -9,6 +9,7 @@ using Welnodex.V16.Mobile.Common;
 using Welnodex.V16.Mobile.Enums;
 using Welnodex.V16.Mobile.Helper;
 using Welnodex.V16.Mobile.ViewModels;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.Views
 {

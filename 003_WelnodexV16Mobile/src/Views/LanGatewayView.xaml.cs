@@ -5,7 +5,6 @@ using Welnodex.V16.Core.Interfaces.Utils.Connection.Events;
 using System.Collections.ObjectModel;
 using System;
 using Welnodex.V16.Mobile.Helper;
-using Welnodex.V16.Mobile.Services;
 using Welnodex.V16.Mobile.Enums;
 using System.Threading;
 using Welnodex.V16.Core.Interfaces.Devices;

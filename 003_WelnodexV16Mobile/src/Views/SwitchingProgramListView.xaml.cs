@@ -16,6 +16,7 @@ using Welnodex.V16.Mobile.Interfaces;
 using Welnodex.V16.Mobile.ViewModels;
 using Welnodex.V16.Core.Base;
 using Welnodex.V16.Core.Interfaces.Utils.Logging;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.Views
 {

@@ -158,7 +158,7 @@ namespace Welnodex.V16.Mobile.Views
 		{
 			// The page title shows the remaining storage, so it is recomputed whenever a command
 			// may have been added.
-			PageName = Helper.StringHelper.GetStorageSpaceInfo(TimerProgram, Timer);
+			PageName = Mobile.Helper.StringHelper.GetStorageSpaceInfo(TimerProgram, Timer);
 			OnPropertyChanged("PageName");
 		}
 

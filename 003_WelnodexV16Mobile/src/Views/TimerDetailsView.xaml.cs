@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Welnodex.V16.Core.Base.Common;
 using Welnodex.V16.Core.Interfaces.Common;
-using Welnodex.V16.Core.Interfaces.Control;
 using Welnodex.V16.Core.Interfaces.Utils.Connection.Events;
 using Welnodex.V16.Core.Interfaces.Utils.Definitions;
 using Welnodex.V16.Core.Interfaces.Utils.Logging;
@@ -17,6 +16,8 @@ using Welnodex.V16.Mobile.Interfaces;
 using Welnodex.V16.Mobile.ViewModels;
 using Welnodex.V16.Mobile.Views.Controls;
 using Xamarin.Forms;
+using Const = Welnodex.V16.Core.Interfaces.Utils.Definitions.Const;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.Views
 {

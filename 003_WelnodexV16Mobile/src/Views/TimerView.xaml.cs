@@ -68,7 +68,7 @@ namespace Welnodex.V16.Mobile.Views
                     Order = ToolbarItemOrder.Primary,
                     Command = new Command (HandleAddTimerTemplate),
                     IsDestructive = true,
-                    Icon = (FileImageSource)Helper.ImageHelper.GetSource(Enums.ItemType.ToolBarAdd),
+                    Icon = (FileImageSource)Mobile.Helper.ImageHelper.GetSource(Enums.ItemType.ToolBarAdd),
                 };
             }
         }
@@ -83,7 +83,7 @@ namespace Welnodex.V16.Mobile.Views
                     Order = ToolbarItemOrder.Primary,
                     Command = new Command ( () => HandleTimerSearching (NewTimer.Start) ),
                     IsDestructive = true,
-                    Icon = (FileImageSource)Helper.ImageHelper.GetSource(Enums.ItemType.ToolBarStartSearching),
+                    Icon = (FileImageSource)Mobile.Helper.ImageHelper.GetSource(Enums.ItemType.ToolBarStartSearching),
     };
             }
         }
@@ -98,7 +98,7 @@ namespace Welnodex.V16.Mobile.Views
                     Order = ToolbarItemOrder.Primary,
                     Command = new Command(() => HandleTimerSearching(NewTimer.Stop)),
                     IsDestructive = true,
-                    Icon = (FileImageSource)Helper.ImageHelper.GetSource(Enums.ItemType.ToolBarStopSearching),
+                    Icon = (FileImageSource)Mobile.Helper.ImageHelper.GetSource(Enums.ItemType.ToolBarStopSearching),
                 };
             }
         }
@@ -175,7 +175,7 @@ namespace Welnodex.V16.Mobile.Views
         {
             BarItems = new System.Collections.Generic.List<ToolbarItem> ();
 
-            if (Model.PageType == PageType.TimerList)
+            if (Model.PageType == Enums.TimerType.Device)
             {
                 BarItems.Add (searchTimer);
             }

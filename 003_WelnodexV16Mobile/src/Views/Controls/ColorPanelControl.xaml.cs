@@ -56,7 +56,7 @@ namespace Welnodex.V16.Mobile.Views.Controls
             // The tap's Parameter must be a Color, set as the CommandParameter on each swatch in
             // the grid. Any other type makes this cast throw.
             var c = (Color)((TappedEventArgs)e).Parameter;
-            ColorHex = Helper.StringHelper.ConvertColorToRGB(c);
+            ColorHex = Mobile.Helper.StringHelper.ConvertColorToRGB(c);
             stkSelectedColor.BackgroundColor = c;
             ShowColorPickers(false);
         }

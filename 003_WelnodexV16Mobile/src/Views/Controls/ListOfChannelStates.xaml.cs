@@ -14,10 +14,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Application = Xamarin.Forms.Application;
 using Color = Xamarin.Forms.Color;
+using Logger = Welnodex.V16.Core.Interfaces.Utils.Logging.Logger;
 
 namespace Welnodex.V16.Mobile.Views.Controls
 {
-	[XamlFilePath("Views\\Controls\\ListOfChannelStates.xaml")]
 	public partial class ListOfChannelStates : ContentView, INotifyPropertyChanged
 	{
 		public static Xamarin.Forms.BindableProperty ChannelsProperty = Xamarin.Forms.BindableProperty.Create<ListOfChannelStates, ObservableCollection<IChannel>>(ctrl => ctrl.Channels, default(ObservableCollection<IChannel>), Xamarin.Forms.BindingMode.TwoWay, null, null, (bindable, oldValue, newValue) =>

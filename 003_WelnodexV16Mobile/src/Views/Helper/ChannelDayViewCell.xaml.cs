@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Welnodex.V16.Mobile.Views.Helper
 {
-    [XamlFilePath("Views\\Helper\\ChannelDayViewCell.xaml")]
     public partial class ChannelDayViewCell : ViewCell
     {
         private readonly ChannelDayCellViewModel _model;
