@@ -248,7 +248,7 @@ namespace Welnodex.V16.Mobile.Droid
 
         private void InitFileSystem()
         {
-            var fs = new FileSystemHandler();
+            var fs = new Common.FileSystemHandler();
             // Default files from the assets are copied before any library or the app reads them.
             fs.CopyDefaultFiles(Assets);
         }

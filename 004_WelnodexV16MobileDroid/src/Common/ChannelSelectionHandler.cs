@@ -3,6 +3,7 @@ using System.Linq;
 using Welnodex.V16.Mobile.Interfaces;
 using Welnodex.V16.Mobile.ViewModels.Helper;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welnodex.V16.Mobile.Droid.Common.ChannelSelectionHandler))]
 namespace Welnodex.V16.Mobile.Droid.Common
 {
     /// <summary>

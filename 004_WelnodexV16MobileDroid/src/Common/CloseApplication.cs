@@ -1,6 +1,7 @@
 using Android.OS;
 using Welnodex.V16.Mobile.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welnodex.V16.Mobile.Droid.Common.CloseApplication))]
 namespace Welnodex.V16.Mobile.Droid.Common
 {
     /// <summary>

@@ -11,6 +11,7 @@ using Welnodex.V16.Core.Interfaces.Common;
 using Welnodex.V16.Core.Interfaces.Utils.Logging;
 using Welnodex.V16.Mobile.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welnodex.V16.Mobile.Droid.Common.EmailAttachmentFileHandler))]
 namespace Welnodex.V16.Mobile.Droid.Common
 {
     /// <summary>

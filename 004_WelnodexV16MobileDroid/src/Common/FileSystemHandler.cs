@@ -7,6 +7,7 @@ using Android.OS;
 using Android.Content.Res;
 using Welnodex.V16.Core.Interfaces.Utils.Logging;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welnodex.V16.Mobile.Droid.Common.FileSystemHandler))]
 namespace Welnodex.V16.Mobile.Droid.Common
 {
     /// <summary>

@@ -8,6 +8,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using File = Java.IO.File;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welnodex.V16.Mobile.Droid.Common.FileSystemService))]
 namespace Welnodex.V16.Mobile.Droid.Common
 {
     /// <summary>

@@ -3,6 +3,7 @@ using Welnodex.V16.Mobile.Interfaces;
 using System.IO;
 using Welnodex.V16.Core.Interfaces.Common;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welnodex.V16.Mobile.Droid.Common.LoggerMobile))]
 namespace Welnodex.V16.Mobile.Droid.Common
 {
     /// <summary>

@@ -3,6 +3,7 @@ using Android.App;
 using Android.Widget;
 using Welnodex.V16.Mobile.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welnodex.V16.Mobile.Droid.Common.Message))]
 namespace Welnodex.V16.Mobile.Droid.Common
 {
     /// <summary>

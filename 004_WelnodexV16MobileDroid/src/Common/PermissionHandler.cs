@@ -11,6 +11,7 @@ using Welnodex.V16.Mobile.Common;
 using Xamarin.Forms;
 using Android.App;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welnodex.V16.Mobile.Droid.Common.PermissionHandler))]
 namespace Welnodex.V16.Mobile.Droid.Common
 {
     /// <summary>

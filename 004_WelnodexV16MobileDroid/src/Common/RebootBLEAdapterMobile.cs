@@ -1,6 +1,7 @@
 using Welnodex.V16.Mobile.Interfaces;
 using Robotics.Mobile.Core.Bluetooth.LE;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welnodex.V16.Mobile.Droid.Common.RebootBLEAdapterMobile))]
 namespace Welnodex.V16.Mobile.Droid.Common
 {
     public class RebootBLEAdapterMobile : IRebootBLEAdapterMobile

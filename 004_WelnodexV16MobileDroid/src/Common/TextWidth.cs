@@ -5,6 +5,7 @@ using Android.Widget;
 using Android.Util;
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(Welnodex.V16.Mobile.Droid.Common.TextWidth))]
 namespace Welnodex.V16.Mobile.Droid.Common
 {
     public class TextWidth : ITextWidth
@@ -22,7 +23,7 @@ namespace Welnodex.V16.Mobile.Droid.Common
                 tv.SetTextSize(ComplexUnitType.Sp, fontsize);
                 tv.Paint.GetTextBounds(text, 0, text.Length, toMeasure);
                 // Dividing pixels by ScaledDensity, for example 60 px at density 3 gives 20.
-                return (toMeasure.Width()) / Resources.System.DisplayMetrics.ScaledDensity;
+                return (toMeasure.Width()) / Android.Content.Res.Resources.System.DisplayMetrics.ScaledDensity;
             }
         }
     }

@@ -1,0 +1,101 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Welnodex.V16.Tests
+{
+    /// <summary>
+    /// The app started from its Android head on the phone stand-in, driven by typed commands as a person would.
+    /// </summary>
+    public sealed class PhoneTests : IDisposable
+    {
+        /// <summary>
+        /// Creates a template of the Plus type named Garden; its timer settings page is then shown.
+        /// </summary>
+        private const string NewTemplate = "answer Accept\ntab Templates\ntoolbar Add template\ntap Welnodex Plus\nenter 2 Garden\ntap Next\n";
+
+        private readonly string _home = Path.Combine(Path.GetTempPath(), "welnodex-phone-" + Guid.NewGuid());
+
+        public void Dispose()
+        {
+            Directory.Delete(_home, true);
+        }
+
+        [Fact]
+        public void StartShowsHomeWithItsTabsAndThePrivacyPolicyUntilItIsAccepted()
+        {
+            var first = Run("tab LAN gateways\nanswer Accept\ntab LAN gateways\ntab Templates\ntab Settings\nquit\n");
+
+            Assert.Contains("== SplashActivity", first);
+            Assert.Contains("tabs: [1] Devices* [2] LAN gateways [3] Templates [4] Settings", first);
+            Assert.Contains("-- popup PrivacyPolicyView", first);
+            Assert.Contains("?? a popup covers the toolbar and tabs", first);
+            Assert.Contains("No LAN gateways. Tap to add one.", first);
+            Assert.Contains("No templates. Tap to add one.", first);
+            Assert.Contains("picker pkrLanguage = \"English\"", first);
+
+            var second = Run("quit\n");
+            Assert.Contains("== HomeView", second);
+            Assert.DoesNotContain("PrivacyPolicyView", second);
+        }
+
+        [Fact]
+        public void TimerSettingsFormShowsItsFieldsAndKeepsAChangedSetting()
+        {
+            var output = Run(NewTemplate + "pick pkrSommerWinterSwitch No change\nback\nquit\n");
+
+            Assert.Contains("== TimerSettingsView \"Timer settings\"", output);
+            Assert.Contains("picker pkrBacklight = \"2 minutes\"", output);
+            Assert.Contains("picker pkrTimeZone = \"(UTC+01:00) Amsterdam, Berlin, Rome, Vienna\"", output);
+            Assert.Contains("== TimerDetailsView \"Template - Details\"", output);
+            Assert.Contains("<DaylightSavingTime Mode=\"4\"", TemplateFile());
+        }
+
+        [Fact]
+        public void TimeCommandPageRestylesItsCommandButtonsAndSavesTheCommand()
+        {
+            var output = Run(NewTemplate + "back\ntap BtnTable\ntoolbar Add switching program\ntap btnSaveInAddModus\n"
+                + "tap Off\nenter pkrTime 22:15\ntap btnMonday\ntoolbar saveAndExit\nquit\n");
+
+            Assert.Contains("== TimeCommandView", output);
+            Assert.DoesNotContain("FATAL EXCEPTION", output);
+            var program = TemplateFile();
+            Assert.Contains("<SwitchingProgram ", program);
+            Assert.Contains("Type=\"1\" TimeType=\"0\" Time=\"PT22H15M\"", program);
+            Assert.Contains("WeekDays=\"2 3 4 5 6 0\"", program);
+        }
+
+        private string TemplateFile()
+        {
+            return File.ReadAllText(Directory.GetFiles(_home, "*.tsml", SearchOption.AllDirectories).Single());
+        }
+
+        /// <summary>
+        /// Runs the phone once over this test's HOME with the given commands and returns what it showed.
+        /// </summary>
+        private string Run(string commands)
+        {
+            var phone = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "Welnodex.V16.Tests"), Path.Combine("stubs", "AndroidDevice")), "AndroidDevice.dll");
+            var start = new ProcessStartInfo("dotnet", $"\"{phone}\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            start.Environment["HOME"] = _home;
+            using (var process = Process.Start(start))
+            {
+                process.ErrorDataReceived += (sender, e) => { };
+                process.BeginErrorReadLine();
+                process.StandardInput.Write(commands);
+                process.StandardInput.Close();
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000));
+                Assert.Equal(0, process.ExitCode);
+                return output;
+            }
+        }
+    }
+}
