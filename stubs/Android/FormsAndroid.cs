@@ -41,6 +41,7 @@ namespace Xamarin.Forms
             Context = activity;
             Device.SetIdiom(TargetIdiom.Phone);
             Device.PlatformServices = new HeadlessPlatformServices();
+            typeof(Device).GetProperty(nameof(Device.Info)).GetSetMethod(true).Invoke(null, new object[] { new HeadlessDeviceInfo() });
             DependencyService.Register<ISystemResourcesProvider, HeadlessResourcesProvider>();
         }
     }
@@ -294,6 +295,18 @@ namespace Xamarin.Forms.Platform.Android
                 _generation++;
             }
         }
+    }
+
+    /// <summary>
+    /// The screen: 1080 x 1920 pixels at 420 dpi.
+    /// </summary>
+    internal sealed class HeadlessDeviceInfo : DeviceInfo
+    {
+        public override Size PixelScreenSize => new Size(1080, 1920);
+
+        public override Size ScaledScreenSize => new Size(1080 / ScalingFactor, 1920 / ScalingFactor);
+
+        public override double ScalingFactor => 420 / 160.0;
     }
 
     /// <summary>

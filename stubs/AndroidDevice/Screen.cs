@@ -53,6 +53,12 @@ namespace AndroidDevice
     internal sealed class Screen
     {
         private const int MaxItemsShown = 8;
+
+        /// <summary>
+        /// The screen of the phone that XLabs describes (1080 x 1920 pixels at 420 dpi), in device-independent units.
+        /// </summary>
+        private const double ScreenWidth = 411;
+        private const double ScreenHeight = 731;
         private static readonly MethodInfo NameOfInScope = typeof(NameScope).GetMethod("NameOf", BindingFlags.NonPublic | BindingFlags.Instance);
 
         private readonly List<Target> _targets = new List<Target>();
@@ -119,6 +125,31 @@ namespace AndroidDevice
         }
 
         /// <summary>
+        /// Gives a page on the screen the screen's size and places its views, those added since included.
+        /// </summary>
+        private static void LayOut(Page page)
+        {
+            foreach (var element in Elements(page).OfType<VisualElement>())
+            {
+                element.IsPlatformEnabled = true;
+            }
+
+            if (page.Width <= 0)
+            {
+                page.Layout(new Rectangle(0, 0, ScreenWidth, ScreenHeight));
+            }
+            else
+            {
+                page.ForceLayout();
+            }
+        }
+
+        private static IEnumerable<Element> Elements(Element element)
+        {
+            return new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Elements));
+        }
+
+        /// <summary>
         /// Draws the screen as text and numbers its elements.
         /// </summary>
         public string Draw()
@@ -171,6 +202,7 @@ namespace AndroidDevice
                 _lines.Add("(busy)");
             }
 
+            LayOut(content);
             Walk((content as ContentPage)?.Content, 0);
             var dialog = Dialogs.Describe();
             if (dialog != null)

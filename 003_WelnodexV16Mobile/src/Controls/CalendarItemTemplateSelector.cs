@@ -78,11 +78,19 @@ namespace Welnodex.V16.Mobile.Controls
     /// Inside this namespace this class takes precedence over Xamarin.Forms.DataTemplateSelector.
     /// Its default SelectTemplate returns null.
     /// </summary>
-    public class DataTemplateSelector
+    public class DataTemplateSelector : Xamarin.Forms.DataTemplateSelector
     {
         public virtual Cell SelectTemplate(object item, BindableObject container)
         {
             return null;
+        }
+
+        /// <summary>
+        /// Hands the cell chosen for an item to the list that shows it.
+        /// </summary>
+        protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
+        {
+            return new DataTemplate(() => SelectTemplate(item, container));
         }
     }
 }

@@ -137,17 +137,23 @@ namespace Welnodex.V16.Mobile.ViewModels
         public NGraphics.Point ControlSize { get; set; }
 
         /// <summary>
-        /// The chart drawn at ControlSize, shown as the picture of the SVG file it is written to.
+        /// The chart as a picture: each time the picture gets a size, the chart is drawn at that size
+        /// and written to an SVG file, which the picture then shows.
         /// </summary>
         public View ChartImageSource
         {
             get
             {
-                var canvas = new SvgCanvas(ControlSize.X, ControlSize.Y);
-                _chartCreator.Draw(canvas, new NGraphics.Rect(0, 0, ControlSize.X, ControlSize.Y));
-                var path = Path.Combine(FileSystem.CacheDirectory, "chart.svg");
-                File.WriteAllText(path, canvas.ToSvg());
-                return new Image { Source = ImageSource.FromFile(path) };
+                var image = new Image();
+                image.SizeChanged += (sender, e) =>
+                {
+                    var canvas = new SvgCanvas(image.Width, image.Height);
+                    _chartCreator.Draw(canvas, new NGraphics.Rect(0, 0, image.Width, image.Height));
+                    var path = Path.Combine(FileSystem.CacheDirectory, "chart.svg");
+                    File.WriteAllText(path, canvas.ToSvg());
+                    image.Source = ImageSource.FromFile(path);
+                };
+                return image;
             }
         }
 
