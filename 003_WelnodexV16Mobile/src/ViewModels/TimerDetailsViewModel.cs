@@ -995,7 +995,7 @@ namespace Welnodex.V16.Mobile.ViewModels
                 }
 
                 // share file
-                await Share.RequestAsync(LayoutHelper.ShareFileRequest(Localisation.Translate("exportAstro"), destination));
+                await Share.RequestAsync(LayoutHelper.ShareFileRequest(Localisation.Translate("shareTimerProgram"), destination));
                 return true;
             }
             catch (IOException ioEx)
