@@ -271,5 +271,13 @@ namespace Android.Util
         /// Pixels per scaled pixel, at the default font scale.
         /// </summary>
         public float ScaledDensity => Density;
+
+        public int WidthPixels => 1080;
+
+        public int HeightPixels => 1920;
+
+        public float Xdpi => 420f;
+
+        public float Ydpi => 420f;
     }
 }
