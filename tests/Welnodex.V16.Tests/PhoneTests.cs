@@ -67,6 +67,37 @@ namespace Welnodex.V16.Tests
             Assert.Contains("WeekDays=\"2 3 4 5 6 0\"", program);
         }
 
+        [Fact]
+        public void EditedDateRangeIsSavedWithItsProgram()
+        {
+            Run(NewTemplate + NewRangeThenOpenProgram + "tap 9\ntap 6\nenter 5 2027-01-10\ntoolbar save\nback\nquit\n");
+
+            Assert.Contains("End=\"2027-01-10T00:00:00\"", TemplateFile());
+        }
+
+        [Fact]
+        public void HolidaysAddedByTheWizardAreSavedWithTheirProgram()
+        {
+            Run(NewTemplate + NewRangeThenOpenProgram + "tap 6\ntap Holiday wizard\nwait 2\ntap BtnFix\ntoolbar Save\nquit\n");
+
+            Assert.Contains("<DateRange Name=\"1. Weihnachtstag\"", TemplateFile());
+        }
+
+        [Fact]
+        public void NotificationSettingIsSavedWhenSwitched()
+        {
+            Run("answer Accept\ntab Settings\ntoggle swtNotification\nquit\n");
+
+            Assert.Contains("ShowNotification;False", File.ReadAllText(Directory.GetFiles(_home, "Settings.csv", SearchOption.AllDirectories).Single()));
+        }
+
+        /// <summary>
+        /// After NewTemplate: adds a program with the range 2026-12-24 to 2027-01-06, then opens the program list
+        /// again with the program expanded.
+        /// </summary>
+        private const string NewRangeThenOpenProgram = "back\ntap BtnTable\ntoolbar Add switching program\ntap btnSaveAndNewInAddModus\n"
+            + "enter 2 2026-12-24\nenter 5 2027-01-06\ntoolbar save\nback\ntap BtnTable\nwait 2\ntap 4\n";
+
         private string TemplateFile()
         {
             return File.ReadAllText(Directory.GetFiles(_home, "*.tsml", SearchOption.AllDirectories).Single());

@@ -235,9 +235,7 @@ namespace Welnodex.V16.Mobile.ViewModels
                 if (Settings.ShowNotification != value)
                 {
                     Settings.ShowNotification = value;
-                    // Raises "ShowNotification", not the property name, so this change is not in
-                    // the save switch and is not saved automatically.
-                    OnPropertyChanged("ShowNotification");
+                    OnPropertyChanged(nameof(Notification));
                 }
             }
         }
@@ -501,6 +499,7 @@ namespace Welnodex.V16.Mobile.ViewModels
                 case nameof(ColorBackgroundHex):
                 case nameof(FirstDayOfWeekIndex):
                 case nameof(TimeSync):
+                case nameof(Notification):
                 case nameof(Longitude):
                 case nameof(Latitude):
                 case nameof(BacklightIndex):

@@ -238,10 +238,10 @@ namespace Welnodex.V16.Mobile.ViewModels
             else
             {
                 // An edit replaces the original reference with the edited clone. Removing the
-                // clone first keeps the list sorted and free of duplicates. This path does not
-                // call SaveSwitchingProgram.
+                // clone first keeps the list sorted and free of duplicates.
                 _switchingProgram.DateRanges.Remove(_dateRangeRef);
                 _switchingProgram.DateRanges.SortedAdd(DateRange);
+                DataService.SaveSwitchingProgram(_switchingProgram, false);
                 NotificationMessage = Localisation.Translate("dateModified");
             }
         }

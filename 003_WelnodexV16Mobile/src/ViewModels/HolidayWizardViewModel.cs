@@ -334,6 +334,7 @@ namespace Welnodex.V16.Mobile.ViewModels
         // Priority is recalculated only after all ranges are added, and nothing is saved or sent
         // for an empty selection.
         DataService.UpdateSwitchingProgramPriority(SwitchingProgram);
+        DataService.SaveSwitchingProgram(SwitchingProgram, false);
         MessagingCenter.Send(this, "SaveHolidays", Localisation.Translate("holidaysAdded"));
       }
     }

@@ -364,6 +364,7 @@ namespace Welnodex.V16.Mobile.ViewModels
                 if (TimerSettings.FirstDayOfWeek != value)
                 {
                     TimerSettings.FirstDayOfWeek = value;
+                    TimerSettings.HasChanged = true;
                     OnPropertyChanged(nameof(FirstWeekdayIndex));
                 }
             }
