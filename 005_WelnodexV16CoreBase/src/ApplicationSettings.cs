@@ -96,6 +96,9 @@ namespace Welnodex.V16.Core.Base
         /// <summary>Path of the firmware list (Product;PartNumber;Version;Release;Eeprom per line); empty for none.</summary>
         public string FirmwareListPath { get; set; }
 
+        /// <summary>Where the LAN scan sends its discovery datagram, as "host:port"; empty for no scan.</summary>
+        public string LanScanAddress { get; set; }
+
         /// <summary>Sets every setting to its default.</summary>
         public void LoadDefault()
         {
@@ -124,7 +127,8 @@ namespace Welnodex.V16.Core.Base
                 [nameof(ChartColorRandom)] = ChartColorRandom, [nameof(ChartColorBackground)] = ChartColorBackground,
                 [nameof(ChartColorAstro)] = ChartColorAstro, [nameof(IsAwsAllowed)] = IsAwsAllowed, [nameof(Username)] = Username,
                 [nameof(Password)] = Password, [nameof(FirstRun)] = FirstRun, [nameof(NeverAskAgainClicked)] = NeverAskAgainClicked,
-                [nameof(PrivacyPolicyAccepted)] = PrivacyPolicyAccepted, [nameof(FirmwareListPath)] = FirmwareListPath
+                [nameof(PrivacyPolicyAccepted)] = PrivacyPolicyAccepted, [nameof(FirmwareListPath)] = FirmwareListPath,
+                [nameof(LanScanAddress)] = LanScanAddress
             };
             return string.Concat(values.Select(kv => $"{kv.Key};{Convert.ToString(kv.Value, CultureInfo.InvariantCulture)}\n"));
         }
@@ -170,6 +174,7 @@ namespace Welnodex.V16.Core.Base
             NeverAskAgainClicked = Flag(nameof(NeverAskAgainClicked), false);
             PrivacyPolicyAccepted = Flag(nameof(PrivacyPolicyAccepted), false);
             FirmwareListPath = Get(nameof(FirmwareListPath), "");
+            LanScanAddress = Get(nameof(LanScanAddress), "");
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Net;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Welnodex.V16.Core.Base.LAN.API;
 using Welnodex.V16.Core.Interfaces.Common;
 using Welnodex.V16.Core.Interfaces.Devices;
 using Welnodex.V16.Core.Interfaces.Utils.Connection;

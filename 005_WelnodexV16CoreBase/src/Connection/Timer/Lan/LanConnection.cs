@@ -1,19 +1,31 @@
 using System;
+using System.Net;
+using System.Net.Http;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Welnodex.V16.Core.Base.LAN.API;
 using Welnodex.V16.Core.Interfaces.Common;
 using Welnodex.V16.Core.Interfaces.Devices;
 using Welnodex.V16.Core.Interfaces.Enums;
 using Welnodex.V16.Core.Interfaces.Utils.Connection;
 using Welnodex.V16.Core.Interfaces.Utils.Connection.Events;
+using Welnodex.V16.Core.Interfaces.Utils.Logging;
 
 namespace Welnodex.V16.Core.Base.Connection.Timer.Lan
 {
     /// <summary>
-    /// Talks to LAN gateways on the local network. Only the scan's start and end are written yet;
-    /// finding gateways and the gateway requests are not.
+    /// Talks to LAN gateways on the local network: finds them by a discovery datagram sent to the address of the
+    /// setting LanScanAddress ("host:port") or by their address, and sends them the requests of LanApi.
+    /// The firmware update is not written yet.
     /// </summary>
     public class LanConnection : ILanConnection
     {
+        private const int SCAN_TIME = 1000;
+        private const string DISCOVERY = "discover";
+
         public event EventHandler<LanGatewayDiscoveredEventArgs> LanGatewayDiscovered;
         public event EventHandler<DeviceDiscoveredEventArgs> LanGatewayDiscoveryFailed;
         public event EventHandler<ConnectionErrorEventArgs> ConnectionError;
@@ -24,28 +36,183 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Lan
         public event EventHandler<EventArgs> NetworkScanStopped;
 
         /// <summary>
-        /// Runs one search of the local network, between NetworkScanStarted and NetworkScanStopped.
+        /// Runs one search of the local network, between NetworkScanStarted and NetworkScanStopped: every gateway that
+        /// answers the discovery datagram within a second is raised with LanGatewayDiscovered.
         /// </summary>
         public void StartLanScan()
         {
             NetworkScanStarted?.Invoke(this, EventArgs.Empty);
-            NetworkScanStopped?.Invoke(this, EventArgs.Empty);
+            Task.Run(() =>
+            {
+                try
+                {
+                    var target = ApplicationSettings.Instance.LanScanAddress?.Split(':');
+                    if (target?.Length != 2)
+                    {
+                        return;
+                    }
+                    using (var udp = new UdpClient())
+                    {
+                        udp.EnableBroadcast = true;
+                        udp.Client.ReceiveTimeout = SCAN_TIME;
+                        var request = Encoding.ASCII.GetBytes(DISCOVERY);
+                        udp.Send(request, request.Length, target[0], int.Parse(target[1]));
+                        while (true)
+                        {
+                            var from = new IPEndPoint(IPAddress.Any, 0);
+                            var answer = JObject.Parse(Encoding.UTF8.GetString(udp.Receive(ref from)));
+                            LanGatewayDiscovered?.Invoke(this, new LanGatewayDiscoveredEventArgs(LanApi.ReadGateway(answer, true, from.Address.ToString())));
+                        }
+                    }
+                }
+                catch (Exception exception)
+                {
+                    Logger.Write(Level.Debug, $"{nameof(LanConnection)}->{nameof(StartLanScan)}: {exception.Message}");
+                }
+                finally
+                {
+                    NetworkScanStopped?.Invoke(this, EventArgs.Empty);
+                }
+            });
         }
 
-        public Task<bool> PingDevice(string ipAddress) => throw new NotImplementedException();
-        public void TryFindDeviceByIpAddress(string ipAddress, string port) => throw new NotImplementedException();
+        /// <summary>
+        /// True when the address answers an ICMP echo within a second.
+        /// </summary>
+        public async Task<bool> PingDevice(string ipAddress)
+        {
+            try
+            {
+                using (var ping = new Ping())
+                {
+                    return (await ping.SendPingAsync(ipAddress, SCAN_TIME)).Status == IPStatus.Success;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Asks the address for the gateway's status: LanGatewayDiscovered with the gateway, else LanGatewayDiscoveryFailed.
+        /// </summary>
+        public void TryFindDeviceByIpAddress(string ipAddress, string port)
+        {
+            Task.Run(async () =>
+            {
+                var result = await ReceiveStatus(ipAddress, port);
+                if (result.Successful)
+                {
+                    LanGatewayDiscovered?.Invoke(this, new LanGatewayDiscoveredEventArgs((ILanGateway)result.Result));
+                }
+                else
+                {
+                    LanGatewayDiscoveryFailed?.Invoke(this, new DeviceDiscoveredEventArgs(ipAddress, ipAddress, port, null));
+                }
+            });
+        }
+
         public Task<ConnectionResult> SendNetConfig(ILanGateway lanGateway, string pin) => throw new NotImplementedException();
-        public Task<ConnectionResult> SendSettings(ILanGateway lanGateway, string pin) => throw new NotImplementedException();
-        public Task<ConnectionResult> SendProgram(ILanGateway lanGateway, string pin, string sysId, ITimerProgram timerProgram) => throw new NotImplementedException();
-        public Task<ConnectionResult> SendChannelState(ILanGateway lanGateway, string pin, string sysId, string channelId, ChannelStateType channelStateType) => throw new NotImplementedException();
-        public Task<ConnectionResult> SetPin(string ipAddress, string port, string macAddress, string pin, string sysId) => throw new NotImplementedException();
-        public Task<ConnectionResult> ChangePin(string ipAddress, string port, string macAddress, string pin, string oldPin, string sysId) => throw new NotImplementedException();
-        public Task<ConnectionResult> RemovePin(string ipAddress, string port, string macAddress, string pin, string sysId) => throw new NotImplementedException();
-        public Task<ConnectionResult> ReceiveStatus(string ipAddress, string port) => throw new NotImplementedException();
-        public Task<ConnectionResult> ReceiveNetConfig(string ipAddress, string port, string macAddress, string pin) => throw new NotImplementedException();
-        public Task<ConnectionResult> ReceiveSettings(string ipAddress, string port, string macAddress, string pin) => throw new NotImplementedException();
-        public Task<ConnectionResult> ReceiveProgram(string ipAddress, string port, string macAddress, string pin, string sysId) => throw new NotImplementedException();
-        public Task<ConnectionResult> ReceiveChannelState(string ipAddress, string port, string macAddress, string pin, int sysId, int channelId) => throw new NotImplementedException();
+
+        /// <summary>
+        /// Sends name, settings and net config (LanGateway.ToJSON); Result is the gateway.
+        /// </summary>
+        public Task<ConnectionResult> SendSettings(ILanGateway lanGateway, string pin)
+        {
+            var netConfig = lanGateway.NetConfig;
+            return LanApi.Request(HttpMethod.Post, netConfig.GetAddress(), netConfig.Port, "settings", LanApi.Query(netConfig.MacAddress, pin),
+                lanGateway.ToJSON(false), json => lanGateway);
+        }
+
+        /// <summary>
+        /// Sends the program of the timer (system) sysId; Result is the program.
+        /// </summary>
+        public Task<ConnectionResult> SendProgram(ILanGateway lanGateway, string pin, string sysId, ITimerProgram timerProgram)
+        {
+            var netConfig = lanGateway.NetConfig;
+            return LanApi.Request(HttpMethod.Post, netConfig.GetAddress(), netConfig.Port, "program", LanApi.Query(netConfig.MacAddress, pin, "sys", sysId),
+                LanApi.WriteProgram(timerProgram), json => timerProgram);
+        }
+
+        /// <summary>
+        /// Sets the state of a channel of the timer sysId; Result is the channel state the gateway then has.
+        /// </summary>
+        public Task<ConnectionResult> SendChannelState(ILanGateway lanGateway, string pin, string sysId, string channelId, ChannelStateType channelStateType)
+        {
+            var netConfig = lanGateway.NetConfig;
+            return LanApi.Request(HttpMethod.Post, netConfig.GetAddress(), netConfig.Port, "channel",
+                LanApi.Query(netConfig.MacAddress, pin, "sys", sysId, "channel", channelId, "state", (int)channelStateType), null, LanApi.ReadChannelState);
+        }
+
+        /// <summary>
+        /// Gives the gateway (sysId 0) or one of its timers a PIN; Result is the HttpStatusCode.
+        /// </summary>
+        public Task<ConnectionResult> SetPin(string ipAddress, string port, string macAddress, string pin, string sysId)
+        {
+            return ChangePin(ipAddress, port, macAddress, pin, "", sysId);
+        }
+
+        /// <summary>
+        /// Replaces the PIN oldPin of the gateway (sysId 0) or of one of its timers by pin; a wrong oldPin gives 403.
+        /// </summary>
+        public Task<ConnectionResult> ChangePin(string ipAddress, string port, string macAddress, string pin, string oldPin, string sysId)
+        {
+            return LanApi.Request(HttpMethod.Post, ipAddress, port, "pin", LanApi.Query(macAddress, oldPin, "sys", sysId, "new", pin), null,
+                json => HttpStatusCode.OK);
+        }
+
+        /// <summary>
+        /// Removes the PIN of the gateway (sysId 0) or of one of its timers; a wrong pin gives 403.
+        /// </summary>
+        public Task<ConnectionResult> RemovePin(string ipAddress, string port, string macAddress, string pin, string sysId)
+        {
+            return ChangePin(ipAddress, port, macAddress, "", pin, sysId);
+        }
+
+        /// <summary>
+        /// The status, read without a PIN; Result is a gateway from status with its timers.
+        /// </summary>
+        public Task<ConnectionResult> ReceiveStatus(string ipAddress, string port)
+        {
+            return LanApi.Request(HttpMethod.Get, ipAddress, port, "status", "", null, json => LanApi.ReadGateway(json, true, ipAddress));
+        }
+
+        /// <summary>
+        /// The net config; Result is an INetConfig.
+        /// </summary>
+        public Task<ConnectionResult> ReceiveNetConfig(string ipAddress, string port, string macAddress, string pin)
+        {
+            return LanApi.Request(HttpMethod.Get, ipAddress, port, "netconfig", LanApi.Query(macAddress, pin), null,
+                json => LanApi.ReadNetConfig(json, ipAddress));
+        }
+
+        /// <summary>
+        /// Name, settings, net config and timers with their programs; Result is the gateway.
+        /// </summary>
+        public Task<ConnectionResult> ReceiveSettings(string ipAddress, string port, string macAddress, string pin)
+        {
+            return LanApi.Request(HttpMethod.Get, ipAddress, port, "settings", LanApi.Query(macAddress, pin), null,
+                json => LanApi.ReadGateway(json, false, ipAddress));
+        }
+
+        /// <summary>
+        /// The program of the timer sysId; Result is the program.
+        /// </summary>
+        public Task<ConnectionResult> ReceiveProgram(string ipAddress, string port, string macAddress, string pin, string sysId)
+        {
+            return LanApi.Request(HttpMethod.Get, ipAddress, port, "program", LanApi.Query(macAddress, pin, "sys", sysId), null, LanApi.ReadProgram);
+        }
+
+        /// <summary>
+        /// The state of a channel of the timer sysId; Result is a ChannelState.
+        /// </summary>
+        public Task<ConnectionResult> ReceiveChannelState(string ipAddress, string port, string macAddress, string pin, int sysId, int channelId)
+        {
+            return LanApi.Request(HttpMethod.Get, ipAddress, port, "channel", LanApi.Query(macAddress, pin, "sys", sysId, "channel", channelId), null,
+                LanApi.ReadChannelState);
+        }
+
         public Task<string> InitFirmwareUpdateFile(string filePath, bool fromServer) => throw new NotImplementedException();
         public Task<string> TryGetBootloader(string ipAddress) => throw new NotImplementedException();
         public void StartFirmwareUpdate(string address) => throw new NotImplementedException();

@@ -1,16 +1,18 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Welnodex.V16.Core.Interfaces.Common;
 using Welnodex.V16.Core.Interfaces.Devices;
 using Welnodex.V16.Core.Interfaces.Services;
 using Welnodex.V16.Core.Interfaces.Utils.Connection;
 using Welnodex.V16.Core.Interfaces.Utils.Connection.Events;
+using Welnodex.V16.Core.Interfaces.Utils.Logging;
 
 namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
 {
     /// <summary>
-    /// Drives the Bluetooth, LAN and cloud connections for the app. The LAN auto scan is written;
-    /// connecting, PINs and transfers are not written yet.
+    /// Drives the Bluetooth, LAN and cloud connections for the app. The LAN auto scan, the LAN PINs and sending to a
+    /// group are written; the Bluetooth connecting, PINs and transfers are not written yet.
     /// </summary>
     public class ConnectionManagerNew : IConnectionManagerNew
     {
@@ -90,13 +92,84 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
         public void ConfirmBlePin(string pin, bool isPinEncrypted) => throw new NotImplementedException();
         public void ChangeBlePin(string newPin, string oldPin) => throw new NotImplementedException();
         public void RemoveBlePin(string pin) => throw new NotImplementedException();
-        public Task<ConnectionResult> SetLanPin(string pin, string systemCount) => throw new NotImplementedException();
-        public Task<ConnectionResult> ChangeLanPin(string newPin, string oldPin, string systemCount) => throw new NotImplementedException();
-        public Task<ConnectionResult> RemoveLanPin(string pin, string systemCount) => throw new NotImplementedException();
+
+        /// <summary>
+        /// Gives the selected gateway (systemCount 0) or its timer systemCount a PIN.
+        /// </summary>
+        public Task<ConnectionResult> SetLanPin(string pin, string systemCount)
+        {
+            var netConfig = _dataService.SelectedLanGateway.NetConfig;
+            return LanConnection.SetPin(netConfig.GetAddress(), netConfig.Port, netConfig.MacAddress, pin, systemCount);
+        }
+
+        /// <summary>
+        /// Changes the PIN of the selected gateway (systemCount 0) or of its timer systemCount.
+        /// </summary>
+        public Task<ConnectionResult> ChangeLanPin(string newPin, string oldPin, string systemCount)
+        {
+            var netConfig = _dataService.SelectedLanGateway.NetConfig;
+            return LanConnection.ChangePin(netConfig.GetAddress(), netConfig.Port, netConfig.MacAddress, newPin, oldPin, systemCount);
+        }
+
+        /// <summary>
+        /// Removes the PIN of the selected gateway (systemCount 0) or of its timer systemCount.
+        /// </summary>
+        public Task<ConnectionResult> RemoveLanPin(string pin, string systemCount)
+        {
+            var netConfig = _dataService.SelectedLanGateway.NetConfig;
+            return LanConnection.RemovePin(netConfig.GetAddress(), netConfig.Port, netConfig.MacAddress, pin, systemCount);
+        }
+
         public void SendTimerSettingsAndTimerProgram() => throw new NotImplementedException();
         public void ReceiveTimerSettingsAndTimerProgram() => throw new NotImplementedException();
         public void StopTransmission() => throw new NotImplementedException();
-        public void SendProgramToGroup(IGroup group, ITimerProgram program) => throw new NotImplementedException();
+
+        /// <summary>
+        /// Sends the program to each timer of the group through its gateway, over the LAN when the gateway is online
+        /// there, else through the cloud. TransmissionStatus tells each timer's outcome with its count from 0, then the
+        /// end with the count of the group's timers.
+        /// </summary>
+        public void SendProgramToGroup(IGroup group, ITimerProgram program)
+        {
+            Task.Run(async () =>
+            {
+                var count = 0;
+                var successful = 0;
+                foreach (var timerId in group.TimerList.ToList())
+                {
+                    var timer = _dataService.GetTimerById(timerId);
+                    var lanGateway = _dataService.GetLanGatewayByTimerId(timerId);
+                    var result = new ConnectionResult(false) { Message = "notAllLanAccessable" };
+                    try
+                    {
+                        var pin = string.IsNullOrEmpty(lanGateway?.Pin) ? lanGateway?.TemporaryPin : lanGateway.Pin;
+                        if (timer != null && lanGateway?.LanOnlineState == true)
+                        {
+                            result = await LanConnection.SendProgram(lanGateway, pin, timer.SystemCount.ToString(), program);
+                        }
+                        else if (timer != null && lanGateway?.AwsOnlineState == true)
+                        {
+                            result = await AwsConnection.SendProgram(lanGateway.LanGatewayId.ToString(), timer.SystemCount, program);
+                        }
+                    }
+                    catch (Exception exception)
+                    {
+                        Logger.Write(Level.Error, $"{nameof(ConnectionManagerNew)}->{nameof(SendProgramToGroup)}: {exception.Message}");
+                    }
+                    if (result.Successful)
+                    {
+                        successful++;
+                        timer.TimerProgram = program.Clone();
+                        timer.LastTransmitted = DateTime.Now.Ticks;
+                        _dataService.SaveLanGateway(lanGateway);
+                    }
+                    TransmissionStatus?.Invoke(this, new TransmissionEventArgs(timer?.Name ?? timerId.ToString(), lanGateway?.Name,
+                        result.Successful ? "transmitsuccess" : result.Result is System.Net.HttpStatusCode.Forbidden ? "pinFailed" : "sendingError",
+                        true, result.Successful, count++));
+                }
+                TransmissionStatus?.Invoke(this, new TransmissionEventArgs(null, null, $"{successful}/{count}", false, successful == count, count));
+            });
+        }
         public Task<int> FWUpdateTimerType(ITalentoDevice device) => throw new NotImplementedException();
     }
 }
