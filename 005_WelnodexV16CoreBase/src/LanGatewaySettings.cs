@@ -117,7 +117,7 @@ namespace Welnodex.V16.Core.Base
         }
 
         /// <summary>
-        /// Adds unknown timers; known ones (same system number) take name, PIN flag and online state, or all with full.
+        /// Adds unknown timers; known ones (same system number) take name, PIN flag and online state, or all but program and type with full.
         /// </summary>
         internal void MergeTimers(IEnumerable<ITimer> timers, bool full)
         {
@@ -131,7 +131,12 @@ namespace Welnodex.V16.Core.Base
                 }
                 else if (full)
                 {
+                    // Settings carry no programs: a known timer keeps its program and type.
+                    var program = known.TimerProgram;
+                    var properties = known.TimerProperties;
                     known.OverrideSettings(timer);
+                    known.TimerProgram = program;
+                    known.TimerProperties = properties;
                 }
                 else
                 {

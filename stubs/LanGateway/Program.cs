@@ -83,10 +83,9 @@ namespace LanGateway
             return netConfig;
         }
 
-        private static JsonArray Systems(bool withProgram) => new JsonArray(_state["systems"].AsArray().Select(s => (JsonNode)new JsonObject
+        private static JsonArray Systems() => new JsonArray(_state["systems"].AsArray().Select(s => (JsonNode)new JsonObject
         {
-            ["sysId"] = (int)s["sysId"], ["name"] = (string)s["name"], ["pinProtected"] = (string)s["pin"] != "",
-            ["channels"] = s["channels"].AsArray().Count, ["program"] = withProgram ? s["program"]?.DeepClone() : null
+            ["sysId"] = (int)s["sysId"], ["name"] = (string)s["name"], ["pinProtected"] = (string)s["pin"] != "", ["channels"] = s["channels"].AsArray().Count
         }).ToArray());
 
         /// <summary>
@@ -99,7 +98,7 @@ namespace LanGateway
                 return new JsonObject
                 {
                     ["id"] = (string)_state["id"], ["name"] = (string)_state["name"], ["serial"] = (string)_state["serial"],
-                    ["pinProtected"] = (string)_state["pin"] != "", ["netconfig"] = NetConfig(), ["systems"] = Systems(false)
+                    ["pinProtected"] = (string)_state["pin"] != "", ["netconfig"] = NetConfig(), ["systems"] = Systems()
                 };
             }
         }
@@ -153,7 +152,7 @@ namespace LanGateway
                     {
                         ["id"] = (string)_state["id"], ["name"] = (string)_state["name"], ["serial"] = (string)_state["serial"],
                         ["pinProtected"] = (string)_state["pin"] != "", ["settings"] = _state["settings"].DeepClone(),
-                        ["netconfig"] = NetConfig(), ["systems"] = Systems(true)
+                        ["netconfig"] = NetConfig(), ["systems"] = Systems()
                     };
                 }
                 else if (path == "program" && system != null)

@@ -347,7 +347,7 @@ namespace Welnodex.V16.Mobile.ViewModels {
     }
 
     void SetSystemCount(FormParameters parameters) {
-      SystemCount = (int)parameters.Parameters[PageParameter.SystemCount];
+      SystemCount = Convert.ToInt32(parameters.Parameters[PageParameter.SystemCount]);
     }
   }
 

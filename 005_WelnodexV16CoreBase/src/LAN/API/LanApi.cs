@@ -65,7 +65,8 @@ namespace Welnodex.V16.Core.Base.LAN.API
         }
 
         /// <summary>
-        /// The gateway of a status or settings answer, reached at ipAddress; its timers carry their programs when the answer has them.
+        /// The gateway of a status or settings answer, reached at ipAddress. Its timers carry name, PIN flag and channels; their
+        /// programs travel apart (ReadProgram).
         /// </summary>
         public static LanGateway ReadGateway(JObject json, bool fromStatus, string ipAddress)
         {
@@ -86,7 +87,6 @@ namespace Welnodex.V16.Core.Base.LAN.API
                 };
                 timer.TimerSettings.TimerChannels = new ObservableCollection<IChannel>(Enumerable.Range(0, (int)system["channels"]).Select(i => (IChannel)new Channel(i)));
                 timer.TimerSettings.UpdateChannels();
-                timer.TimerProgram = ReadProgram((JObject)system);
                 gateway.LanGatewaySettings.ConnectedTimers.Add(timer);
             }
             return gateway;
