@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Welnodex.V16.Core.Base;
+using Welnodex.V16.Core.Base.Connection.Timer.Lan;
+using Welnodex.V16.Core.Base.Connection.Timer.Manager;
+using Welnodex.V16.Core.Interfaces.Common;
+using Welnodex.V16.Core.Interfaces.Devices;
+using Welnodex.V16.Core.Interfaces.Enums;
+using Welnodex.V16.Core.Interfaces.Utils.Connection.Events;
+using Xunit;
+
+namespace Welnodex.V16.Tests
+{
+    /// <summary>
+    /// The LAN jobs through LanConnection and ConnectionManagerNew joined to the DataService as App joins them, against the
+    /// gateway stand-in with a gateway PIN (1234) and two timers (Pump without PIN, Lights with PIN 7777).
+    /// </summary>
+    public sealed class LanTests : IDisposable
+    {
+        private const string Ip = "127.0.0.1";
+        private const string Mac = "02:00:00:00:00:01";
+
+        private readonly TestApp _app = new TestApp();
+        private readonly string _file = Path.Combine(Path.GetTempPath(), "gateway-" + Guid.NewGuid() + ".json");
+        private readonly string _port = FreePort();
+        private readonly Process _gateway;
+        private readonly LanConnection _lan = new LanConnection();
+        private readonly ConnectionManagerNew _manager;
+
+        public LanTests()
+        {
+            File.WriteAllText(_file, "{\"id\":\"" + Guid.NewGuid() + "\",\"serial\":\"LGW1\",\"pin\":\"1234\",\"name\":\"Talento LGW\",\"settings\":{},"
+                + "\"netconfig\":{\"mac\":\"" + Mac + "\",\"dhcp\":true},\"systems\":[" + System(1, "Pump", "") + "," + System(2, "Lights", "7777") + "]}");
+            var dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "Welnodex.V16.Tests"), Path.Combine("stubs", "LanGateway")), "LanGateway.dll");
+            var listening = new TaskCompletionSource<bool>();
+            _gateway = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{dll}\" {_port} \"{_file}\"") { RedirectStandardOutput = true } };
+            _gateway.OutputDataReceived += (sender, e) => listening.TrySetResult(e.Data?.Contains("listening") == true);
+            _gateway.Start();
+            _gateway.BeginOutputReadLine();
+            Assert.True(listening.Task.Result);
+            ApplicationSettings.Instance.LanScanAddress = $"{Ip}:{_port}";
+            _app.DataService.SubscribeToLanConnection(_lan);
+            _manager = new ConnectionManagerNew(_app.DataService, null, _lan, null);
+        }
+
+        public void Dispose()
+        {
+            _gateway.Kill();
+            _gateway.WaitForExit();
+            File.Delete(_file);
+            _app.Dispose();
+        }
+
+        [Fact]
+        public async Task ScanAndAddressFindTheGatewayWithItsTimersAndAWrongAddressFindsNone()
+        {
+            await Scan();
+            var gateway = Assert.Single(_app.DataService.LanGateways);
+            Assert.True(gateway.IsPinProtected && gateway.LanOnlineState);
+            Assert.Equal((Ip, _port, Mac), (gateway.NetConfig.Address, gateway.NetConfig.Port, gateway.BluetoothAddress));
+            Assert.Equal(new[] { "Pump", "Lights" }, gateway.LanGatewaySettings.ConnectedTimers.Select(t => t.Name));
+            Assert.True(gateway.LanGatewaySettings.ConnectedTimers[1].IsPinProtected);
+
+            var found = new TaskCompletionSource<ILanGateway>();
+            var failed = new TaskCompletionSource<string>();
+            _lan.LanGatewayDiscovered += (sender, e) => found.TrySetResult(e.LanGateway);
+            _lan.LanGatewayDiscoveryFailed += (sender, e) => failed.TrySetResult(e.Address);
+            _lan.TryFindDeviceByIpAddress(Ip, FreePort());
+            Assert.Equal(Ip, await failed.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            _lan.TryFindDeviceByIpAddress(Ip, _port);
+            Assert.Equal(gateway.LanGatewayId, (await found.Task.WaitAsync(TimeSpan.FromSeconds(10))).LanGatewayId);
+        }
+
+        [Fact]
+        public async Task SettingsAndNetworkSentReachTheGatewayAndComeBackButNotWithAWrongPin()
+        {
+            Assert.Equal(HttpStatusCode.Forbidden, (await _lan.ReceiveSettings(Ip, _port, Mac, "9999")).Result);
+            Assert.False((await _lan.ChangePin(Ip, _port, Mac, "9999", "9999", "0")).Successful);
+            Assert.True((await _lan.ChangePin(Ip, _port, Mac, "1234", "1234", "0")).Successful);
+
+            var gateway = (ILanGateway)(await _lan.ReceiveSettings(Ip, _port, Mac, "1234")).Result;
+            Assert.Equal(2, gateway.LanGatewaySettings.ConnectedTimers.Count);
+            gateway.Name = "Garage";
+            gateway.NetConfig.Dns = "10.0.0.53";
+            gateway.LanGatewaySettings.FirstDayOfWeek = 0;
+            Assert.Equal(HttpStatusCode.Forbidden, (await _lan.SendSettings(gateway, "")).Result);
+            Assert.True((await _lan.SendSettings(gateway, "1234")).Successful);
+            Assert.Contains("10.0.0.53", File.ReadAllText(_file));
+
+            var back = (ILanGateway)(await _lan.ReceiveSettings(Ip, _port, Mac, "1234")).Result;
+            Assert.Equal(("Garage", "10.0.0.53", 0), (back.Name, back.NetConfig.Dns, back.LanGatewaySettings.FirstDayOfWeek));
+            Assert.Equal("10.0.0.53", ((INetConfig)(await _lan.ReceiveNetConfig(Ip, _port, Mac, "1234")).Result).Dns);
+        }
+
+        [Fact]
+        public async Task ProgramOfALanTimerIsTransmittedAndReceived()
+        {
+            var gateway = (ILanGateway)(await _lan.ReceiveStatus(Ip, _port)).Result;
+            Assert.True((await _lan.SendProgram(gateway, "1234", "2", Program())).Successful);
+
+            var received = (ITimerProgram)(await _lan.ReceiveProgram(Ip, _port, Mac, "1234", "2")).Result;
+            var command = received.SwitchingPrograms.Single().TimeCommands.Single();
+            Assert.Equal(("Evening", TimeSpan.FromHours(22)), (received.SwitchingPrograms[0].Name, command.Time));
+            Assert.Empty(((ITimerProgram)(await _lan.ReceiveProgram(Ip, _port, Mac, "1234", "1")).Result).SwitchingPrograms);
+        }
+
+        [Fact]
+        public async Task ChannelStatesAreSetAndQueried()
+        {
+            var gateway = (ILanGateway)(await _lan.ReceiveStatus(Ip, _port)).Result;
+            Assert.True((await _lan.SendChannelState(gateway, "1234", "1", "1", ChannelStateType.FixOn)).Successful);
+
+            var state = (ChannelState)(await _lan.ReceiveChannelState(Ip, _port, Mac, "1234", 1, 1)).Result;
+            Assert.Equal((true, ChannelStateType.FixOn), (state.Relais, state.Type));
+            Assert.Equal(ChannelStateType.Auto, ((ChannelState)(await _lan.ReceiveChannelState(Ip, _port, Mac, "1234", 1, 0)).Result).Type);
+        }
+
+        [Fact]
+        public async Task TimerPinsAreSetChangedAndRemovedAndAGroupGetsTheProgram()
+        {
+            await Scan();
+            var gateway = _app.DataService.LanGateways.Single();
+            _app.DataService.SetSelectedLanGateway(gateway.LanGatewayId);
+            Assert.True((await _manager.SetLanPin("1111", "1")).Successful);
+            Assert.Equal(HttpStatusCode.Forbidden, (await _manager.ChangeLanPin("2222", "9999", "1")).Result);
+            Assert.True((await _manager.ChangeLanPin("2222", "1111", "1")).Successful);
+            Assert.True((await _manager.RemoveLanPin("7777", "2")).Successful);
+            Assert.Equal(new[] { "2222", "" }, Regex.Matches(File.ReadAllText(_file), "\"pin\": \"(\\d*)\"").Skip(1).Select(m => m.Groups[1].Value));
+
+            var group = _app.DataService.NewGroup("Garden");
+            foreach (var timer in gateway.LanGatewaySettings.ConnectedTimers)
+            {
+                group.TimerList.Add(timer.TimerID);
+            }
+            gateway.TemporaryPin = "1234";
+            var status = await SendToGroup(group);
+            Assert.Equal(new[] { true, true, true }, status.Select(e => e.Successful));
+            Assert.Equal(2, Regex.Matches(File.ReadAllText(_file), "Evening").Count);
+
+            gateway.TemporaryPin = null;
+            status = await SendToGroup(group);
+            Assert.Equal(new[] { "pinFailed", "pinFailed", "0/2" }, status.Select(e => e.Message));
+        }
+
+        private async Task<List<TransmissionEventArgs>> SendToGroup(IGroup group)
+        {
+            var status = new List<TransmissionEventArgs>();
+            var done = new TaskCompletionSource<bool>();
+            EventHandler<TransmissionEventArgs> handler = (sender, e) =>
+            {
+                status.Add(e);
+                if (e.TranmissionCount == group.TimerList.Count)
+                {
+                    done.TrySetResult(true);
+                }
+            };
+            _manager.TransmissionStatus += handler;
+            _manager.SendProgramToGroup(group, Program());
+            await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            _manager.TransmissionStatus -= handler;
+            return status;
+        }
+
+        private async Task Scan()
+        {
+            var stopped = new TaskCompletionSource<bool>();
+            _lan.NetworkScanStopped += (sender, e) => stopped.TrySetResult(true);
+            _lan.StartLanScan();
+            await stopped.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        }
+
+        private static ITimerProgram Program()
+        {
+            var switchingProgram = new SwitchingProgram { Name = "Evening" };
+            switchingProgram.TimeCommands.Add(new TimeCommand { Time = TimeSpan.FromHours(22) });
+            var program = new TimerProgram();
+            program.SwitchingPrograms.Add(switchingProgram);
+            return program;
+        }
+
+        private static string System(int sysId, string name, string pin)
+        {
+            return $"{{\"sysId\":{sysId},\"name\":\"{name}\",\"pin\":\"{pin}\",\"program\":null,"
+                + "\"channels\":[{\"state\":0,\"relais\":false},{\"state\":0,\"relais\":false}]}";
+        }
+
+        private static string FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port.ToString();
+        }
+    }
+}
