@@ -1,7 +1,9 @@
 // The LAN gateway stand-in: plays the gateway that the app finds and programs over the local network. It listens on
 // 127.0.0.1 at the port given on its command line, for HTTP/JSON requests on TCP and for the discovery datagram on
 // UDP, and keeps its net config, settings, serial, id, PIN and its timers (systems: PIN, channel states, program) in
-// the JSON file given on its command line. Usage: LanGateway <port> <state.json>
+// the JSON file given on its command line. Started with the cloud stand-in's state folder, it registers there as a thing,
+// reports its state to its shadow and takes the settings and programs sent to the shadow.
+// Usage: LanGateway <port> <state.json> [<cloud folder>]
 using System;
 using System.IO;
 using System.Linq;
@@ -20,6 +22,8 @@ namespace LanGateway
     {
         private static readonly object Lock = new object();
         private static string _file;
+        private static string _cloud;
+        private static System.Threading.Timer _cloudPoll;
         private static int _port;
         private static JsonObject _state;
 
@@ -31,7 +35,12 @@ namespace LanGateway
             _port = int.Parse(args[0]);
             _file = args[1];
             _state = File.Exists(_file) ? JsonNode.Parse(File.ReadAllText(_file)).AsObject() : NewState();
+            _cloud = args.Length > 2 ? Directory.CreateDirectory(args[2]).FullName : null;
             Save();
+            if (_cloud != null)
+            {
+                _cloudPoll = new System.Threading.Timer(state => TakeDesired(), null, 0, 200);
+            }
             var listener = new HttpListener();
             listener.Prefixes.Add($"http://127.0.0.1:{_port}/");
             listener.Start();
@@ -70,7 +79,66 @@ namespace LanGateway
 
         private static JsonObject Channel(int state, bool relais) => new JsonObject { ["state"] = state, ["relais"] = relais };
 
-        private static void Save() => File.WriteAllText(_file, _state.ToJsonString(new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
+        /// <summary>
+        /// Writes the state file, and the state reported to the cloud when the gateway is registered there.
+        /// </summary>
+        private static void Save()
+        {
+            File.WriteAllText(_file, _state.ToJsonString(new System.Text.Json.JsonSerializerOptions { WriteIndented = true }));
+            if (_cloud != null)
+            {
+                var reported = Settings();
+                reported["systems"] = Systems(true);
+                var path = Path.Combine(_cloud, $"{_state["id"]}.json");
+                File.WriteAllText(path + ".new", reported.ToJsonString());
+                File.Move(path + ".new", path, true);
+            }
+        }
+
+        /// <summary>
+        /// Takes the settings and programs sent to the shadow, as the app sends them through the cloud.
+        /// </summary>
+        private static void TakeDesired()
+        {
+            var path = Path.Combine(_cloud, $"{_state["id"]}.desired.json");
+            if (!File.Exists(path))
+            {
+                return;
+            }
+            File.Move(path, path + ".taken", true);
+            var desired = JsonNode.Parse(File.ReadAllText(path + ".taken"));
+            lock (Lock)
+            {
+                if (desired["settings"] != null)
+                {
+                    TakeSettings(desired["settings"]);
+                }
+                foreach (var program in desired["programs"]?.AsObject() ?? new JsonObject())
+                {
+                    var system = _state["systems"].AsArray().First(s => s["sysId"].ToString() == program.Key);
+                    system["program"] = Encoding.UTF8.GetString(Convert.FromBase64String((string)program.Value));
+                }
+                Save();
+            }
+            Console.WriteLine($"took {string.Join(", ", desired.AsObject().Select(p => p.Key))} from the cloud");
+        }
+
+        private static void TakeSettings(JsonNode body)
+        {
+            _state["name"] = body["name"]?.DeepClone();
+            _state["settings"] = body["settings"]?.DeepClone() ?? new JsonObject();
+            _state["netconfig"] = body["netconfig"]?.DeepClone() ?? _state["netconfig"].DeepClone();
+        }
+
+        /// <summary>
+        /// Name, settings, net config and timers: what the gateway answers for its settings.
+        /// </summary>
+        private static JsonObject Settings() => new JsonObject
+        {
+            ["id"] = (string)_state["id"], ["name"] = (string)_state["name"], ["serial"] = (string)_state["serial"],
+            ["pinProtected"] = (string)_state["pin"] != "", ["settings"] = _state["settings"].DeepClone(),
+            ["netconfig"] = NetConfig(), ["systems"] = Systems(false)
+        };
 
         /// <summary>
         /// The net config as stored, with the address and port it is served on.
@@ -83,9 +151,10 @@ namespace LanGateway
             return netConfig;
         }
 
-        private static JsonArray Systems() => new JsonArray(_state["systems"].AsArray().Select(s => (JsonNode)new JsonObject
+        private static JsonArray Systems(bool withProgram) => new JsonArray(_state["systems"].AsArray().Select(s => (JsonNode)new JsonObject
         {
-            ["sysId"] = (int)s["sysId"], ["name"] = (string)s["name"], ["pinProtected"] = (string)s["pin"] != "", ["channels"] = s["channels"].AsArray().Count
+            ["sysId"] = (int)s["sysId"], ["name"] = (string)s["name"], ["pinProtected"] = (string)s["pin"] != "", ["channels"] = s["channels"].AsArray().Count,
+            ["program"] = withProgram ? s["program"]?.DeepClone() : null
         }).ToArray());
 
         /// <summary>
@@ -98,7 +167,7 @@ namespace LanGateway
                 return new JsonObject
                 {
                     ["id"] = (string)_state["id"], ["name"] = (string)_state["name"], ["serial"] = (string)_state["serial"],
-                    ["pinProtected"] = (string)_state["pin"] != "", ["netconfig"] = NetConfig(), ["systems"] = Systems()
+                    ["pinProtected"] = (string)_state["pin"] != "", ["netconfig"] = NetConfig(), ["systems"] = Systems(false)
                 };
             }
         }
@@ -142,18 +211,11 @@ namespace LanGateway
                 }
                 else if (path == "settings" && post)
                 {
-                    _state["name"] = body["name"]?.DeepClone();
-                    _state["settings"] = body["settings"]?.DeepClone() ?? new JsonObject();
-                    _state["netconfig"] = body["netconfig"]?.DeepClone() ?? _state["netconfig"].DeepClone();
+                    TakeSettings(body);
                 }
                 else if (path == "settings")
                 {
-                    answer = new JsonObject
-                    {
-                        ["id"] = (string)_state["id"], ["name"] = (string)_state["name"], ["serial"] = (string)_state["serial"],
-                        ["pinProtected"] = (string)_state["pin"] != "", ["settings"] = _state["settings"].DeepClone(),
-                        ["netconfig"] = NetConfig(), ["systems"] = Systems()
-                    };
+                    answer = Settings();
                 }
                 else if (path == "program" && system != null)
                 {
@@ -179,7 +241,7 @@ namespace LanGateway
                 {
                     code = HttpStatusCode.NotFound;
                 }
-                if (code == HttpStatusCode.OK && request.HttpMethod == "POST")
+                if (code == HttpStatusCode.OK && post)
                 {
                     Save();
                 }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Welnodex.V16.Core.Base;
 using Welnodex.V16.Core.Base.Connection.Timer.Lan;
@@ -20,7 +21,7 @@ namespace Welnodex.V16.Tests
 {
     /// <summary>
     /// The LAN jobs through LanConnection and ConnectionManagerNew joined to the DataService as App joins them, against the
-    /// gateway stand-in with a gateway PIN (1234) and two timers (Pump without PIN, Lights with PIN 7777).
+    /// gateway stand-in.
     /// </summary>
     public sealed class LanTests : IDisposable
     {
@@ -28,23 +29,15 @@ namespace Welnodex.V16.Tests
         private const string Mac = "02:00:00:00:00:01";
 
         private readonly TestApp _app = new TestApp();
-        private readonly string _file = Path.Combine(Path.GetTempPath(), "gateway-" + Guid.NewGuid() + ".json");
-        private readonly string _port = FreePort();
-        private readonly Process _gateway;
+        private readonly GatewayStandIn _gateway = new GatewayStandIn(null);
         private readonly LanConnection _lan = new LanConnection();
         private readonly ConnectionManagerNew _manager;
+        private readonly string _file;
+        private readonly string _port;
 
         public LanTests()
         {
-            File.WriteAllText(_file, "{\"id\":\"" + Guid.NewGuid() + "\",\"serial\":\"LGW1\",\"pin\":\"1234\",\"name\":\"Talento LGW\",\"settings\":{},"
-                + "\"netconfig\":{\"mac\":\"" + Mac + "\",\"dhcp\":true},\"systems\":[" + System(1, "Pump", "") + "," + System(2, "Lights", "7777") + "]}");
-            var dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "Welnodex.V16.Tests"), Path.Combine("stubs", "LanGateway")), "LanGateway.dll");
-            var listening = new TaskCompletionSource<bool>();
-            _gateway = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{dll}\" {_port} \"{_file}\"") { RedirectStandardOutput = true } };
-            _gateway.OutputDataReceived += (sender, e) => listening.TrySetResult(e.Data?.Contains("listening") == true);
-            _gateway.Start();
-            _gateway.BeginOutputReadLine();
-            Assert.True(listening.Task.Result);
+            (_file, _port) = (_gateway.File, _gateway.Port);
             ApplicationSettings.Instance.LanScanAddress = $"{Ip}:{_port}";
             _app.DataService.SubscribeToLanConnection(_lan);
             _manager = new ConnectionManagerNew(_app.DataService, null, _lan, null);
@@ -52,9 +45,7 @@ namespace Welnodex.V16.Tests
 
         public void Dispose()
         {
-            _gateway.Kill();
-            _gateway.WaitForExit();
-            File.Delete(_file);
+            _gateway.Dispose();
             _app.Dispose();
         }
 
@@ -72,7 +63,7 @@ namespace Welnodex.V16.Tests
             var failed = new TaskCompletionSource<string>();
             _lan.LanGatewayDiscovered += (sender, e) => found.TrySetResult(e.LanGateway);
             _lan.LanGatewayDiscoveryFailed += (sender, e) => failed.TrySetResult(e.Address);
-            _lan.TryFindDeviceByIpAddress(Ip, FreePort());
+            _lan.TryFindDeviceByIpAddress(Ip, GatewayStandIn.FreePort());
             Assert.Equal(Ip, await failed.Task.WaitAsync(TimeSpan.FromSeconds(10)));
             _lan.TryFindDeviceByIpAddress(Ip, _port);
             Assert.Equal(gateway.LanGatewayId, (await found.Task.WaitAsync(TimeSpan.FromSeconds(10))).LanGatewayId);
@@ -176,7 +167,7 @@ namespace Welnodex.V16.Tests
             await stopped.Task.WaitAsync(TimeSpan.FromSeconds(10));
         }
 
-        private static ITimerProgram Program()
+        internal static ITimerProgram Program()
         {
             var switchingProgram = new SwitchingProgram { Name = "Evening" };
             switchingProgram.TimeCommands.Add(new TimeCommand { Time = TimeSpan.FromHours(22) });
@@ -184,20 +175,78 @@ namespace Welnodex.V16.Tests
             program.SwitchingPrograms.Add(switchingProgram);
             return program;
         }
+    }
 
-        private static string System(int sysId, string name, string pin)
+    /// <summary>
+    /// The gateway stand-in started on a free port with a gateway PIN (1234) and two timers (Pump without PIN, Lights
+    /// with PIN 7777), registered in the cloud stand-in's folder when one is given; ended on Dispose.
+    /// </summary>
+    public sealed class GatewayStandIn : IDisposable
+    {
+        private readonly Process _process;
+        private readonly List<string> _output = new List<string>();
+
+        public GatewayStandIn(string cloudFolder)
         {
-            return $"{{\"sysId\":{sysId},\"name\":\"{name}\",\"pin\":\"{pin}\",\"program\":null,"
-                + "\"channels\":[{\"state\":0,\"relais\":false},{\"state\":0,\"relais\":false}]}";
+            System.IO.File.WriteAllText(File, "{\"id\":\"" + Id + "\",\"serial\":\"LGW1\",\"pin\":\"1234\",\"name\":\"Talento LGW\",\"settings\":{},"
+                + "\"netconfig\":{\"mac\":\"02:00:00:00:00:01\",\"dhcp\":true},\"systems\":[" + Timer(1, "Pump", "") + "," + Timer(2, "Lights", "7777") + "]}");
+            var dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "Welnodex.V16.Tests"), Path.Combine("stubs", "LanGateway")), "LanGateway.dll");
+            _process = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{dll}\" {Port} \"{File}\" {cloudFolder}") { RedirectStandardOutput = true } };
+            _process.OutputDataReceived += (sender, e) =>
+            {
+                lock (_output)
+                {
+                    _output.Add(e.Data);
+                    Monitor.PulseAll(_output);
+                }
+            };
+            _process.Start();
+            _process.BeginOutputReadLine();
+            WaitFor("listening");
         }
 
-        private static string FreePort()
+        public Guid Id { get; } = Guid.NewGuid();
+
+        public string Port { get; } = FreePort();
+
+        public string File { get; } = Path.Combine(Path.GetTempPath(), "gateway-" + Guid.NewGuid() + ".json");
+
+        /// <summary>
+        /// Waits until the gateway prints a line with this text, and takes the lines up to it.
+        /// </summary>
+        public void WaitFor(string text)
+        {
+            lock (_output)
+            {
+                while (!_output.Any(line => line?.Contains(text) == true))
+                {
+                    Assert.False(_output.Contains(null), "the gateway ended");
+                    Assert.True(Monitor.Wait(_output, 10000), $"the gateway printed no \"{text}\"");
+                }
+                _output.RemoveRange(0, _output.FindIndex(line => line?.Contains(text) == true) + 1);
+            }
+        }
+
+        public void Dispose()
+        {
+            _process.Kill();
+            _process.WaitForExit();
+            System.IO.File.Delete(File);
+        }
+
+        public static string FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port.ToString();
+        }
+
+        private static string Timer(int sysId, string name, string pin)
+        {
+            return $"{{\"sysId\":{sysId},\"name\":\"{name}\",\"pin\":\"{pin}\",\"program\":null,"
+                + "\"channels\":[{\"state\":0,\"relais\":false},{\"state\":0,\"relais\":false}]}";
         }
     }
 }

@@ -73,7 +73,7 @@ namespace Welnodex.V16.Core.Base.LAN.API
             var gateway = new LanGateway
             {
                 LanGatewayId = Guid.Parse((string)json["id"]), Name = (string)json["name"], SerialNumber = (string)json["serial"],
-                IsPinProtected = (bool)json["pinProtected"], IsFromStatus = fromStatus, LanOnlineState = true,
+                IsPinProtected = (bool)json["pinProtected"], IsFromStatus = fromStatus,
                 NetConfig = ReadNetConfig((JObject)json["netconfig"], ipAddress)
             };
             // The MAC is also the gateway's Bluetooth address, the one the app names it by.
