@@ -11,8 +11,8 @@ using Welnodex.V16.Core.Interfaces.Utils.Logging;
 namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
 {
     /// <summary>
-    /// Drives the Bluetooth, LAN and cloud connections for the app. The LAN auto scan, the LAN PINs and sending to a
-    /// group are written; the Bluetooth connecting, PINs and transfers are not written yet.
+    /// Drives the Bluetooth, LAN and cloud connections for the app. The LAN auto scan is written;
+    /// connecting, PINs and transfers are not written yet.
     /// </summary>
     public class ConnectionManagerNew : IConnectionManagerNew
     {
