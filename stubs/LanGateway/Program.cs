@@ -2,7 +2,8 @@
 // 127.0.0.1 at the port given on its command line, for HTTP/JSON requests on TCP and for the discovery datagram on
 // UDP, and keeps its net config, settings, serial, id, PIN and its timers (systems: PIN, channel states, program) in
 // the JSON file given on its command line. Started with the cloud stand-in's state folder, it registers there as a thing,
-// reports its state to its shadow and takes the settings and programs sent to the shadow.
+// reports its state to its shadow and takes the settings and programs sent to the shadow. Put in bootloader mode, it takes a
+// firmware image in packages and afterwards reports the version written in the image's first line.
 // Usage: LanGateway <port> <state.json> [<cloud folder>]
 using System;
 using System.IO;
@@ -26,6 +27,7 @@ namespace LanGateway
         private static System.Threading.Timer _cloudPoll;
         private static int _port;
         private static JsonObject _state;
+        private static MemoryStream _image;
 
         /// <summary>
         /// Loads or makes the state file, then answers until the process is ended.
@@ -71,7 +73,7 @@ namespace LanGateway
             };
             return new JsonObject
             {
-                ["id"] = Guid.NewGuid().ToString(), ["serial"] = "LGW" + new Random().Next(100000, 999999), ["pin"] = "", ["name"] = "Talento LGW",
+                ["id"] = Guid.NewGuid().ToString(), ["serial"] = "LGW" + new Random().Next(100000, 999999), ["pin"] = "", ["name"] = "Talento LGW", ["firmware"] = "1.0.0",
                 ["netconfig"] = new JsonObject { ["mac"] = "02:00:00:00:00:01", ["dhcp"] = true }, ["settings"] = new JsonObject(),
                 ["systems"] = new JsonArray(System(1), System(2))
             };
@@ -137,7 +139,7 @@ namespace LanGateway
         {
             ["id"] = (string)_state["id"], ["name"] = (string)_state["name"], ["serial"] = (string)_state["serial"],
             ["pinProtected"] = (string)_state["pin"] != "", ["settings"] = _state["settings"].DeepClone(),
-            ["netconfig"] = NetConfig(), ["systems"] = Systems(false)
+            ["netconfig"] = NetConfig(), ["systems"] = Systems(false), ["firmware"] = (string)_state["firmware"]
         };
 
         /// <summary>
@@ -167,9 +169,28 @@ namespace LanGateway
                 return new JsonObject
                 {
                     ["id"] = (string)_state["id"], ["name"] = (string)_state["name"], ["serial"] = (string)_state["serial"],
-                    ["pinProtected"] = (string)_state["pin"] != "", ["netconfig"] = NetConfig(), ["systems"] = Systems(false)
+                    ["pinProtected"] = (string)_state["pin"] != "", ["netconfig"] = NetConfig(), ["systems"] = Systems(false),
+                    ["firmware"] = (string)_state["firmware"]
                 };
             }
+        }
+
+        /// <summary>
+        /// Appends a package of the image: only in bootloader mode, at the end of what came so far, within the size told.
+        /// </summary>
+        private static HttpStatusCode TakeFirmware(long offset, long size, byte[] package)
+        {
+            if (_image == null)
+            {
+                return HttpStatusCode.Conflict;
+            }
+            if (offset != _image.Length || offset + package.Length > size)
+            {
+                _image = null;
+                return HttpStatusCode.BadRequest;
+            }
+            _image.Write(package, 0, package.Length);
+            return HttpStatusCode.OK;
         }
 
         private static void Answer(HttpListenerContext context)
@@ -195,6 +216,23 @@ namespace LanGateway
                     if (code == HttpStatusCode.OK)
                     {
                         owner["pin"] = query["new"] ?? "";
+                    }
+                }
+                else if (path == "bootloader" && post)
+                {
+                    // The bootloader asks for no PIN; it answers with the address the image goes to.
+                    _image = new MemoryStream();
+                    answer = new JsonObject { ["address"] = $"127.0.0.1:{_port}" };
+                }
+                else if (path == "firmware" && post)
+                {
+                    code = TakeFirmware(long.Parse(query["offset"]), long.Parse(query["size"]), Convert.FromBase64String((string)body["data"]));
+                    answer = new JsonObject { ["received"] = _image?.Length ?? 0 };
+                    if (code == HttpStatusCode.OK && _image.Length == long.Parse(query["size"]))
+                    {
+                        _state["firmware"] = new StreamReader(new MemoryStream(_image.ToArray())).ReadLine();
+                        _image = null;
+                        Console.WriteLine($"firmware {_state["firmware"]} taken");
                     }
                 }
                 else if (path != "status" && (string)_state["pin"] != "" && (string)_state["pin"] != query["pin"])

@@ -18,8 +18,8 @@ namespace Welnodex.V16.Core.Base.LAN.API
 {
     /// <summary>
     /// The gateway's HTTP/JSON API: GET status, netconfig, settings, program?sys, channel?sys&amp;channel; POST settings,
-    /// program?sys, channel?sys&amp;channel&amp;state, pin?sys&amp;new. The gateway PIN and MAC go in the query; a wrong PIN
-    /// is answered with 403. The answers are read back into the app's models here.
+    /// program?sys, channel?sys&amp;channel&amp;state, pin?sys&amp;new, and for a firmware update, without a PIN, bootloader and
+    /// firmware?offset&amp;size. The gateway PIN and MAC go in the query; a wrong PIN is answered with 403. The answers are read back into the app's models here.
     /// </summary>
     public static class LanApi
     {
@@ -78,6 +78,7 @@ namespace Welnodex.V16.Core.Base.LAN.API
             };
             // The MAC is also the gateway's Bluetooth address, the one the app names it by.
             gateway.BluetoothAddress = gateway.NetConfig.MacAddress ?? "";
+            gateway.LanGatewayProperties.LanModuleFirmwareVersion = (string)json["firmware"];
             ReadSettings(gateway.LanGatewaySettings, json["settings"] as JObject ?? new JObject());
             foreach (var system in json["systems"])
             {

@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.NetworkInformation;
@@ -19,12 +22,17 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Lan
     /// <summary>
     /// Talks to LAN gateways on the local network: finds them by a discovery datagram sent to the address of the
     /// setting LanScanAddress ("host:port") or by their address, and sends them the requests of LanApi.
-    /// The firmware update is not written yet.
+    /// A gateway firmware file is a zip with the LAN image (the entry *.bin) and the gateway's Bluetooth update file (the entry
+    /// *.zip); the image goes to the gateway's bootloader in packages.
     /// </summary>
     public class LanConnection : ILanConnection
     {
         private const int SCAN_TIME = 1000;
         private const string DISCOVERY = "discover";
+        private const int PACKAGE_SIZE = 1024;
+
+        private byte[] _firmwareImage;
+        private bool _updateCancelled;
 
         public event EventHandler<LanGatewayDiscoveredEventArgs> LanGatewayDiscovered;
         public event EventHandler<DeviceDiscoveredEventArgs> LanGatewayDiscoveryFailed;
@@ -213,10 +221,92 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Lan
                 LanApi.ReadChannelState);
         }
 
-        public Task<string> InitFirmwareUpdateFile(string filePath, bool fromServer) => throw new NotImplementedException();
-        public Task<string> TryGetBootloader(string ipAddress) => throw new NotImplementedException();
-        public void StartFirmwareUpdate(string address) => throw new NotImplementedException();
-        public void CleanUpFirmwareUpdate() => throw new NotImplementedException();
-        public void CancelUpdate() => throw new NotImplementedException();
+        /// <summary>
+        /// Unpacks the firmware zip at filePath (on the server too a path: the folder of the setting FirmwareListPath) into the
+        /// folder FirmwareFromWebFilePath/lan and keeps its LAN image; the key is the path of its Bluetooth update file, empty
+        /// when the zip cannot be read or lacks either part.
+        /// </summary>
+        public Task<string> InitFirmwareUpdateFile(string filePath, bool fromServer)
+        {
+            return Task.Run(() =>
+            {
+                CleanUpFirmwareUpdate();
+                try
+                {
+                    var folder = Directory.CreateDirectory(Path.Combine(ApplicationContext.Instance.FileSystem.FirmwareFromWebFilePath, "lan")).FullName;
+                    ZipFile.ExtractToDirectory(filePath, folder);
+                    var image = Directory.GetFiles(folder, "*.bin").FirstOrDefault();
+                    var bluetooth = Directory.GetFiles(folder, "*.zip").FirstOrDefault();
+                    if (image == null || bluetooth == null)
+                    {
+                        return "";
+                    }
+                    _firmwareImage = File.ReadAllBytes(image);
+                    return bluetooth;
+                }
+                catch (Exception exception)
+                {
+                    Logger.Write(Level.Error, $"{nameof(LanConnection)}->{nameof(InitFirmwareUpdateFile)}: {filePath}: {exception.Message}");
+                    return "";
+                }
+            });
+        }
+
+        /// <summary>
+        /// Puts the gateway at ipAddress (on the port of the setting LanScanAddress) in bootloader mode; the bootloader's
+        /// "host:port", empty when none answers.
+        /// </summary>
+        public async Task<string> TryGetBootloader(string ipAddress)
+        {
+            var result = await LanApi.Request(HttpMethod.Post, ipAddress, ApplicationSettings.Instance.LanScanAddress?.Split(':').Last(), "bootloader", "",
+                null, json => (string)json["address"]);
+            return result.Successful ? (string)result.Result : "";
+        }
+
+        /// <summary>
+        /// Sends the LAN image to the bootloader at address ("host:port") in packages, each confirmed with FirmwareUpdateProgress;
+        /// FirmwareUpdateComplete when all came through, else a progress with UpdateStopped.
+        /// </summary>
+        public void StartFirmwareUpdate(string address)
+        {
+            _updateCancelled = false;
+            var image = _firmwareImage ?? new byte[0];
+            var target = address.Split(':');
+            for (var offset = 0; offset < image.Length; offset += PACKAGE_SIZE)
+            {
+                var package = image.Skip(offset).Take(PACKAGE_SIZE).ToArray();
+                var result = _updateCancelled ? null : LanApi.Request(HttpMethod.Post, target[0], target.ElementAtOrDefault(1), "firmware",
+                    LanApi.Query(null, null, "offset", offset, "size", image.Length), new JObject { ["data"] = Convert.ToBase64String(package) },
+                    json => (int)json["received"]).Result;
+                if (result?.Successful != true)
+                {
+                    FirmwareUpdateProgress?.Invoke(this, new FirmwareUpdateProgressEventArgs(offset, image.Length, "connectionFailed", true));
+                    return;
+                }
+                FirmwareUpdateProgress?.Invoke(this, new FirmwareUpdateProgressEventArgs((int)result.Result, image.Length, "frmUpUpdatingApp", false));
+            }
+            FirmwareUpdateComplete?.Invoke(this, new FirmwareUpdateCompleteEventArgs(image.Length > 0));
+        }
+
+        /// <summary>
+        /// Forgets the image and removes the unpacked files.
+        /// </summary>
+        public void CleanUpFirmwareUpdate()
+        {
+            _firmwareImage = null;
+            var folder = Path.Combine(ApplicationContext.Instance.FileSystem.FirmwareFromWebFilePath, "lan");
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>
+        /// Stops a running update before its next package.
+        /// </summary>
+        public void CancelUpdate()
+        {
+            _updateCancelled = true;
+        }
     }
 }
