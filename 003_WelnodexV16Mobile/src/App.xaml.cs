@@ -228,6 +228,7 @@ namespace Welnodex.V16.Mobile
             // InitServices has to be in it by this point.
             ConnectionManagerMobile.Initialize(_dataService, _container);
             ConnectionManagerMobile.Instance.InitCallbacks();
+            _container.RegisterInstance(ConnectionManagerMobile.Instance.ConnectionManager);
         }
 
         /// <summary>
