@@ -1,6 +1,5 @@
 // Stand-in for Plugin.BLE 2.x: the Bluetooth LE members this app calls. The adapter discovers and
-// connects the devices in its DevicesInRange list, which is empty: no device is in range of this machine
-// until a simulated backend adds some.
+// connects the devices in its DevicesInRange list: the simulated timers (SimulatedTimer.cs), if any.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,9 +48,17 @@ namespace Plugin.BLE
         private CancellationTokenSource _scan;
 
         /// <summary>
+        /// An adapter with the simulated timers in range.
+        /// </summary>
+        public Adapter()
+        {
+            DevicesInRange = SimulatedTimer.Load(this);
+        }
+
+        /// <summary>
         /// The devices within radio range, which a scan discovers and which can be connected.
         /// </summary>
-        public IList<IDevice> DevicesInRange { get; } = new List<IDevice>();
+        public IList<IDevice> DevicesInRange { get; }
 
         /// <summary>Raised for each device a scan discovers.</summary>
         public event EventHandler<DeviceEventArgs> DeviceDiscovered;

@@ -682,6 +682,7 @@ namespace Welnodex.V16.Mobile.ViewModels
 
             OnPropertyChanged(nameof(IsTimerOnline));
             OnPropertyChanged(nameof(ChannelCount));
+            OnPropertyChanged(nameof(Channels));
 
             IsLoading = false;
 

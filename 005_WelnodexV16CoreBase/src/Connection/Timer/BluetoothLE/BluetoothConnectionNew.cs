@@ -1,19 +1,51 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using Welnodex.V16.Core.Interfaces.Common;
 using Welnodex.V16.Core.Interfaces.Devices;
 using Welnodex.V16.Core.Interfaces.Enums;
+using Welnodex.V16.Core.Interfaces.Utils;
 using Welnodex.V16.Core.Interfaces.Utils.Connection.Events;
+using Welnodex.V16.Core.Interfaces.Utils.Connection.Protocols;
+using Welnodex.V16.Core.Interfaces.Utils.Definitions;
+using Welnodex.V16.Core.Interfaces.Utils.Logging;
 
 namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
 {
     /// <summary>
-    /// Talks to timers over Bluetooth LE through the platform's Bluetooth service. Scanning and the
-    /// device events are handed on; the timer protocol itself is not written yet.
+    /// Talks to timers over Bluetooth LE through the platform's Bluetooth service, in the GATT layout
+    /// of TimerConnectionProtocol. Program memory is a list of 14-byte records, one per
+    /// ContentBuffer package: a program header (type, program index, priority with 0x80 for a year
+    /// program, 11-byte name), its date ranges (type, program index, start and end as day, month,
+    /// year - 1900, 0xFF for a wildcard month or year), its time commands (type, program index,
+    /// command type, time type, hour, minute, weekday bits, channel bits, offset, duration and pause
+    /// in seconds, astro correction) and the channel names (type, channel id, 11-byte name).
+    /// PIN and firmware update are not written yet.
     /// </summary>
     public class BluetoothConnectionNew : ITimerConnectionNew
     {
+        private const string PREFIX = "5745";
+        private const string POSTFIX = "4c4e-4f44-4558-563136000001";
+        private const string MANUFACTURER = "Welnodex";
+        private const int RECORD_LENGTH = 14;
+        private const int EXTENSION_SLOT_LENGTH = 14;
+        private const int EXTENSION_CHANNEL_COUNT = 2;
+        private const byte YEAR_PROGRAM_FLAG = 0x80;
+        private static readonly DateTime TIME_BASE = new DateTime(2000, 1, 1);
+
+        private static readonly OemTimerType[] OemTypes =
+        {
+            OemTimerType.Invalid, OemTimerType.Essential, OemTimerType.Exclusiv, OemTimerType.Plus, OemTimerType.Compact,
+            OemTimerType.Trend, OemTimerType.Invalid, OemTimerType.Invalid, OemTimerType.Easy, OemTimerType.Premium,
+            OemTimerType.Premium2Channel, OemTimerType.Premium3PlusChannel, OemTimerType.TasuEssential
+        };
+
+        private readonly TimerConnectionProtocol _protocol = new TimerConnectionProtocol(PREFIX, POSTFIX);
+        private readonly Dictionary<Guid, DeviceDiscoveredEventArgs> _discovered = new Dictionary<Guid, DeviceDiscoveredEventArgs>();
+        private readonly HashSet<Guid> _extensionIds = new HashSet<Guid>();
         private IBluetoothLEServiceNew _service;
 
         public bool IsConnectionCancelled { get; private set; }
@@ -41,14 +73,30 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
         public event EventHandler<EventArgs> FirmwareUpdateFailed;
 
         /// <summary>
-        /// Takes the platform's Bluetooth service and hands its device events on.
+        /// Takes the platform's Bluetooth service and hands its device events on; a connected
+        /// extension's disconnect is told as ExtensionDisconnected.
         /// </summary>
         public void Initialize<T>(T service)
         {
             _service = (IBluetoothLEServiceNew)service;
-            _service.DeviceDiscovered += (sender, e) => TimerDiscovered?.Invoke(this, e);
+            _service.DeviceDiscovered += (sender, e) =>
+            {
+                _discovered[e.Id] = e;
+                TimerDiscovered?.Invoke(this, e);
+            };
             _service.ScanTimeoutElapsed += (sender, e) => ScanTimeoutElapsed?.Invoke(this, e);
-            _service.DeviceDisconnected += (sender, e) => TimerDisconnected?.Invoke(this, e);
+            _service.WriteProgress += (sender, e) => WriteProgress?.Invoke(this, e);
+            _service.DeviceDisconnected += (sender, e) =>
+            {
+                if (_extensionIds.Remove(e.Id))
+                {
+                    ExtensionDisconnected?.Invoke(this, e);
+                }
+                else
+                {
+                    TimerDisconnected?.Invoke(this, e);
+                }
+            };
             _service.DeviceOffline += (sender, e) => TimerOffline?.Invoke(this, e);
             _service.AllDeviceDisconnected += (sender, e) => AllDisconnected?.Invoke(this, e);
         }
@@ -88,30 +136,227 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
             _service.StopBluetoothScan();
         }
 
-        public Task ConnectToDevice(Guid id) => throw new NotImplementedException();
+        /// <summary>
+        /// Connects the timer and starts the notifications of its package counter; TimerConnected or
+        /// TimerConnectionFailed tell the result.
+        /// </summary>
+        public async Task ConnectToDevice(Guid id)
+        {
+            _discovered.TryGetValue(id, out var device);
+            await _service.ConnectToDevice(id);
+            if (!_service.IsConnectedTo(id))
+            {
+                Logger.Write(Level.Warning, $"{nameof(BluetoothConnectionNew)}->{nameof(ConnectToDevice)}: {id} not connected");
+                TimerConnectionFailed?.Invoke(this, new DeviceConnectionEventArgs(device?.DeviceName, id, device?.Address));
+                return;
+            }
+
+            await _service.EnableValueChanged(id, _protocol.MemoryService, _protocol.GetCharacteristic(CharacteristicType.PackageCounter).UUID);
+            TimerConnected?.Invoke(this, new DeviceConnectionEventArgs(device?.DeviceName, id, device?.Address));
+        }
+
         public void ConfirmPin(Guid id, string pin, bool isPinEncrypted, string nativeMac) => throw new NotImplementedException();
         public void ChangePin(Guid id, string newPin, string oldPin, string nativeMac) => throw new NotImplementedException();
         public void RemovePin(Guid id, string pin, string nativeMac) => throw new NotImplementedException();
-        public Task DisconnectDevice(Guid id) => throw new NotImplementedException();
-        public Task DisconnectAll() => throw new NotImplementedException();
-        public Task<string> ReadSerialNumber(Guid id) => throw new NotImplementedException();
-        public Task<DeviceInfo> ReadTimerType(Guid id) => throw new NotImplementedException();
-        public Task<List<IExtension>> ReadTimerExtensions(Guid id) => throw new NotImplementedException();
-        public Task<string> ReadFirmwareVersion(Guid id) => throw new NotImplementedException();
-        public Task<string> ReadEEPROMVersion(Guid id) => throw new NotImplementedException();
-        public Task<string> ReadBootloaderVersion(Guid id) => throw new NotImplementedException();
-        public Task<string> ReadTimerName(Guid id) => throw new NotImplementedException();
-        public Task<bool> SendTime(Guid id, DateTime time) => throw new NotImplementedException();
-        public Task<DateTime> ReadTime(Guid id) => throw new NotImplementedException();
+
+        /// <summary>
+        /// Disconnects one device.
+        /// </summary>
+        public Task DisconnectDevice(Guid id)
+        {
+            return _service.DisconnectDevice(id);
+        }
+
+        /// <summary>
+        /// Disconnects every connected device.
+        /// </summary>
+        public Task DisconnectAll()
+        {
+            _service.DisconnectAll();
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The serial number, 9 characters.
+        /// </summary>
+        public async Task<string> ReadSerialNumber(Guid id)
+        {
+            return Text(await Read(id, CharacteristicType.SerialNumber));
+        }
+
+        /// <summary>
+        /// The timer's type and firmware from its version characteristic (firmware major, minor,
+        /// patch, EEPROM major, minor, type id, OEM version).
+        /// </summary>
+        public async Task<DeviceInfo> ReadTimerType(Guid id)
+        {
+            var version = await ReadVersion(id);
+            var typeId = version[5] >> 4;
+            var oemTimerType = typeId < OemTypes.Length ? OemTypes[typeId] : OemTimerType.Invalid;
+            var timerType = DeviceInfo.GetDeviceTypeByOemTimerType(oemTimerType);
+            return new DeviceInfo
+            {
+                FirmwareVersion = version[0] * 100 + version[1], OemTimerType = oemTimerType, OemVersion = (OEMVersion)version[6],
+                TimerType = timerType, TimerShortName = timerType.ToString(), Manufacturer = MANUFACTURER
+            };
+        }
+
+        /// <summary>
+        /// The channel extensions that the timer lists: up to three slots of 14 bytes, each the
+        /// extension's address (6 bytes) and device id (8 bytes), an empty slot all zero. The slots
+        /// give the channel offsets 2, 4 and 6.
+        /// </summary>
+        public async Task<List<IExtension>> ReadTimerExtensions(Guid id)
+        {
+            var data = await Read(id, CharacteristicType.Extensions) ?? new byte[0];
+            var extensions = new List<IExtension>();
+            for (var slot = 0; slot * EXTENSION_SLOT_LENGTH + EXTENSION_SLOT_LENGTH <= data.Length; slot++)
+            {
+                var entry = data.Skip(slot * EXTENSION_SLOT_LENGTH).Take(EXTENSION_SLOT_LENGTH).ToArray();
+                if (entry.Any(x => x != 0))
+                {
+                    extensions.Add(new ChannelExtension(EXTENSION_CHANNEL_COUNT * (slot + 1))
+                    {
+                        BluetoothAddress = BitConverter.ToString(entry, 0, 6).Replace("-", ":"),
+                        DeviceID = BitConverter.ToString(entry, 6, 8).Replace("-", "")
+                    });
+                }
+            }
+
+            return extensions;
+        }
+
+        /// <summary>
+        /// The firmware version, e.g. "5.2.1".
+        /// </summary>
+        public async Task<string> ReadFirmwareVersion(Guid id)
+        {
+            var version = await ReadVersion(id);
+            return $"{version[0]}.{version[1]}.{version[2]}";
+        }
+
+        /// <summary>
+        /// The EEPROM version, e.g. "3.1".
+        /// </summary>
+        public async Task<string> ReadEEPROMVersion(Guid id)
+        {
+            var version = await ReadVersion(id);
+            return $"{version[3]}.{version[4]}";
+        }
+
+        /// <summary>
+        /// The bootloader version, empty when the device has no update service.
+        /// </summary>
+        public async Task<string> ReadBootloaderVersion(Guid id)
+        {
+            return Text(await _service.ReadBootloaderVersionCharacteristic(id));
+        }
+
+        /// <summary>
+        /// The name stored in the timer.
+        /// </summary>
+        public async Task<string> ReadTimerName(Guid id)
+        {
+            return Text(await Read(id, CharacteristicType.DeviceName));
+        }
+
+        /// <summary>
+        /// Sets the timer's clock.
+        /// </summary>
+        public Task<bool> SendTime(Guid id, DateTime time)
+        {
+            return _service.WriteCharacteristic(Command(id, CharacteristicType.Time, TimeBytes(time)));
+        }
+
+        /// <summary>
+        /// The timer's clock, DateTime.MinValue when unread.
+        /// </summary>
+        public async Task<DateTime> ReadTime(Guid id)
+        {
+            var data = await Read(id, CharacteristicType.Time);
+            return data?.Length == 4 ? TIME_BASE.AddSeconds(BitConverter.ToUInt32(data, 0)) : DateTime.MinValue;
+        }
+
         public Task<bool> ResetServiceHourCounterActual(Guid id, int channelNrWithOffset) => throw new NotImplementedException();
         public Task<bool> ResetServiceHourCounterTotal(Guid id, int channelId) => throw new NotImplementedException();
         public Task<bool> WriteChannelState(Guid id, int channelNr, ChannelStateType channelState, int delay = 0) => throw new NotImplementedException();
         public Task<ChannelState> ReadChannelState(Guid id, int channelNr) => throw new NotImplementedException();
-        public void SendTimerProgram(Guid id, ITimerProgram timerProgram) => throw new NotImplementedException();
-        public Task ReceiveTimerProgram(Guid id) => throw new NotImplementedException();
-        public void SendTimerSettings(Guid id, ITimer timer) => throw new NotImplementedException();
-        public Task<bool> SendTimerData(Guid id, ITimer timer, ITimerProgram timerProgram) => throw new NotImplementedException();
-        public Task ReceiveTimerSettings(ITimer timer) => throw new NotImplementedException();
+
+        /// <summary>
+        /// Writes the program to the timer's memory, the channel names left out.
+        /// </summary>
+        public void SendTimerProgram(Guid id, ITimerProgram timerProgram)
+        {
+            _service.WriteCharacteristicQueue(MemoryCommands(id, Encode(timerProgram, new IChannel[0])), 2);
+        }
+
+        /// <summary>
+        /// Reads the timer's memory and raises TimerProgramReceived, with null when the read failed.
+        /// </summary>
+        public async Task ReceiveTimerProgram(Guid id)
+        {
+            var memory = await ReadMemory(id);
+            TimerProgramReceived?.Invoke(this, new TimerProgramReceivedEventArgs(memory == null ? null : Decode(memory)));
+        }
+
+        /// <summary>
+        /// Writes the settings characteristics.
+        /// </summary>
+        public void SendTimerSettings(Guid id, ITimer timer)
+        {
+            var commands = SettingsCommands(id, timer);
+            _service.WriteCharacteristicQueue(new Queue<ICharacteristicWriteCommand>(commands), commands.Count);
+        }
+
+        /// <summary>
+        /// Writes the settings, then the memory: the program and the channel names. True when all
+        /// was written.
+        /// </summary>
+        public Task<bool> SendTimerData(Guid id, ITimer timer, ITimerProgram timerProgram)
+        {
+            var settings = SettingsCommands(id, timer);
+            var queue = new Queue<ICharacteristicWriteCommand>(settings.Concat(MemoryCommands(id, Encode(timerProgram, timer.TimerSettings.Channels))));
+            return _service.WriteCharacteristicQueue(queue, settings.Count + 2);
+        }
+
+        /// <summary>
+        /// Reads the settings and the channel names into the timer and raises TimerSettingsReceived;
+        /// throws when a read fails.
+        /// </summary>
+        public async Task ReceiveTimerSettings(ITimer timer)
+        {
+            var id = timer.Id;
+            var settings = timer.TimerSettings;
+            var name = Text(await Read(id, CharacteristicType.DeviceName));
+            timer.Name = string.IsNullOrEmpty(name) ? timer.Name : name;
+            var zone = BitConverter.ToInt32(await Read(id, CharacteristicType.TimeZoneOffset), 0);
+            settings.TimeZone = new Base.TimeZone().GetTimeZoneByUTCOffsetQuarterHours(zone) ?? new Base.TimeZone("UTC", zone);
+            settings.FirstDayOfWeek = (await Read(id, CharacteristicType.FirstDayOfWeek))[0];
+            settings.Time24hMode = (await Read(id, CharacteristicType.TimeFormat))[0] == 1;
+            var language = (await Read(id, CharacteristicType.Language))[0];
+            settings.Language = language < Languages.Instance.TimerLanguages.Count ? Languages.Instance.TimerLanguages[language] : settings.Language;
+            var dst = await Read(id, CharacteristicType.DaylightSavingTime);
+            settings.DaylightSavingTime = new DaylightSavingTime
+            {
+                Mode = (DaylightSavingTimeMode)dst[0], FixedDateSummer = DayOfYear(dst[1], dst[2]), FixedDateWinter = DayOfYear(dst[3], dst[4])
+            };
+            var gps = await Read(id, CharacteristicType.Gps);
+            settings.Gps = new GeoPoint(BitConverter.ToInt16(gps, 2) / 100.0, BitConverter.ToInt16(gps, 0) / 100.0);
+            settings.DisplayLight = (await Read(id, CharacteristicType.DisplaylightTime))[0];
+            settings.IsAstroActive = (await Read(id, CharacteristicType.AstroCorrection))[0] == 1;
+
+            foreach (var record in await ReadMemory(id) ?? throw new InvalidOperationException("memory not read"))
+            {
+                var channel = settings.Channels.FirstOrDefault(x => record[0] == AConnectionProtocol.ChannelNameType && x.ChannelIdWithOffset == record[1]);
+                if (channel != null)
+                {
+                    channel.Name = Text(record.Skip(2).Take(AConnectionProtocol.ChannelNameLength).ToArray());
+                }
+            }
+
+            TimerSettingsReceived?.Invoke(this, new TimerSettingsReceivedEventArgs(timer));
+        }
+
         public Task<bool> InitFirmwareUpdateFile(string bleUpdateFilepath) => throw new NotImplementedException();
         public Task<Guid> TryGetBootloader() => throw new NotImplementedException();
         public void SetAllowedPercentage(int percentage) => throw new NotImplementedException();
@@ -120,8 +365,278 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
         public void CleanUpFirmwareUpdate() => throw new NotImplementedException();
         public void CancelUpdate() => throw new NotImplementedException();
         public void RestartDeviceAfterFirmwareUpdate() => throw new NotImplementedException();
-        public Task<bool> TryFindExtensions(List<IExtension> extensions) => throw new NotImplementedException();
-        public Task SynchronizeTime(Guid id) => throw new NotImplementedException();
+        /// <summary>
+        /// Connects the extensions found in the last scan by their address; ExtensionConnected or
+        /// ExtensionConnectionFailed tell each result. True when all were connected.
+        /// </summary>
+        public async Task<bool> TryFindExtensions(List<IExtension> extensions)
+        {
+            var all = true;
+            foreach (var extension in extensions)
+            {
+                var device = _discovered.Values.FirstOrDefault(x => x.Address == extension.BluetoothAddress);
+                if (device != null)
+                {
+                    await _service.ConnectToDevice(device.Id);
+                }
+
+                if (device != null && _service.IsConnectedTo(device.Id))
+                {
+                    extension.Id = device.Id;
+                    extension.BluetoothName = device.DeviceName;
+                    extension.NativeMac = device.NativeMac;
+                    _extensionIds.Add(device.Id);
+                    ExtensionConnected?.Invoke(this, new DeviceConnectionEventArgs(device.DeviceName, device.Id, extension.BluetoothAddress));
+                }
+                else
+                {
+                    all = false;
+                    ExtensionConnectionFailed?.Invoke(this, new DeviceConnectionEventArgs(extension.BluetoothName, extension.BluetoothAddress));
+                }
+            }
+
+            return all;
+        }
+
+        /// <summary>
+        /// Sets the timer's clock to now.
+        /// </summary>
+        public async Task SynchronizeTime(Guid id)
+        {
+            await SendTime(id, DateTime.Now);
+        }
+
         public Task<int> FWUpdateReadTimerType(Guid id) => throw new NotImplementedException();
+
+        private Task<byte[]> Read(Guid id, CharacteristicType type)
+        {
+            return _service.ReadSettingsCharacteristic(_protocol, id, type);
+        }
+
+        private async Task<byte[]> ReadVersion(Guid id)
+        {
+            var version = await Read(id, CharacteristicType.VersionEEPROMType) ?? new byte[0];
+            return version.Concat(new byte[AConnectionProtocol.CharacteristicByteSize[CharacteristicType.VersionEEPROMType]]).ToArray();
+        }
+
+        private ICharacteristicWriteCommand Command(Guid id, CharacteristicType type, byte[] data)
+        {
+            var memory = type == CharacteristicType.Direction || type == CharacteristicType.PackageCount
+                || type == CharacteristicType.PackageCounter || type == CharacteristicType.ContentBuffer;
+            return new CharacteristicWriteCommand
+            {
+                Id = id, BluetoothAddress = _discovered.TryGetValue(id, out var device) ? device.Address : null,
+                ServiceUUID = memory ? _protocol.MemoryService : _protocol.ConfigService,
+                CharacteristicUUID = _protocol.GetCharacteristic(type).UUID, Data = data
+            };
+        }
+
+        private Queue<ICharacteristicWriteCommand> MemoryCommands(Guid id, List<byte[]> records)
+        {
+            var queue = new Queue<ICharacteristicWriteCommand>();
+            queue.Enqueue(Command(id, CharacteristicType.Direction, new[] { AConnectionProtocol.DirectionWrite }));
+            queue.Enqueue(Command(id, CharacteristicType.PackageCount, BitConverter.GetBytes((ushort)records.Count)));
+            foreach (var record in records)
+            {
+                queue.Enqueue(Command(id, CharacteristicType.ContentBuffer, record));
+            }
+
+            return queue;
+        }
+
+        /// <summary>
+        /// The memory's records in ContentBuffer packages, with ReadProgress; null when a read failed
+        /// or the transfer was cancelled.
+        /// </summary>
+        private async Task<List<byte[]>> ReadMemory(Guid id)
+        {
+            if (!await _service.WriteCharacteristic(Command(id, CharacteristicType.Direction, new[] { AConnectionProtocol.DirectionRead })))
+            {
+                return null;
+            }
+
+            var count = await _service.ReadMemoryCharacteristic(_protocol, id, CharacteristicType.PackageCount);
+            if (count == null || count.Length < 2)
+            {
+                return null;
+            }
+
+            var total = BitConverter.ToUInt16(count, 0);
+            var records = new List<byte[]>();
+            for (ushort i = 0; i < total; i++)
+            {
+                var package = IsConnectionCancelled || !await _service.WriteCharacteristic(Command(id, CharacteristicType.PackageCounter, BitConverter.GetBytes(i)))
+                    ? null
+                    : await _service.ReadMemoryCharacteristic(_protocol, id, CharacteristicType.ContentBuffer);
+                if (package == null || package.Length < RECORD_LENGTH)
+                {
+                    Logger.Write(Level.Error, $"{nameof(BluetoothConnectionNew)}->{nameof(ReadMemory)}: package {i} of {total} not read");
+                    return null;
+                }
+
+                records.Add(package);
+                ReadProgress?.Invoke(this, new ProgressEventArgs(total, i + 1));
+            }
+
+            return records;
+        }
+
+        private List<ICharacteristicWriteCommand> SettingsCommands(Guid id, ITimer timer)
+        {
+            var settings = timer.TimerSettings;
+            var dst = settings.DaylightSavingTime ?? new DaylightSavingTime();
+            var language = Languages.Instance.TimerLanguages.FindIndex(x => x.Name == settings.Language?.TwoLetterISOLanguageName);
+            var gps = settings.Gps ?? new GeoPoint(0, 0);
+            var commands = new List<ICharacteristicWriteCommand>
+            {
+                Command(id, CharacteristicType.DeviceName, Bytes(timer.Name, AConnectionProtocol.DeviceNameLength)),
+                Command(id, CharacteristicType.TimeZoneOffset, BitConverter.GetBytes(settings.TimeZone?.UTCOffsetInQuarterHours ?? 0)),
+                Command(id, CharacteristicType.FirstDayOfWeek, new[] { (byte)settings.FirstDayOfWeek }),
+                Command(id, CharacteristicType.TimeFormat, new[] { (byte)(settings.Time24hMode ? 1 : 0) }),
+                Command(id, CharacteristicType.Language, new[] { (byte)language }),
+                Command(id, CharacteristicType.DaylightSavingTime, new[]
+                {
+                    (byte)dst.Mode, (byte)dst.FixedDateSummer.Day, (byte)dst.FixedDateSummer.Month, (byte)dst.FixedDateWinter.Day, (byte)dst.FixedDateWinter.Month
+                }),
+                Command(id, CharacteristicType.Gps, BitConverter.GetBytes((short)Math.Round(gps.Latitude * 100))
+                    .Concat(BitConverter.GetBytes((short)Math.Round(gps.Longitude * 100))).ToArray()),
+                Command(id, CharacteristicType.DisplaylightTime, new[] { (byte)settings.DisplayLight }),
+                Command(id, CharacteristicType.AstroCorrection, new[] { (byte)(settings.IsAstroActive ? 1 : 0) })
+            };
+            if (settings.TimeSync)
+            {
+                commands.Add(Command(id, CharacteristicType.Time, TimeBytes(DateTime.Now)));
+            }
+
+            return commands;
+        }
+
+        /// <summary>
+        /// The memory records of the program and the channel names.
+        /// </summary>
+        internal static List<byte[]> Encode(ITimerProgram program, IEnumerable<IChannel> channels)
+        {
+            var records = new List<byte[]>();
+            var index = 0;
+            foreach (var switchingProgram in program.SwitchingPrograms)
+            {
+                var flags = (byte)(switchingProgram.Priority | (switchingProgram.YearProgramType ? YEAR_PROGRAM_FLAG : 0));
+                records.Add(new[] { AConnectionProtocol.ProgramHeaderType, (byte)index, flags }
+                    .Concat(Bytes(switchingProgram.Name, AConnectionProtocol.ProgramHeaderNameLength)).ToArray());
+                foreach (var range in switchingProgram.DateRanges)
+                {
+                    records.Add(new[] { AConnectionProtocol.DateRangeType, (byte)index }
+                        .Concat(DateBytes(range.StartDate, range.StartMonthIsWildcard, range.StartYearIsWildcard))
+                        .Concat(DateBytes(range.EndDate, range.EndMonthIsWildcard, range.EndYearIsWildcard)).Concat(new byte[6]).ToArray());
+                }
+
+                foreach (var command in switchingProgram.TimeCommands)
+                {
+                    records.Add(new[]
+                    {
+                        AConnectionProtocol.TimeCommandType, (byte)index, (byte)command.Type, (byte)command.TimeType, (byte)command.Time.Hours,
+                        (byte)command.Time.Minutes, (byte)command.WeekDays.Sum(x => 1 << (int)x), (byte)command.Channels.Sum(x => 1 << x),
+                        (byte)(sbyte)command.Offset
+                    }.Concat(BitConverter.GetBytes((ushort)command.Duration.TotalSeconds)).Concat(BitConverter.GetBytes((ushort)command.Pause.TotalSeconds))
+                        .Concat(new[] { (byte)(sbyte)command.AstroCorrection }).ToArray());
+                }
+
+                index++;
+            }
+
+            foreach (var channel in channels)
+            {
+                records.Add(new[] { AConnectionProtocol.ChannelNameType, (byte)channel.ChannelIdWithOffset }
+                    .Concat(Bytes(channel.Name, AConnectionProtocol.ChannelNameLength)).Concat(new byte[1]).ToArray());
+            }
+
+            return records;
+        }
+
+        /// <summary>
+        /// The program of the memory records; channel names are left out.
+        /// </summary>
+        internal static TimerProgram Decode(List<byte[]> records)
+        {
+            var programs = new SortedDictionary<int, SwitchingProgram>();
+            foreach (var r in records.Where(x => x[0] == AConnectionProtocol.ProgramHeaderType))
+            {
+                programs[r[1]] = new SwitchingProgram
+                {
+                    Priority = r[2] & ~YEAR_PROGRAM_FLAG, YearProgramType = (r[2] & YEAR_PROGRAM_FLAG) != 0,
+                    Name = Text(r.Skip(3).Take(AConnectionProtocol.ProgramHeaderNameLength).ToArray())
+                };
+            }
+
+            foreach (var r in records.Where(x => programs.ContainsKey(x[1])))
+            {
+                if (r[0] == AConnectionProtocol.DateRangeType)
+                {
+                    programs[r[1]].DateRanges.SortedAdd(new DateRange
+                    {
+                        StartDate = Date(r[2], r[3], r[4]), EndDate = Date(r[5], r[6], r[7]),
+                        StartMonthIsWildcard = r[3] == AConnectionProtocol.WildcardValue, StartYearIsWildcard = r[4] == AConnectionProtocol.WildcardValue,
+                        EndMonthIsWildcard = r[6] == AConnectionProtocol.WildcardValue, EndYearIsWildcard = r[7] == AConnectionProtocol.WildcardValue
+                    });
+                }
+                else if (r[0] == AConnectionProtocol.TimeCommandType)
+                {
+                    var command = new TimeCommand
+                    {
+                        Type = (CommandType)r[2], TimeType = (TimeType)r[3], Time = new TimeSpan(r[4], r[5], 0), Offset = (sbyte)r[8],
+                        WeekDays = new ObservableCollection<DayOfWeek>(Const.ALL_DAYS.Where(x => (r[6] & (1 << (int)x)) != 0)),
+                        Duration = TimeSpan.FromSeconds(BitConverter.ToUInt16(r, 9)), Pause = TimeSpan.FromSeconds(BitConverter.ToUInt16(r, 11)),
+                        AstroCorrection = (sbyte)r[13]
+                    };
+                    foreach (var channel in Enumerable.Range(0, 8).Where(x => (r[7] & (1 << x)) != 0))
+                    {
+                        command.Channels.SortedAdd(channel);
+                    }
+
+                    programs[r[1]].TimeCommands.Add(command);
+                }
+            }
+
+            return new TimerProgram { SwitchingPrograms = new ObservableCollection<ISwitchingProgram>(programs.Values) };
+        }
+
+        private static IEnumerable<byte> DateBytes(DateTime date, bool monthIsWildcard, bool yearIsWildcard)
+        {
+            return new[]
+            {
+                (byte)date.Day, monthIsWildcard ? AConnectionProtocol.WildcardValue : (byte)date.Month,
+                yearIsWildcard ? AConnectionProtocol.WildcardValue : (byte)(date.Year - AConnectionProtocol.DateRangeYearOffset)
+            };
+        }
+
+        private static DateTime Date(byte day, byte month, byte year)
+        {
+            var y = year == AConnectionProtocol.WildcardValue ? DateTime.Now.Year : year + AConnectionProtocol.DateRangeYearOffset;
+            var m = month == AConnectionProtocol.WildcardValue ? 1 : month;
+            return new DateTime(y, m, Math.Min(day, DateTime.DaysInMonth(y, m)));
+        }
+
+        private static DateTime DayOfYear(byte day, byte month)
+        {
+            return month < 1 || month > 12 ? DateTime.MinValue : Date(day, month, AConnectionProtocol.WildcardValue);
+        }
+
+        private static byte[] TimeBytes(DateTime time)
+        {
+            return BitConverter.GetBytes((uint)(time - TIME_BASE).TotalSeconds);
+        }
+
+        private static byte[] Bytes(string text, int length)
+        {
+            var bytes = new byte[length];
+            var encoded = Encoding.Latin1.GetBytes(text ?? "");
+            Array.Copy(encoded, bytes, Math.Min(length, encoded.Length));
+            return bytes;
+        }
+
+        private static string Text(byte[] data)
+        {
+            return data == null ? "" : Encoding.Latin1.GetString(data).TrimEnd('\0');
+        }
     }
 }

@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
+using Welnodex.V16.Core.Base.Helper;
 using Welnodex.V16.Core.Interfaces.Common;
 using Welnodex.V16.Core.Interfaces.Devices;
+using Welnodex.V16.Core.Interfaces.Enums;
 using Welnodex.V16.Core.Interfaces.Services;
 using Welnodex.V16.Core.Interfaces.Utils.Connection;
 using Welnodex.V16.Core.Interfaces.Utils.Connection.Events;
+using Welnodex.V16.Core.Interfaces.Utils.Logging;
 
 namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
 {
@@ -18,6 +23,7 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
 
         private readonly IDataService _dataService;
         private System.Threading.Timer _lanScanTimer;
+        private bool _programReceived;
 
         public ConnectionManagerNew(IDataService dataService, ITimerConnectionNew bluetoothConnection,
             ILanConnection lanConnection, IAwsConnection awsConnection)
@@ -26,6 +32,29 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
             BluetoothConnection = bluetoothConnection;
             LanConnection = lanConnection;
             AwsConnection = awsConnection;
+            BluetoothConnection.TimerConnected += OnTimerConnected;
+            BluetoothConnection.TimerConnectionFailed += (sender, e) => OnConnectingStopped(() => TimerConnectionFailed?.Invoke(this, e));
+            BluetoothConnection.TimerDisconnected += (sender, e) =>
+            {
+                IsTimerConnected = IsTimerConnected && !e.Id.Equals(_dataService.SelectedTimer?.Id);
+                TimerDisconnected?.Invoke(this, e);
+            };
+            BluetoothConnection.ExtensionConnected += (sender, e) => ExtensionConnected?.Invoke(this, e);
+            BluetoothConnection.ExtensionConnectionFailed += (sender, e) => ExtensionConnectionFailed?.Invoke(this, e);
+            BluetoothConnection.ExtensionDisconnected += (sender, e) => ExtensionDisconnected?.Invoke(this, e);
+            BluetoothConnection.WriteProgress += (sender, e) => SendProgress?.Invoke(this, e);
+            BluetoothConnection.ReadProgress += (sender, e) => ReceiveProgress?.Invoke(this, e);
+            BluetoothConnection.TimerSettingsReceived += (sender, e) => TimerSettingsReceived?.Invoke(this, e);
+            BluetoothConnection.TimerProgramReceived += (sender, e) =>
+            {
+                _programReceived = e.TimerProgram != null;
+                if (_programReceived)
+                {
+                    _dataService.SelectedTimer.LastTransmitted = DateTime.Now.Ticks;
+                }
+
+                TimerProgramReceived?.Invoke(this, e);
+            };
         }
 
         public ITimerConnectionNew BluetoothConnection { get; set; }
@@ -83,19 +112,169 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
             _lanScanTimer = null;
         }
 
-        public Task CleanUp() => throw new NotImplementedException();
-        public Task<bool> Connect() => throw new NotImplementedException();
-        public Task<bool> Disconnect() => throw new NotImplementedException();
-        public Task<bool> DisconnectSingleDevice(Guid id) => throw new NotImplementedException();
+        /// <summary>
+        /// Disconnects every device and forgets the connection.
+        /// </summary>
+        public async Task CleanUp()
+        {
+            BluetoothConnection.Cancel();
+            await Disconnect();
+            IsConnecting = false;
+        }
+
+        /// <summary>
+        /// Connects the selected timer. When connected, its serial and type are read, its type's
+        /// properties and settings are taken (DataService.SetSelectedTimerType), its channel
+        /// extensions are read when UseChannelExtensions is on, and TimerConnected,
+        /// TimerChannelsInitialized, the extensions' events and ExtensionChannelsInitialized follow.
+        /// False when the timer could not be connected.
+        /// </summary>
+        public async Task<bool> Connect()
+        {
+            var timer = _dataService.SelectedTimer;
+            if (timer == null)
+            {
+                return false;
+            }
+
+            IsConnecting = true;
+            ConnectingStarted?.Invoke(this, EventArgs.Empty);
+            BluetoothConnection.InitCancellation();
+            await BluetoothConnection.ConnectToDevice(timer.Id);
+            return BluetoothConnection.IsConnectedToDevice(timer.Id);
+        }
+
+        /// <summary>
+        /// Disconnects the timer and its extensions.
+        /// </summary>
+        public async Task<bool> Disconnect()
+        {
+            await BluetoothConnection.DisconnectAll();
+            IsTimerConnected = false;
+            return true;
+        }
+
+        /// <summary>
+        /// Disconnects one device.
+        /// </summary>
+        public async Task<bool> DisconnectSingleDevice(Guid id)
+        {
+            await BluetoothConnection.DisconnectDevice(id);
+            return !BluetoothConnection.IsConnectedToDevice(id);
+        }
+
         public void ConfirmBlePin(string pin, bool isPinEncrypted) => throw new NotImplementedException();
         public void ChangeBlePin(string newPin, string oldPin) => throw new NotImplementedException();
         public void RemoveBlePin(string pin) => throw new NotImplementedException();
         public Task<ConnectionResult> SetLanPin(string pin, string systemCount) => throw new NotImplementedException();
         public Task<ConnectionResult> ChangeLanPin(string newPin, string oldPin, string systemCount) => throw new NotImplementedException();
         public Task<ConnectionResult> RemoveLanPin(string pin, string systemCount) => throw new NotImplementedException();
-        public void SendTimerSettingsAndTimerProgram() => throw new NotImplementedException();
-        public void ReceiveTimerSettingsAndTimerProgram() => throw new NotImplementedException();
-        public void StopTransmission() => throw new NotImplementedException();
+        /// <summary>
+        /// Writes the selected timer's settings, then its program, with SendProgress; StopProgress
+        /// tells "transmitsuccess" or "sendingError".
+        /// </summary>
+        public async void SendTimerSettingsAndTimerProgram()
+        {
+            var timer = _dataService.SelectedTimer;
+            StartProgress?.Invoke(this, "sendingData");
+            timer.LastTransmitted = DateTime.Now.Ticks;
+            var sent = await BluetoothConnection.SendTimerData(timer.Id, timer, timer.TimerProgram);
+            if (sent)
+            {
+                timer.TimerSettings.HasChanged = false;
+                timer.TimerProgram.HasChanged = false;
+                _dataService.SaveSelectedTimer();
+            }
+            else
+            {
+                ConnectionStatus?.Invoke(this, new ConnectionStatusEventArgs(Level.Error, timer.Name, new[] { "sendingError" }));
+            }
+
+            StopProgress?.Invoke(this, sent ? "transmitsuccess" : "sendingError");
+        }
+
+        /// <summary>
+        /// Reads the selected timer's settings into it, then its program, which the data service takes
+        /// through TimerProgramReceived; ReceiveProgress on the way, and StopProgress tells
+        /// "readsuccess" or "failedToReadData".
+        /// </summary>
+        public async void ReceiveTimerSettingsAndTimerProgram()
+        {
+            var timer = _dataService.SelectedTimer;
+            _programReceived = false;
+            try
+            {
+                StartProgress?.Invoke(this, "receiveTimerSettings");
+                await BluetoothConnection.ReceiveTimerSettings(timer);
+                _dataService.SaveSelectedTimer();
+                StartProgress?.Invoke(this, "receiveProgram");
+                await BluetoothConnection.ReceiveTimerProgram(timer.Id);
+            }
+            catch (Exception e)
+            {
+                Logger.Write(Level.Error, $"{nameof(ConnectionManagerNew)}->{nameof(ReceiveTimerSettingsAndTimerProgram)}: {e.Message}");
+                ConnectionStatus?.Invoke(this, new ConnectionStatusEventArgs(Level.Error, timer.Name, new[] { "settingsReceiveError" }));
+            }
+
+            StopProgress?.Invoke(this, _programReceived ? "readsuccess" : "failedToReadData");
+        }
+
+        /// <summary>
+        /// Stops a running read.
+        /// </summary>
+        public void StopTransmission()
+        {
+            BluetoothConnection.Cancel();
+        }
+
+        /// <summary>
+        /// Takes the connected timer's identity, type and extensions, then tells it connected.
+        /// </summary>
+        private async void OnTimerConnected(object sender, DeviceConnectionEventArgs e)
+        {
+            var timer = _dataService.SelectedTimer;
+            var extensions = new List<IExtension>();
+            try
+            {
+                timer.SerialNumber = await BluetoothConnection.ReadSerialNumber(e.Id);
+                timer.DeviceInfo = await BluetoothConnection.ReadTimerType(e.Id);
+                _dataService.SetSelectedTimerType(timer.DeviceInfo);
+                if (UseChannelExtensions && DataHelper.CheckTimerType(timer, TimerType.TimerWithExtensions))
+                {
+                    var known = timer.TimerSettings.Extensions;
+                    extensions = (await BluetoothConnection.ReadTimerExtensions(e.Id))
+                        .Select(x => known.FirstOrDefault(k => k.BluetoothAddress == x.BluetoothAddress) ?? x).ToList();
+                    timer.TimerSettings.Extensions = extensions;
+                    timer.TimerSettings.UpdateChannels();
+                    timer.TimerProperties.ChannelCount = timer.TimerSettings.Channels.Count;
+                }
+
+                _dataService.SaveSelectedTimer();
+            }
+            catch (Exception ex)
+            {
+                Logger.Write(Level.Error, $"{nameof(ConnectionManagerNew)}->{nameof(OnTimerConnected)}: {ex.Message}");
+                ConnectionStatus?.Invoke(this, new ConnectionStatusEventArgs(Level.Error, timer.Name, new[] { "timerConnectionFailed" }));
+            }
+
+            IsTimerConnected = true;
+            OnConnectingStopped(() => TimerConnected?.Invoke(this, e));
+            TimerChannelsInitialized?.Invoke(this, e);
+            if (extensions.Count > 0)
+            {
+                await BluetoothConnection.TryFindExtensions(extensions);
+                _dataService.SaveSelectedTimer();
+                ExtensionChannelsInitialized?.Invoke(this, e);
+            }
+        }
+
+        private void OnConnectingStopped(Action raise)
+        {
+            IsConnecting = false;
+            raise();
+            ConnectingStopped?.Invoke(this, EventArgs.Empty);
+        }
+
         public void SendProgramToGroup(IGroup group, ITimerProgram program) => throw new NotImplementedException();
         public Task<int> FWUpdateTimerType(ITalentoDevice device) => throw new NotImplementedException();
     }
