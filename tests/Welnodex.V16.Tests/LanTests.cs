@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Welnodex.V16.Core.Base;
+using Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE;
 using Welnodex.V16.Core.Base.Connection.Timer.Lan;
 using Welnodex.V16.Core.Base.Connection.Timer.Manager;
 using Welnodex.V16.Core.Interfaces.Common;
@@ -40,7 +41,7 @@ namespace Welnodex.V16.Tests
             (_file, _port) = (_gateway.File, _gateway.Port);
             ApplicationSettings.Instance.LanScanAddress = $"{Ip}:{_port}";
             _app.DataService.SubscribeToLanConnection(_lan);
-            _manager = new ConnectionManagerNew(_app.DataService, null, _lan, null);
+            _manager = new ConnectionManagerNew(_app.DataService, new BluetoothConnectionNew(), _lan, null);
         }
 
         public void Dispose()
