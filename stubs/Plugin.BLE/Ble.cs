@@ -133,6 +133,7 @@ namespace Plugin.BLE
             if (!_connected.Contains(device))
             {
                 _connected.Add(device);
+                (device as SimulatedTimer)?.Connect();
             }
 
             DeviceConnected?.Invoke(this, new DeviceEventArgs { Device = device });

@@ -6,7 +6,11 @@
 // reads it returns. Beyond that it does only what a timer does for the app's calls: ChannelName,
 // ChannelState and the hour counters are kept per channel as ChannelId selects; program memory is moved in
 // ContentBuffer packages by Direction, PackageCount and PackageCounter (the count of stored packages is
-// notified). Its state is written back to the file after each write.
+// notified). A PIN ("Pin", 4 digits; none when empty) locks it at each connect: the Pin characteristic
+// reads [state, 1 when "NewPinHandling"] with state 0x55 PIN required, 1 successful, 0 failed, and takes
+// [command, PIN as a 2-byte number, 0] with the command 1 confirm, 2 set (when unlocked), 3 remove (when
+// unlocked); with NewPinHandling the two PIN bytes come XORed with the first two address bytes.
+// Its state is written back to the file after each write.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,6 +35,7 @@ namespace Plugin.BLE
         private const string PACKAGE_COUNT = "000c";
         private const string PACKAGE_COUNTER = "000d";
         private const string CONTENT_BUFFER = "000e";
+        private const string PIN = "0017";
         private static readonly string[] PerChannel = { "0005", "0006", "0007", "0008", "0012" };
 
         private static string _file;
@@ -40,6 +45,7 @@ namespace Plugin.BLE
         private readonly Adapter _adapter;
         private readonly Dictionary<string, SimulatedCharacteristic> _characteristics = new Dictionary<string, SimulatedCharacteristic>();
         private readonly List<string> _incoming = new List<string>();
+        private byte _pinState;
 
         private SimulatedTimer(JsonObject node, Adapter adapter)
         {
@@ -123,10 +129,20 @@ namespace Plugin.BLE
             return characteristic;
         }
 
+        internal void Connect()
+        {
+            _pinState = string.IsNullOrEmpty((string)_node["Pin"]) ? (byte)1 : (byte)0x55;
+        }
+
         internal byte[] Read(string code)
         {
             lock (_root)
             {
+                if (code == PIN)
+                {
+                    return new byte[] { _pinState, (byte)((bool?)_node["NewPinHandling"] == true ? 1 : 0), 0, 0 };
+                }
+
                 return Hex((string)Gatt[Key(code)] ?? "");
             }
         }
@@ -147,6 +163,15 @@ namespace Plugin.BLE
                     case PACKAGE_COUNTER when reading:
                         var index = BitConverter.ToUInt16(data, 0);
                         Gatt[CONTENT_BUFFER] = index < memory.Count ? (string)memory[index] : "";
+                        break;
+                    case PIN:
+                        var key = (bool?)_node["NewPinHandling"] == true ? Hex(((string)_node["Address"]).Replace(":", "")) : new byte[2];
+                        var pin = BitConverter.ToUInt16(new[] { (byte)(data[1] ^ key[0]), (byte)(data[2] ^ key[1]) }, 0).ToString();
+                        var stored = (string)_node["Pin"];
+                        var unlocked = _pinState == 1;
+                        _pinState = data[0] == 1 ? (byte)(!string.IsNullOrEmpty(stored) && int.Parse(stored).ToString() == pin ? 1 : 0) : _pinState;
+                        _node["Pin"] = data[0] == 2 && unlocked ? pin : data[0] == 3 && unlocked ? "" : stored;
+                        _pinState = data[0] != 1 && !unlocked ? (byte)0 : _pinState;
                         break;
                     case CONTENT_BUFFER when !reading:
                         _incoming.Add(Convert.ToHexString(data));

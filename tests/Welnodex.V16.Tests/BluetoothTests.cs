@@ -98,6 +98,29 @@ namespace Welnodex.V16.Tests
             Assert.Contains("entry = \"Pump\"", settings);
         }
 
+        [Fact]
+        public void APinProtectedTimerAsksForItsPinAndAPinSetChangedAndRemovedHoldsOnTheNextConnect()
+        {
+            File.WriteAllText(TimersFile, Timers.Replace("\"000000002\",", "\"000000002\", \"Pin\": \"1234\",")
+                .Replace("\"000000001\",", "\"000000001\", \"NewPinHandling\": true,"));
+            var first = Run("phone", "answer Accept\n" + string.Format(Connect, "Talento 0002") + "enter txtNewPin 1111\ntap btnPin\n"
+                + "enter txtNewPin 1234\ntap btnPin\nwait 1\nback\n" + string.Format(Connect, "Talento 0001")
+                + "toolbar Timer settings\ntap Change PIN\nenter txtNewPin 4321\ntap btnPin\nquit\n");
+
+            var second = Run("phone", string.Format(Connect, "Talento 0001") + "enter txtNewPin 4321\ntap btnPin\nwait 1\n"
+                + "toolbar Timer settings\ntap Change PIN\nenter txtOldPin 4321\nenter txtNewPin 5555\ntap btnPin\n"
+                + "tap Remove PIN\nenter txtNewPin 5555\ntap btnPin\nback\nback\n" + string.Format(Connect, "Talento 0001") + "quit\n");
+
+            Assert.Contains("== BluetoothPinView \"Enter PIN\"", first.Split("> tap Talento 0002")[1]);
+            Assert.Contains("> tap btnPin\n[Toast] Wrong PIN\n== BluetoothPinView", first);
+            Assert.Contains("[Toast] PIN accepted\n== TimerDetailsView", first);
+            Assert.Contains("[Toast] PIN set", first);
+            Assert.Contains("== BluetoothPinView \"Enter PIN\"", second.Split("> tap Talento 0001")[1]);
+            Assert.Contains("[Toast] PIN changed", second);
+            Assert.Contains("[Toast] PIN removed", second);
+            Assert.DoesNotContain("BluetoothPinView", second.Split("> tap Talento 0001")[2]);
+        }
+
         private static string Program(string timerFile)
         {
             var start = timerFile.IndexOf("<SwitchingProgram ", StringComparison.Ordinal);

@@ -23,7 +23,8 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
     /// year - 1900, 0xFF for a wildcard month or year), its time commands (type, program index,
     /// command type, time type, hour, minute, weekday bits, channel bits, offset, duration and pause
     /// in seconds, astro correction) and the channel names (type, channel id, 11-byte name).
-    /// PIN and firmware update are not written yet.
+    /// A PIN command is the command byte, the PIN as a 2-byte number (XORed with the first two address
+    /// bytes in the new, encrypted handling) and a zero. Firmware update is not written yet.
     /// </summary>
     public class BluetoothConnectionNew : ITimerConnectionNew
     {
@@ -34,6 +35,9 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
         private const int EXTENSION_SLOT_LENGTH = 14;
         private const int EXTENSION_CHANNEL_COUNT = 2;
         private const byte YEAR_PROGRAM_FLAG = 0x80;
+        private const byte PIN_CONFIRM = 1;
+        private const byte PIN_SET = 2;
+        private const byte PIN_REMOVE = 3;
         private static readonly DateTime TIME_BASE = new DateTime(2000, 1, 1);
 
         private static readonly OemTimerType[] OemTypes =
@@ -46,6 +50,8 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
         private readonly TimerConnectionProtocol _protocol = new TimerConnectionProtocol(PREFIX, POSTFIX);
         private readonly Dictionary<Guid, DeviceDiscoveredEventArgs> _discovered = new Dictionary<Guid, DeviceDiscoveredEventArgs>();
         private readonly HashSet<Guid> _extensionIds = new HashSet<Guid>();
+        private readonly HashSet<Guid> _locked = new HashSet<Guid>();
+        private readonly Dictionary<Guid, bool> _newPinHandling = new Dictionary<Guid, bool>();
         private IBluetoothLEServiceNew _service;
 
         public bool IsConnectionCancelled { get; private set; }
@@ -152,12 +158,52 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
             }
 
             await _service.EnableValueChanged(id, _protocol.MemoryService, _protocol.GetCharacteristic(CharacteristicType.PackageCounter).UUID);
-            TimerConnected?.Invoke(this, new DeviceConnectionEventArgs(device?.DeviceName, id, device?.Address));
+            var pin = await Read(id, CharacteristicType.Pin) ?? new byte[2];
+            _newPinHandling[id] = pin[1] == 1;
+            var args = new DeviceConnectionEventArgs(device?.DeviceName, id, device?.Address, 0, null, _newPinHandling[id]);
+            if (pin[0] == AConnectionProtocol.PinRequired)
+            {
+                _locked.Add(id);
+                PinRequired?.Invoke(this, args);
+            }
+            else
+            {
+                TimerConnected?.Invoke(this, args);
+            }
         }
 
-        public void ConfirmPin(Guid id, string pin, bool isPinEncrypted, string nativeMac) => throw new NotImplementedException();
-        public void ChangePin(Guid id, string newPin, string oldPin, string nativeMac) => throw new NotImplementedException();
-        public void RemovePin(Guid id, string pin, string nativeMac) => throw new NotImplementedException();
+        /// <summary>
+        /// Sends the PIN of a locked timer, encrypted with its address when asked; PinSuccessful and
+        /// TimerConnected, or PinFailed, follow.
+        /// </summary>
+        public async void ConfirmPin(Guid id, string pin, bool isPinEncrypted, string nativeMac)
+        {
+            if (await PinCommands(id, isPinEncrypted, nativeMac, PinCommand(PIN_CONFIRM, pin)) && _locked.Remove(id))
+            {
+                _discovered.TryGetValue(id, out var device);
+                TimerConnected?.Invoke(this, new DeviceConnectionEventArgs(device?.DeviceName, id, device?.Address, 0, null, isPinEncrypted));
+            }
+        }
+
+        /// <summary>
+        /// Sets the new PIN, after confirming the old one when there is one; PinSuccessful or PinFailed
+        /// follow.
+        /// </summary>
+        public async void ChangePin(Guid id, string newPin, string oldPin, string nativeMac)
+        {
+            var commands = string.IsNullOrEmpty(oldPin) ? new byte[0][] : new[] { PinCommand(PIN_CONFIRM, oldPin) };
+            await PinCommands(id, _newPinHandling.TryGetValue(id, out var encrypted) && encrypted, nativeMac,
+                commands.Concat(new[] { PinCommand(PIN_SET, newPin) }).ToArray());
+        }
+
+        /// <summary>
+        /// Removes the PIN after confirming it; PinSuccessful or PinFailed follow.
+        /// </summary>
+        public async void RemovePin(Guid id, string pin, string nativeMac)
+        {
+            await PinCommands(id, _newPinHandling.TryGetValue(id, out var encrypted) && encrypted, nativeMac,
+                PinCommand(PIN_CONFIRM, pin), PinCommand(PIN_REMOVE, "0"));
+        }
 
         /// <summary>
         /// Disconnects one device.
@@ -407,6 +453,33 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
         }
 
         public Task<int> FWUpdateReadTimerType(Guid id) => throw new NotImplementedException();
+
+        private static byte[] PinCommand(byte command, string pin)
+        {
+            ushort.TryParse(pin, out var value);
+            return new[] { command }.Concat(BitConverter.GetBytes(value)).Concat(new byte[1]).ToArray();
+        }
+
+        /// <summary>
+        /// Writes the PIN commands and raises PinSuccessful or PinFailed as the timer answers; true on
+        /// success.
+        /// </summary>
+        private async Task<bool> PinCommands(Guid id, bool encrypted, string nativeMac, params byte[][] commands)
+        {
+            var key = encrypted ? nativeMac.Split(':').Take(2).Select(x => Convert.ToByte(x, 16)).ToArray() : new byte[2];
+            foreach (var command in commands)
+            {
+                command[1] ^= key[0];
+                command[2] ^= key[1];
+                await _service.WriteCharacteristic(Command(id, CharacteristicType.Pin, command));
+            }
+
+            var answer = await Read(id, CharacteristicType.Pin);
+            var successful = answer?.Length > 0 && answer[0] == AConnectionProtocol.PinSuccessful;
+            _discovered.TryGetValue(id, out var device);
+            (successful ? PinSuccessful : PinFailed)?.Invoke(this, new DeviceConnectionEventArgs(device?.DeviceName, id, device?.Address));
+            return successful;
+        }
 
         private Task<byte[]> Read(Guid id, CharacteristicType type)
         {

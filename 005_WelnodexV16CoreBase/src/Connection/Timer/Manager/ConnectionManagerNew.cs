@@ -39,6 +39,13 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
                 IsTimerConnected = IsTimerConnected && !e.Id.Equals(_dataService.SelectedTimer?.Id);
                 TimerDisconnected?.Invoke(this, e);
             };
+            BluetoothConnection.PinRequired += (sender, e) =>
+            {
+                _dataService.SelectedTimer.UseNewPinHandling = e.NewPinHandling;
+                PinRequired?.Invoke(this, e);
+            };
+            BluetoothConnection.PinFailed += (sender, e) => PinFailed?.Invoke(this, e);
+            BluetoothConnection.PinSuccessful += (sender, e) => PinSuccessful?.Invoke(this, e);
             BluetoothConnection.ExtensionConnected += (sender, e) => ExtensionConnected?.Invoke(this, e);
             BluetoothConnection.ExtensionConnectionFailed += (sender, e) => ExtensionConnectionFailed?.Invoke(this, e);
             BluetoothConnection.ExtensionDisconnected += (sender, e) => ExtensionDisconnected?.Invoke(this, e);
@@ -163,9 +170,29 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
             return !BluetoothConnection.IsConnectedToDevice(id);
         }
 
-        public void ConfirmBlePin(string pin, bool isPinEncrypted) => throw new NotImplementedException();
-        public void ChangeBlePin(string newPin, string oldPin) => throw new NotImplementedException();
-        public void RemoveBlePin(string pin) => throw new NotImplementedException();
+        /// <summary>
+        /// Unlocks the selected timer with its PIN; PinSuccessful or PinFailed follow.
+        /// </summary>
+        public void ConfirmBlePin(string pin, bool isPinEncrypted)
+        {
+            BluetoothConnection.ConfirmPin(_dataService.SelectedTimer.Id, pin, isPinEncrypted, _dataService.SelectedTimer.NativeMac);
+        }
+
+        /// <summary>
+        /// Sets or changes the selected timer's PIN; PinSuccessful or PinFailed follow.
+        /// </summary>
+        public void ChangeBlePin(string newPin, string oldPin)
+        {
+            BluetoothConnection.ChangePin(_dataService.SelectedTimer.Id, newPin, oldPin, _dataService.SelectedTimer.NativeMac);
+        }
+
+        /// <summary>
+        /// Removes the selected timer's PIN; PinSuccessful or PinFailed follow.
+        /// </summary>
+        public void RemoveBlePin(string pin)
+        {
+            BluetoothConnection.RemovePin(_dataService.SelectedTimer.Id, pin, _dataService.SelectedTimer.NativeMac);
+        }
         public Task<ConnectionResult> SetLanPin(string pin, string systemCount) => throw new NotImplementedException();
         public Task<ConnectionResult> ChangeLanPin(string newPin, string oldPin, string systemCount) => throw new NotImplementedException();
         public Task<ConnectionResult> RemoveLanPin(string pin, string systemCount) => throw new NotImplementedException();
@@ -234,6 +261,7 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
         {
             var timer = _dataService.SelectedTimer;
             var extensions = new List<IExtension>();
+            timer.UseNewPinHandling = e.NewPinHandling;
             try
             {
                 timer.SerialNumber = await BluetoothConnection.ReadSerialNumber(e.Id);
