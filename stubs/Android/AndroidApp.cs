@@ -140,11 +140,12 @@ namespace Android.App
     public class Activity : Context
     {
         private static readonly List<Activity> _task = new List<Activity>();
+        private static bool _inBackground;
 
         /// <summary>
         /// The activity in front, null once every activity has finished.
         /// </summary>
-        public static Activity Foreground => _task.LastOrDefault();
+        public static Activity Foreground => _inBackground ? null : _task.LastOrDefault();
 
         /// <summary>
         /// The intent that started the activity.
@@ -176,6 +177,23 @@ namespace Android.App
         /// </summary>
         protected virtual void OnResume()
         {
+        }
+
+        /// <summary>
+        /// Called when the activity leaves the front.
+        /// </summary>
+        protected virtual void OnPause()
+        {
+        }
+
+        /// <summary>
+        /// The home key: the task goes to the background and the activity in front is paused.
+        /// </summary>
+        public static void Home()
+        {
+            var activity = Foreground;
+            _inBackground = activity != null;
+            activity?.OnPause();
         }
 
         /// <summary>
@@ -251,6 +269,14 @@ namespace Android.App
             if (type == null)
             {
                 Console.WriteLine($"[Android] to another app: {intent}");
+                return;
+            }
+
+            if (_inBackground && type.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
+            {
+                // The launcher icon brings a task in the background to the front as it was.
+                _inBackground = false;
+                Foreground.OnResume();
                 return;
             }
 

@@ -54,6 +54,8 @@ namespace Xamarin.Forms.Platform.Android
     /// </summary>
     public class FormsAppCompatActivity : Activity
     {
+        private bool _paused;
+
         /// <summary>
         /// The layout of the tab bar.
         /// </summary>
@@ -75,6 +77,29 @@ namespace Xamarin.Forms.Platform.Android
             if (page?.SendBackButtonPressed() != true)
             {
                 base.OnBackPressed();
+            }
+        }
+
+        /// <summary>
+        /// The app goes to sleep when the activity leaves the front.
+        /// </summary>
+        protected override void OnPause()
+        {
+            base.OnPause();
+            _paused = true;
+            Application.Current?.SendSleep();
+        }
+
+        /// <summary>
+        /// The app resumes when the activity comes back to the front after a pause.
+        /// </summary>
+        protected override void OnResume()
+        {
+            base.OnResume();
+            if (_paused)
+            {
+                _paused = false;
+                Application.Current?.SendResume();
             }
         }
 

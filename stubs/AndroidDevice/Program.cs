@@ -31,6 +31,8 @@ namespace AndroidDevice
   tab <title|index>          choose a tab
   answer <button|text>       answer the alert, action sheet or popup in front; for a prompt, type the text and accept
   back                       the back key (cancels a dialog in front)
+  home                       the home key: the app goes to the background
+  launch                     tap the app's launcher icon: starts it, or brings it back from the background
   open <path>                open a file (an ActionView intent, as a file manager sends it)
   show [<element>]           draw the screen again, or list all items of a picker
   wait <seconds>             let the phone run that long (a scan, a timeout), then draw the screen
@@ -42,6 +44,7 @@ namespace AndroidDevice
         private static readonly BlockingCollection<string> _commands = new BlockingCollection<string>();
         private static readonly Screen _screen = new Screen();
         private static Activity _foreground;
+        private static Type _launcher;
         private static string _shown;
         private static bool _quitting;
 
@@ -54,7 +57,7 @@ namespace AndroidDevice
             }
 
             Application.AppAssembly = Assembly.Load("Welnodex.V16.Mobile.Droid");
-            var launcher = Application.AppAssembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            var launcher = _launcher = Application.AppAssembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             Console.WriteLine($"[phone] HOME={System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile)}; type \"help\" for commands");
             AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
             {
@@ -174,7 +177,7 @@ namespace AndroidDevice
             if (Activity.Foreground != _foreground)
             {
                 _foreground = Activity.Foreground;
-                Console.WriteLine(_foreground == null ? "[phone] no activity left: back on the launcher" : $"[phone] activity {_foreground.GetType().Name} in front");
+                Console.WriteLine(_foreground == null ? "[phone] back on the launcher" : $"[phone] activity {_foreground.GetType().Name} in front");
                 if (_foreground != null && !Screen.ShowsApp)
                 {
                     Show(false);
@@ -236,6 +239,12 @@ namespace AndroidDevice
                     return !_screen.Dialogs.IsOpen && _screen.PopupInFront ? Touch.Tap(_screen.Find(rest, e => e is Button)) : _screen.Dialogs.Answer(rest);
                 case "open":
                     Application.Context.StartActivity(FileIntent(rest));
+                    return null;
+                case "home":
+                    Activity.Home();
+                    return null;
+                case "launch":
+                    Application.Context.StartActivity(new Intent(Application.Context, _launcher));
                     return null;
             }
 

@@ -162,7 +162,7 @@ namespace AndroidDevice
             var activity = Activity.Foreground;
             if (activity == null)
             {
-                return "== launcher: the app is not running ==";
+                return "== launcher: no app in front ==";
             }
 
             if (!ShowsApp)

@@ -60,7 +60,7 @@ namespace Welnodex.V16.Tests
             var details = output.Split("> wait 2")[1];
             Assert.Contains("label \"Premium3PlusChannel\"", details);
             Assert.Contains("label \"Channel count\"\n[5] label \"4\"", details);
-            Assert.Contains("row 2: CH2\n  [18] row 3: CH3\n  [19] row 4: CH4", details);
+            Assert.Matches("row 2: CH2.*\n.*row 3: CH3.*\n.*row 4: CH4", details);
             Assert.Contains("BluetoothName=\"TalentoCE2 00A3\" Offset=\"2\"", TimerFile("phone", "Talento 0001"));
         }
 
@@ -119,6 +119,49 @@ namespace Welnodex.V16.Tests
             Assert.Contains("[Toast] PIN changed", second);
             Assert.Contains("[Toast] PIN removed", second);
             Assert.DoesNotContain("BluetoothPinView", second.Split("> tap Talento 0001")[2]);
+        }
+
+        [Fact]
+        public void ManualSwitchingOfTimerAndExtensionChannelsIsKeptAndAServiceCounterResetZeroesIt()
+        {
+            File.WriteAllText(TimersFile, Timers.Replace("\"0001\": \"303030303030303031\",", "\"0001\": \"303030303030303031\", \"0007/0\": \"10000000\","));
+            Run("phone", "answer Accept\n" + string.Format(Connect, "Talento 0001") + "tap Fixed on\ntap 66\nwait 1\n"
+                + "toolbar Timer settings\ntap Reset\nback\ntap BtnConnectDisconnect\ntap Send to timer\nwait 2\nquit\n");
+
+            var output = Run("phone", string.Format(Connect, "Talento 0001") + "quit\n").Split("> wait 2")[1];
+
+            var timers = File.ReadAllText(TimersFile);
+            Assert.Contains("\"0008/0\": \"02\"", timers.Substring(0, timers.IndexOf("Talento 0002", StringComparison.Ordinal)));
+            Assert.Contains("\"0008/0\": \"01\"", timers.Substring(timers.IndexOf("TalentoCE2", StringComparison.Ordinal)));
+            Assert.Contains("\"0007/0\": \"00000000\"", timers);
+            Assert.Contains("lblChannelName \"CH1\"", output);
+            Assert.Contains("<manual_fixon_active.png>", output.Split("lblChannelName \"CH2\"")[0]);
+            Assert.Contains("<manual_override_active.png>", output.Split("lblChannelName \"CH3\"")[1]);
+        }
+
+        [Fact]
+        public void SavedAsTemplateTheDevicesProgramIsAppliedBackToItAndPushWritesIt()
+        {
+            var output = Run("phone", "answer Accept\n" + string.Format(Connect, "Talento 0001") + "tap BtnTable\ntoolbar Add switching program\n"
+                + "enter etyName Night\ntap btnSaveInAddModus\ntap CH1\ntoolbar saveAndExit\nback\ntoolbar Save as template\nanswer OK\n"
+                + "tap BtnTable\nwait 1\ntap 1\nanswer OK\nback\nback\ntab Templates\ntap Talento 0001\ntap BtnApplyTemplate\n"
+                + "tap Talento 0001\nanswer OK\ntap BtnConnectDisconnect\ntap Send to timer\nwait 2\nquit\n");
+
+            var template = Directory.GetFiles(Path.Combine(_folder, "phone"), "*.tsml", SearchOption.AllDirectories).Select(File.ReadAllText)
+                .Single(x => x.Contains("IsTimerTemplate=\"true\""));
+            Assert.Contains("Name=\"Night\"", template);
+            Assert.Contains("== TimerDetailsView \"Device - Details\"", output.Split("> answer OK").Last());
+            Assert.Contains("\"0000004E69676874000000000000\"", File.ReadAllText(TimersFile));
+        }
+
+        [Fact]
+        public void HomeWhileConnectedDisconnectsAndLaunchingShowsTheAppAgain()
+        {
+            var output = Run("phone", "answer Accept\n" + string.Format(Connect, "Talento 0001") + "home\nlaunch\nquit\n");
+
+            Assert.Contains("BtnConnectDisconnect \"Transmission\" <connect.png>", output.Split("> home")[0].Split("> wait 2")[1]);
+            Assert.Contains("== launcher: no app in front ==", output.Split("> home")[1]);
+            Assert.Contains("BtnConnectDisconnect \"Transmission\" <disconnect.png>", output.Split("> launch")[1]);
         }
 
         private static string Program(string timerFile)

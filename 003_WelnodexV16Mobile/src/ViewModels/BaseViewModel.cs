@@ -140,7 +140,7 @@ namespace Welnodex.V16.Mobile.ViewModels
 
         public new event PropertyChangedEventHandler PropertyChanged;
 
-        public virtual void OnPropertyChanged(string propertyName)
+        public virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             if (PropertyChanged != null)
             {

@@ -24,7 +24,8 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
     /// command type, time type, hour, minute, weekday bits, channel bits, offset, duration and pause
     /// in seconds, astro correction) and the channel names (type, channel id, 11-byte name).
     /// A PIN command is the command byte, the PIN as a 2-byte number (XORed with the first two address
-    /// bytes in the new, encrypted handling) and a zero. Firmware update is not written yet.
+    /// bytes in the new, encrypted handling) and a zero. A channel extension is spoken to in the layout of
+    /// ChannelExtensionConnectionProtocol. Firmware update is not written yet.
     /// </summary>
     public class BluetoothConnectionNew : ITimerConnectionNew
     {
@@ -35,6 +36,7 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
         private const int EXTENSION_SLOT_LENGTH = 14;
         private const int EXTENSION_CHANNEL_COUNT = 2;
         private const byte YEAR_PROGRAM_FLAG = 0x80;
+        private const byte RELAY_FLAG = 0x80;
         private const byte PIN_CONFIRM = 1;
         private const byte PIN_SET = 2;
         private const byte PIN_REMOVE = 3;
@@ -48,6 +50,7 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
         };
 
         private readonly TimerConnectionProtocol _protocol = new TimerConnectionProtocol(PREFIX, POSTFIX);
+        private readonly ChannelExtensionConnectionProtocol _extensionProtocol = new ChannelExtensionConnectionProtocol(PREFIX, POSTFIX);
         private readonly Dictionary<Guid, DeviceDiscoveredEventArgs> _discovered = new Dictionary<Guid, DeviceDiscoveredEventArgs>();
         private readonly HashSet<Guid> _extensionIds = new HashSet<Guid>();
         private readonly HashSet<Guid> _locked = new HashSet<Guid>();
@@ -323,10 +326,40 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
             return data?.Length == 4 ? TIME_BASE.AddSeconds(BitConverter.ToUInt32(data, 0)) : DateTime.MinValue;
         }
 
-        public Task<bool> ResetServiceHourCounterActual(Guid id, int channelNrWithOffset) => throw new NotImplementedException();
-        public Task<bool> ResetServiceHourCounterTotal(Guid id, int channelId) => throw new NotImplementedException();
-        public Task<bool> WriteChannelState(Guid id, int channelNr, ChannelStateType channelState, int delay = 0) => throw new NotImplementedException();
-        public Task<ChannelState> ReadChannelState(Guid id, int channelNr) => throw new NotImplementedException();
+        /// <summary>
+        /// Zeroes a channel's actual service hours.
+        /// </summary>
+        public async Task<bool> ResetServiceHourCounterActual(Guid id, int channelNrWithOffset)
+        {
+            return await SelectChannel(id, channelNrWithOffset - 1)
+                && await _service.WriteCharacteristic(Command(id, CharacteristicType.ServiceHourCounterActual, new byte[4]));
+        }
+
+        /// <summary>
+        /// Zeroes a channel's total operating hours.
+        /// </summary>
+        public async Task<bool> ResetServiceHourCounterTotal(Guid id, int channelId)
+        {
+            return await SelectChannel(id, channelId) && await _service.WriteCharacteristic(Command(id, CharacteristicType.TotalHourCounter, new byte[4]));
+        }
+
+        /// <summary>
+        /// Switches a channel (numbered from 1 on its device, the timer or an extension) by hand.
+        /// </summary>
+        public async Task<bool> WriteChannelState(Guid id, int channelNr, ChannelStateType channelState, int delay = 0)
+        {
+            return await SelectChannel(id, channelNr - 1) && await _service.WriteCharacteristic(Command(id, CharacteristicType.ChannelState, new[] { (byte)channelState }));
+        }
+
+        /// <summary>
+        /// A channel's state: the switching mode, with the relay on in its top bit.
+        /// </summary>
+        public async Task<ChannelState> ReadChannelState(Guid id, int channelNr)
+        {
+            await SelectChannel(id, channelNr - 1);
+            var state = (await Read(id, CharacteristicType.ChannelState) ?? throw new InvalidOperationException($"channel {channelNr} not read")).FirstOrDefault();
+            return new ChannelState((state & RELAY_FLAG) != 0, (ChannelStateType)(state & ~RELAY_FLAG));
+        }
 
         /// <summary>
         /// Writes the program to the timer's memory, the channel names left out.
@@ -481,9 +514,19 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
             return successful;
         }
 
+        private AConnectionProtocol Protocol(Guid id)
+        {
+            return _extensionIds.Contains(id) ? (AConnectionProtocol)_extensionProtocol : _protocol;
+        }
+
         private Task<byte[]> Read(Guid id, CharacteristicType type)
         {
-            return _service.ReadSettingsCharacteristic(_protocol, id, type);
+            return _service.ReadSettingsCharacteristic(Protocol(id), id, type);
+        }
+
+        private Task<bool> SelectChannel(Guid id, int channelId)
+        {
+            return _service.WriteCharacteristic(Command(id, CharacteristicType.ChannelId, new[] { (byte)channelId }));
         }
 
         private async Task<byte[]> ReadVersion(Guid id)
@@ -499,8 +542,8 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
             return new CharacteristicWriteCommand
             {
                 Id = id, BluetoothAddress = _discovered.TryGetValue(id, out var device) ? device.Address : null,
-                ServiceUUID = memory ? _protocol.MemoryService : _protocol.ConfigService,
-                CharacteristicUUID = _protocol.GetCharacteristic(type).UUID, Data = data
+                ServiceUUID = memory ? Protocol(id).MemoryService : Protocol(id).ConfigService,
+                CharacteristicUUID = Protocol(id).GetCharacteristic(type).UUID, Data = data
             };
         }
 

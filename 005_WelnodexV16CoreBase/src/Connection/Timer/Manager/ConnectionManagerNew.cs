@@ -197,7 +197,8 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
         public Task<ConnectionResult> ChangeLanPin(string newPin, string oldPin, string systemCount) => throw new NotImplementedException();
         public Task<ConnectionResult> RemoveLanPin(string pin, string systemCount) => throw new NotImplementedException();
         /// <summary>
-        /// Writes the selected timer's settings, then its program, with SendProgress; StopProgress
+        /// Zeroes the service hours of the channels marked for it, writes the selected timer's settings,
+        /// then its program, with SendProgress; StopProgress
         /// tells "transmitsuccess" or "sendingError".
         /// </summary>
         public async void SendTimerSettingsAndTimerProgram()
@@ -205,6 +206,11 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
             var timer = _dataService.SelectedTimer;
             StartProgress?.Invoke(this, "sendingData");
             timer.LastTransmitted = DateTime.Now.Ticks;
+            foreach (var channel in timer.TimerSettings.Channels.Where(x => x.ResetServiceHourCountActual))
+            {
+                channel.ResetServiceHourCountActual = !await BluetoothConnection.ResetServiceHourCounterActual(timer.Id, channel.ChannelNrWithOffset);
+            }
+
             var sent = await BluetoothConnection.SendTimerData(timer.Id, timer, timer.TimerProgram);
             if (sent)
             {
