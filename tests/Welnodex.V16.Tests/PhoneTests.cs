@@ -103,10 +103,16 @@ namespace Welnodex.V16.Tests
             return File.ReadAllText(Directory.GetFiles(_home, "*.tsml", SearchOption.AllDirectories).Single());
         }
 
-        /// <summary>
-        /// Runs the phone once over this test's HOME with the given commands and returns what it showed.
-        /// </summary>
         private string Run(string commands)
+        {
+            return Run(_home, commands);
+        }
+
+        /// <summary>
+        /// Runs the phone once over the given HOME, with the simulated timers of timersFile in range if given, and
+        /// returns what it showed.
+        /// </summary>
+        internal static string Run(string home, string commands, string timersFile = null)
         {
             var phone = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "Welnodex.V16.Tests"), Path.Combine("stubs", "AndroidDevice")), "AndroidDevice.dll");
             var start = new ProcessStartInfo("dotnet", $"\"{phone}\"")
@@ -115,7 +121,11 @@ namespace Welnodex.V16.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
-            start.Environment["HOME"] = _home;
+            start.Environment["HOME"] = home;
+            if (timersFile != null)
+            {
+                start.Environment["WELNODEX_SIMULATED_TIMERS"] = timersFile;
+            }
             using (var process = Process.Start(start))
             {
                 process.ErrorDataReceived += (sender, e) => { };

@@ -23,7 +23,9 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
     /// year - 1900, 0xFF for a wildcard month or year), its time commands (type, program index,
     /// command type, time type, hour, minute, weekday bits, channel bits, offset, duration and pause
     /// in seconds, astro correction) and the channel names (type, channel id, 11-byte name).
-    /// PIN and firmware update are not written yet.
+    /// A PIN command is the command byte, the PIN as a 2-byte number (XORed with the first two address
+    /// bytes in the new, encrypted handling) and a zero. A channel extension is spoken to in the layout of
+    /// ChannelExtensionConnectionProtocol. Firmware update is not written yet.
     /// </summary>
     public class BluetoothConnectionNew : ITimerConnectionNew
     {
@@ -34,6 +36,10 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
         private const int EXTENSION_SLOT_LENGTH = 14;
         private const int EXTENSION_CHANNEL_COUNT = 2;
         private const byte YEAR_PROGRAM_FLAG = 0x80;
+        private const byte RELAY_FLAG = 0x80;
+        private const byte PIN_CONFIRM = 1;
+        private const byte PIN_SET = 2;
+        private const byte PIN_REMOVE = 3;
         private static readonly DateTime TIME_BASE = new DateTime(2000, 1, 1);
 
         private static readonly OemTimerType[] OemTypes =
@@ -44,8 +50,11 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
         };
 
         private readonly TimerConnectionProtocol _protocol = new TimerConnectionProtocol(PREFIX, POSTFIX);
+        private readonly ChannelExtensionConnectionProtocol _extensionProtocol = new ChannelExtensionConnectionProtocol(PREFIX, POSTFIX);
         private readonly Dictionary<Guid, DeviceDiscoveredEventArgs> _discovered = new Dictionary<Guid, DeviceDiscoveredEventArgs>();
         private readonly HashSet<Guid> _extensionIds = new HashSet<Guid>();
+        private readonly HashSet<Guid> _locked = new HashSet<Guid>();
+        private readonly Dictionary<Guid, bool> _newPinHandling = new Dictionary<Guid, bool>();
         private IBluetoothLEServiceNew _service;
 
         public bool IsConnectionCancelled { get; private set; }
@@ -152,12 +161,52 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
             }
 
             await _service.EnableValueChanged(id, _protocol.MemoryService, _protocol.GetCharacteristic(CharacteristicType.PackageCounter).UUID);
-            TimerConnected?.Invoke(this, new DeviceConnectionEventArgs(device?.DeviceName, id, device?.Address));
+            var pin = await Read(id, CharacteristicType.Pin) ?? new byte[2];
+            _newPinHandling[id] = pin[1] == 1;
+            var args = new DeviceConnectionEventArgs(device?.DeviceName, id, device?.Address, 0, null, _newPinHandling[id]);
+            if (pin[0] == AConnectionProtocol.PinRequired)
+            {
+                _locked.Add(id);
+                PinRequired?.Invoke(this, args);
+            }
+            else
+            {
+                TimerConnected?.Invoke(this, args);
+            }
         }
 
-        public void ConfirmPin(Guid id, string pin, bool isPinEncrypted, string nativeMac) => throw new NotImplementedException();
-        public void ChangePin(Guid id, string newPin, string oldPin, string nativeMac) => throw new NotImplementedException();
-        public void RemovePin(Guid id, string pin, string nativeMac) => throw new NotImplementedException();
+        /// <summary>
+        /// Sends the PIN of a locked timer, encrypted with its address when asked; PinSuccessful and
+        /// TimerConnected, or PinFailed, follow.
+        /// </summary>
+        public async void ConfirmPin(Guid id, string pin, bool isPinEncrypted, string nativeMac)
+        {
+            if (await PinCommands(id, isPinEncrypted, nativeMac, PinCommand(PIN_CONFIRM, pin)) && _locked.Remove(id))
+            {
+                _discovered.TryGetValue(id, out var device);
+                TimerConnected?.Invoke(this, new DeviceConnectionEventArgs(device?.DeviceName, id, device?.Address, 0, null, isPinEncrypted));
+            }
+        }
+
+        /// <summary>
+        /// Sets the new PIN, after confirming the old one when there is one; PinSuccessful or PinFailed
+        /// follow.
+        /// </summary>
+        public async void ChangePin(Guid id, string newPin, string oldPin, string nativeMac)
+        {
+            var commands = string.IsNullOrEmpty(oldPin) ? new byte[0][] : new[] { PinCommand(PIN_CONFIRM, oldPin) };
+            await PinCommands(id, _newPinHandling.TryGetValue(id, out var encrypted) && encrypted, nativeMac,
+                commands.Concat(new[] { PinCommand(PIN_SET, newPin) }).ToArray());
+        }
+
+        /// <summary>
+        /// Removes the PIN after confirming it; PinSuccessful or PinFailed follow.
+        /// </summary>
+        public async void RemovePin(Guid id, string pin, string nativeMac)
+        {
+            await PinCommands(id, _newPinHandling.TryGetValue(id, out var encrypted) && encrypted, nativeMac,
+                PinCommand(PIN_CONFIRM, pin), PinCommand(PIN_REMOVE, "0"));
+        }
 
         /// <summary>
         /// Disconnects one device.
@@ -277,10 +326,40 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
             return data?.Length == 4 ? TIME_BASE.AddSeconds(BitConverter.ToUInt32(data, 0)) : DateTime.MinValue;
         }
 
-        public Task<bool> ResetServiceHourCounterActual(Guid id, int channelNrWithOffset) => throw new NotImplementedException();
-        public Task<bool> ResetServiceHourCounterTotal(Guid id, int channelId) => throw new NotImplementedException();
-        public Task<bool> WriteChannelState(Guid id, int channelNr, ChannelStateType channelState, int delay = 0) => throw new NotImplementedException();
-        public Task<ChannelState> ReadChannelState(Guid id, int channelNr) => throw new NotImplementedException();
+        /// <summary>
+        /// Zeroes a channel's actual service hours.
+        /// </summary>
+        public async Task<bool> ResetServiceHourCounterActual(Guid id, int channelNrWithOffset)
+        {
+            return await SelectChannel(id, channelNrWithOffset - 1)
+                && await _service.WriteCharacteristic(Command(id, CharacteristicType.ServiceHourCounterActual, new byte[4]));
+        }
+
+        /// <summary>
+        /// Zeroes a channel's total operating hours.
+        /// </summary>
+        public async Task<bool> ResetServiceHourCounterTotal(Guid id, int channelId)
+        {
+            return await SelectChannel(id, channelId) && await _service.WriteCharacteristic(Command(id, CharacteristicType.TotalHourCounter, new byte[4]));
+        }
+
+        /// <summary>
+        /// Switches a channel (numbered from 1 on its device, the timer or an extension) by hand.
+        /// </summary>
+        public async Task<bool> WriteChannelState(Guid id, int channelNr, ChannelStateType channelState, int delay = 0)
+        {
+            return await SelectChannel(id, channelNr - 1) && await _service.WriteCharacteristic(Command(id, CharacteristicType.ChannelState, new[] { (byte)channelState }));
+        }
+
+        /// <summary>
+        /// A channel's state: the switching mode, with the relay on in its top bit.
+        /// </summary>
+        public async Task<ChannelState> ReadChannelState(Guid id, int channelNr)
+        {
+            await SelectChannel(id, channelNr - 1);
+            var state = (await Read(id, CharacteristicType.ChannelState) ?? throw new InvalidOperationException($"channel {channelNr} not read")).FirstOrDefault();
+            return new ChannelState((state & RELAY_FLAG) != 0, (ChannelStateType)(state & ~RELAY_FLAG));
+        }
 
         /// <summary>
         /// Writes the program to the timer's memory, the channel names left out.
@@ -408,9 +487,46 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
 
         public Task<int> FWUpdateReadTimerType(Guid id) => throw new NotImplementedException();
 
+        private static byte[] PinCommand(byte command, string pin)
+        {
+            ushort.TryParse(pin, out var value);
+            return new[] { command }.Concat(BitConverter.GetBytes(value)).Concat(new byte[1]).ToArray();
+        }
+
+        /// <summary>
+        /// Writes the PIN commands and raises PinSuccessful or PinFailed as the timer answers; true on
+        /// success.
+        /// </summary>
+        private async Task<bool> PinCommands(Guid id, bool encrypted, string nativeMac, params byte[][] commands)
+        {
+            var key = encrypted ? nativeMac.Split(':').Take(2).Select(x => Convert.ToByte(x, 16)).ToArray() : new byte[2];
+            foreach (var command in commands)
+            {
+                command[1] ^= key[0];
+                command[2] ^= key[1];
+                await _service.WriteCharacteristic(Command(id, CharacteristicType.Pin, command));
+            }
+
+            var answer = await Read(id, CharacteristicType.Pin);
+            var successful = answer?.Length > 0 && answer[0] == AConnectionProtocol.PinSuccessful;
+            _discovered.TryGetValue(id, out var device);
+            (successful ? PinSuccessful : PinFailed)?.Invoke(this, new DeviceConnectionEventArgs(device?.DeviceName, id, device?.Address));
+            return successful;
+        }
+
+        private AConnectionProtocol Protocol(Guid id)
+        {
+            return _extensionIds.Contains(id) ? (AConnectionProtocol)_extensionProtocol : _protocol;
+        }
+
         private Task<byte[]> Read(Guid id, CharacteristicType type)
         {
-            return _service.ReadSettingsCharacteristic(_protocol, id, type);
+            return _service.ReadSettingsCharacteristic(Protocol(id), id, type);
+        }
+
+        private Task<bool> SelectChannel(Guid id, int channelId)
+        {
+            return _service.WriteCharacteristic(Command(id, CharacteristicType.ChannelId, new[] { (byte)channelId }));
         }
 
         private async Task<byte[]> ReadVersion(Guid id)
@@ -426,8 +542,8 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
             return new CharacteristicWriteCommand
             {
                 Id = id, BluetoothAddress = _discovered.TryGetValue(id, out var device) ? device.Address : null,
-                ServiceUUID = memory ? _protocol.MemoryService : _protocol.ConfigService,
-                CharacteristicUUID = _protocol.GetCharacteristic(type).UUID, Data = data
+                ServiceUUID = memory ? Protocol(id).MemoryService : Protocol(id).ConfigService,
+                CharacteristicUUID = Protocol(id).GetCharacteristic(type).UUID, Data = data
             };
         }
 

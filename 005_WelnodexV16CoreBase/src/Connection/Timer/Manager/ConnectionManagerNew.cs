@@ -14,8 +14,8 @@ using Welnodex.V16.Core.Interfaces.Utils.Logging;
 namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
 {
     /// <summary>
-    /// Drives the Bluetooth, LAN and cloud connections for the app: connecting and transfers over
-    /// Bluetooth, the LAN auto scan, the LAN PINs and sending to a group.
+    /// Drives the Bluetooth, LAN and cloud connections for the app: connecting, transfers and PINs
+    /// over Bluetooth, the LAN auto scan, the LAN PINs and sending to a group.
     /// </summary>
     public class ConnectionManagerNew : IConnectionManagerNew
     {
@@ -39,6 +39,13 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
                 IsTimerConnected = IsTimerConnected && !e.Id.Equals(_dataService.SelectedTimer?.Id);
                 TimerDisconnected?.Invoke(this, e);
             };
+            BluetoothConnection.PinRequired += (sender, e) =>
+            {
+                _dataService.SelectedTimer.UseNewPinHandling = e.NewPinHandling;
+                PinRequired?.Invoke(this, e);
+            };
+            BluetoothConnection.PinFailed += (sender, e) => PinFailed?.Invoke(this, e);
+            BluetoothConnection.PinSuccessful += (sender, e) => PinSuccessful?.Invoke(this, e);
             BluetoothConnection.ExtensionConnected += (sender, e) => ExtensionConnected?.Invoke(this, e);
             BluetoothConnection.ExtensionConnectionFailed += (sender, e) => ExtensionConnectionFailed?.Invoke(this, e);
             BluetoothConnection.ExtensionDisconnected += (sender, e) => ExtensionDisconnected?.Invoke(this, e);
@@ -163,9 +170,29 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
             return !BluetoothConnection.IsConnectedToDevice(id);
         }
 
-        public void ConfirmBlePin(string pin, bool isPinEncrypted) => throw new NotImplementedException();
-        public void ChangeBlePin(string newPin, string oldPin) => throw new NotImplementedException();
-        public void RemoveBlePin(string pin) => throw new NotImplementedException();
+        /// <summary>
+        /// Unlocks the selected timer with its PIN; PinSuccessful or PinFailed follow.
+        /// </summary>
+        public void ConfirmBlePin(string pin, bool isPinEncrypted)
+        {
+            BluetoothConnection.ConfirmPin(_dataService.SelectedTimer.Id, pin, isPinEncrypted, _dataService.SelectedTimer.NativeMac);
+        }
+
+        /// <summary>
+        /// Sets or changes the selected timer's PIN; PinSuccessful or PinFailed follow.
+        /// </summary>
+        public void ChangeBlePin(string newPin, string oldPin)
+        {
+            BluetoothConnection.ChangePin(_dataService.SelectedTimer.Id, newPin, oldPin, _dataService.SelectedTimer.NativeMac);
+        }
+
+        /// <summary>
+        /// Removes the selected timer's PIN; PinSuccessful or PinFailed follow.
+        /// </summary>
+        public void RemoveBlePin(string pin)
+        {
+            BluetoothConnection.RemovePin(_dataService.SelectedTimer.Id, pin, _dataService.SelectedTimer.NativeMac);
+        }
 
         /// <summary>
         /// Gives the selected gateway (systemCount 0) or its timer systemCount a PIN.
@@ -195,7 +222,8 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
         }
 
         /// <summary>
-        /// Writes the selected timer's settings, then its program, with SendProgress; StopProgress
+        /// Zeroes the service hours of the channels marked for it, writes the selected timer's settings,
+        /// then its program, with SendProgress; StopProgress
         /// tells "transmitsuccess" or "sendingError".
         /// </summary>
         public async void SendTimerSettingsAndTimerProgram()
@@ -203,6 +231,11 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
             var timer = _dataService.SelectedTimer;
             StartProgress?.Invoke(this, "sendingData");
             timer.LastTransmitted = DateTime.Now.Ticks;
+            foreach (var channel in timer.TimerSettings.Channels.Where(x => x.ResetServiceHourCountActual))
+            {
+                channel.ResetServiceHourCountActual = !await BluetoothConnection.ResetServiceHourCounterActual(timer.Id, channel.ChannelNrWithOffset);
+            }
+
             var sent = await BluetoothConnection.SendTimerData(timer.Id, timer, timer.TimerProgram);
             if (sent)
             {
@@ -259,6 +292,7 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
         {
             var timer = _dataService.SelectedTimer;
             var extensions = new List<IExtension>();
+            timer.UseNewPinHandling = e.NewPinHandling;
             try
             {
                 timer.SerialNumber = await BluetoothConnection.ReadSerialNumber(e.Id);
