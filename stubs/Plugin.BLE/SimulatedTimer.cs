@@ -24,7 +24,7 @@ namespace Plugin.BLE
     /// <summary>
     /// A simulated timer or channel extension in radio range.
     /// </summary>
-    public class SimulatedTimer : IDevice
+    public partial class SimulatedTimer : IDevice
     {
         private const string CHANNEL_ID = "0004";
         private const string DIRECTION = "000b";
@@ -45,8 +45,7 @@ namespace Plugin.BLE
         {
             _node = node;
             _adapter = adapter;
-            Id = Guid.Parse((string)node["Id"]);
-            Name = (string)node["Name"];
+            _id = Guid.Parse((string)node["Id"]);
             var data = new byte[] { 0xFF, 0xFF }.Concat(Hex(((string)node["Address"]).Replace(":", "")))
                 .Concat(new[] { (byte)(int)node["Type"] }).Concat(Encoding.ASCII.GetBytes((string)node["Serial"] ?? "")).ToArray();
             AdvertisementRecords = new List<AdvertisementRecord>
@@ -56,11 +55,11 @@ namespace Plugin.BLE
             };
         }
 
-        /// <summary>The device's id.</summary>
-        public Guid Id { get; }
+        /// <summary>The device's id (its bootloader's in bootloader mode).</summary>
+        public Guid Id => InBootloader ? BootloaderId : _id;
 
-        /// <summary>The advertised name.</summary>
-        public string Name { get; }
+        /// <summary>The advertised name, "TimerUpdate" in bootloader mode.</summary>
+        public string Name => InBootloader ? BOOTLOADER_NAME : (string)_node["Name"];
 
         /// <summary>Connected while the adapter holds it connected.</summary>
         public DeviceState State => _adapter.ConnectedDevices.Contains(this) ? DeviceState.Connected : DeviceState.Disconnected;
@@ -91,7 +90,7 @@ namespace Plugin.BLE
         /// <summary>The services that the file lists.</summary>
         public Task<IList<IService>> GetServicesAsync(CancellationToken cancellationToken = default)
         {
-            IList<IService> services = ((JsonArray)_node["Services"]).Select(x => (IService)new SimulatedService(this, Uuid((string)x))).ToList();
+            IList<IService> services = ServiceCodes.Select(x => (IService)new SimulatedService(this, Uuid(x))).ToList();
             return Task.FromResult(services);
         }
 
@@ -133,6 +132,11 @@ namespace Plugin.BLE
 
         internal void Write(string code, byte[] data)
         {
+            if (WriteDfu(code, data))
+            {
+                return;
+            }
+
             lock (_root)
             {
                 Gatt[Key(code)] = Convert.ToHexString(data);
@@ -175,7 +179,7 @@ namespace Plugin.BLE
 
         private Guid Uuid(string code)
         {
-            return Guid.Parse(((string)_node["Uuid"]).Replace("xxxx", code));
+            return code.StartsWith(DFU_PREFIX) ? Guid.Parse($"0000{code}{DFU_POSTFIX}") : Guid.Parse(((string)_node["Uuid"]).Replace("xxxx", code));
         }
 
         private static byte[] Hex(string text)

@@ -20,7 +20,7 @@ namespace Welnodex.V16.Core.Base.Common
             var timerFirmware = timer.TimerProperties?.TimerType == TimerType.B10 ? context.FirmwareB10 : context.FirmwareTimer;
             Devices = new List<IFirmwareDevice>
             {
-                new FirmwareDevice(timer, timer.Name, timer.OnlineState, false, timer.TimerProperties?.FirmwareVersion ?? 0, Newest(timerFirmware))
+                new FirmwareDevice(timer, timer.Name, timer.OnlineState, false, timer.DeviceInfo?.FirmwareVersion ?? 0, Newest(timerFirmware))
             };
             foreach (var extension in timer.TimerSettings?.Extensions.OfType<IChannelExtension>() ?? Enumerable.Empty<IChannelExtension>())
             {

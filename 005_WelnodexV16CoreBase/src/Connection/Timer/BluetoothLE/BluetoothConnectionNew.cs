@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -23,7 +24,7 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
     /// year - 1900, 0xFF for a wildcard month or year), its time commands (type, program index,
     /// command type, time type, hour, minute, weekday bits, channel bits, offset, duration and pause
     /// in seconds, astro correction) and the channel names (type, channel id, 11-byte name).
-    /// PIN and firmware update are not written yet.
+    /// PIN is not written yet; the firmware update is the last block.
     /// </summary>
     public class BluetoothConnectionNew : ITimerConnectionNew
     {
@@ -357,14 +358,6 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
             TimerSettingsReceived?.Invoke(this, new TimerSettingsReceivedEventArgs(timer));
         }
 
-        public Task<bool> InitFirmwareUpdateFile(string bleUpdateFilepath) => throw new NotImplementedException();
-        public Task<Guid> TryGetBootloader() => throw new NotImplementedException();
-        public void SetAllowedPercentage(int percentage) => throw new NotImplementedException();
-        public Task StartDeviceFirmwareUpdate(Guid id, bool suspendProgress) => throw new NotImplementedException();
-        public Task StartDeviceFirmwareUpdate(Guid id, string dfuFilePath, bool fromServer, bool timerInBootloader) => throw new NotImplementedException();
-        public void CleanUpFirmwareUpdate() => throw new NotImplementedException();
-        public void CancelUpdate() => throw new NotImplementedException();
-        public void RestartDeviceAfterFirmwareUpdate() => throw new NotImplementedException();
         /// <summary>
         /// Connects the extensions found in the last scan by their address; ExtensionConnected or
         /// ExtensionConnectionFailed tell each result. True when all were connected.
@@ -405,8 +398,6 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
         {
             await SendTime(id, DateTime.Now);
         }
-
-        public Task<int> FWUpdateReadTimerType(Guid id) => throw new NotImplementedException();
 
         private Task<byte[]> Read(Guid id, CharacteristicType type)
         {
@@ -637,6 +628,306 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
         private static string Text(byte[] data)
         {
             return data == null ? "" : Encoding.Latin1.GetString(data).TrimEnd('\0');
+        }
+
+        // Firmware update over the firmware update service (FirmwareUpdateService): the update file is a zip of the
+        // application image (*.bin) and its init packet (*.dat: the image's size, 4 bytes). The app starts the bootloader
+        // through the running timer's DFUControlPoint, finds it as "TimerUpdate", tells it the size (start), sends the init
+        // packet and the image in DFUPacket packets, whose receipt the bootloader notifies on DFUControlPoint every
+        // DFU_RECEIPT_INTERVAL packets, then has it validate the image and start it (activate).
+        private const byte DFU_START = 0x01;
+        private const byte DFU_INIT = 0x02;
+        private const byte DFU_RECEIVE = 0x03;
+        private const byte DFU_VALIDATE = 0x04;
+        private const byte DFU_ACTIVATE = 0x05;
+        private const byte DFU_RECEIPT_REQUEST = 0x08;
+        private const byte DFU_RESPONSE = 0x10;
+        private const byte DFU_RECEIPT = 0x11;
+        private const byte DFU_SUCCESS = 0x01;
+        private const byte DFU_APPLICATION = 0x04;
+        private const int DFU_RECEIPT_INTERVAL = 10;
+        private const int DFU_TIMEOUT = 5000;
+        private byte[] _dfuImage;
+        private byte[] _dfuInit;
+        private int _allowedPercentage;
+        private bool _suspendProgress;
+        private bool _updateCancelled;
+        private Guid _bootloaderId;
+        private TaskCompletionSource<byte[]> _dfuResponse;
+
+        /// <summary>
+        /// Reads the update file; false when it is no zip, lacks the image or the init packet, or the image is not of the
+        /// size that the init packet tells.
+        /// </summary>
+        public Task<bool> InitFirmwareUpdateFile(string bleUpdateFilepath)
+        {
+            return Task.Run(() =>
+            {
+                CleanUpFirmwareUpdate();
+                try
+                {
+                    using (var zip = ZipFile.OpenRead(bleUpdateFilepath))
+                    {
+                        var image = ZipEntry(zip, ".bin");
+                        var init = ZipEntry(zip, ".dat");
+                        if (image.Length > 0 && init.Length >= 4 && BitConverter.ToInt32(init, 0) == image.Length)
+                        {
+                            _dfuImage = image;
+                            _dfuInit = init;
+                            return true;
+                        }
+                    }
+                }
+                catch (Exception exception)
+                {
+                    Logger.Write(Level.Error, $"{nameof(BluetoothConnectionNew)}->{nameof(InitFirmwareUpdateFile)}: {bleUpdateFilepath}: {exception.Message}");
+                }
+
+                return false;
+            });
+        }
+
+        /// <summary>
+        /// The id of a device in bootloader mode ("TimerUpdate") with its update service, Guid.Empty when none is found.
+        /// </summary>
+        public async Task<Guid> TryGetBootloader()
+        {
+            _bootloaderId = await _service.WaitForUpdateService(Guid.Empty);
+            return _bootloaderId;
+        }
+
+        /// <summary>
+        /// How far (in percent of the image) an update started with suspendProgress may go.
+        /// </summary>
+        public void SetAllowedPercentage(int percentage)
+        {
+            _allowedPercentage = percentage;
+        }
+
+        /// <summary>
+        /// Updates the bootloader found by TryGetBootloader with the file of InitFirmwareUpdateFile; with suspendProgress
+        /// the image is sent only as far as SetAllowedPercentage allows.
+        /// </summary>
+        public Task StartDeviceFirmwareUpdate(Guid id, bool suspendProgress)
+        {
+            _suspendProgress = suspendProgress;
+            return UpdateBootloader(id);
+        }
+
+        /// <summary>
+        /// Updates the timer with the file at dfuFilePath (on the server too a path: the folder of the setting
+        /// FirmwareListPath): a running timer is put in bootloader mode first. FirmwareUpdateProgress tells the steps and
+        /// the confirmed bytes, FirmwareUpdateComplete or FirmwareUpdateFailed the end.
+        /// </summary>
+        public async Task StartDeviceFirmwareUpdate(Guid id, string dfuFilePath, bool fromServer, bool timerInBootloader)
+        {
+            _suspendProgress = false;
+            DfuProgress(0, fromServer ? "frmUpDownloadfile" : "frmUpStartAppUp");
+            if (!await InitFirmwareUpdateFile(dfuFilePath))
+            {
+                DfuFailed("frmUpFileNotValid");
+                return;
+            }
+
+            if (!timerInBootloader)
+            {
+                if (!_service.IsConnectedTo(id))
+                {
+                    await _service.ConnectToDevice(id);
+                }
+
+                await _service.WriteCharacteristic(DfuCommand(id, AConnectionProtocol.DFUControlPoint, DFU_START, DFU_APPLICATION));
+            }
+
+            DfuProgress(0, "frmUpSearchBtload");
+            _bootloaderId = await _service.WaitForUpdateService(id);
+            await UpdateBootloader(_bootloaderId);
+        }
+
+        /// <summary>
+        /// Forgets the update file and the cached packet characteristic.
+        /// </summary>
+        public void CleanUpFirmwareUpdate()
+        {
+            _dfuImage = _dfuInit = null;
+            _allowedPercentage = 0;
+            _service.CharacteristicValueChanged -= OnDfuValueChanged;
+            _service.Refresh();
+        }
+
+        /// <summary>
+        /// Stops a running update before its next packet.
+        /// </summary>
+        public void CancelUpdate()
+        {
+            _updateCancelled = true;
+        }
+
+        /// <summary>
+        /// Has the bootloader start the new firmware: it leaves bootloader mode.
+        /// </summary>
+        public void RestartDeviceAfterFirmwareUpdate()
+        {
+            _service.WriteCharacteristic(DfuCommand(_bootloaderId, AConnectionProtocol.DFUControlPoint, DFU_ACTIVATE));
+        }
+
+        /// <summary>
+        /// The timer type that the bootloader tells, -1 when unread.
+        /// </summary>
+        public async Task<int> FWUpdateReadTimerType(Guid id)
+        {
+            var data = await _service.ReadBootloaderTimerTypeCharacteristic(id);
+            return data?.Length > 0 ? data[0] : -1;
+        }
+
+        private async Task UpdateBootloader(Guid id)
+        {
+            _updateCancelled = false;
+            var image = _dfuImage;
+            if (id == Guid.Empty || image == null)
+            {
+                DfuFailed(id == Guid.Empty ? "frmUpNoBtload" : "frmUpFileNotValid");
+                return;
+            }
+
+            _service.Refresh();
+            _service.CharacteristicValueChanged -= OnDfuValueChanged;
+            _service.CharacteristicValueChanged += OnDfuValueChanged;
+            await _service.EnableValueChanged(id, AConnectionProtocol.FirmwareUpdateService, AConnectionProtocol.DFUControlPoint.UUID);
+            DfuProgress(0, "frmUpImgSize");
+            if (!await DfuRequest(id, new byte[8].Concat(BitConverter.GetBytes(image.Length)).ToArray(), DFU_START, DFU_APPLICATION))
+            {
+                DfuFailed("frmUpNoNotification");
+                return;
+            }
+
+            DfuProgress(0, "frmUpSendInit");
+            if (!await DfuRequest(id, _dfuInit, DFU_INIT))
+            {
+                DfuFailed("frmUpFileNotValid");
+                return;
+            }
+
+            await _service.WriteCharacteristic(DfuCommand(id, AConnectionProtocol.DFUControlPoint,
+                new[] { DFU_RECEIPT_REQUEST }.Concat(BitConverter.GetBytes((ushort)DFU_RECEIPT_INTERVAL)).ToArray()));
+            var received = DfuResponse();
+            await _service.WriteCharacteristic(DfuCommand(id, AConnectionProtocol.DFUControlPoint, DFU_RECEIVE));
+            var size = AConnectionProtocol.DFUPacket.Bytes;
+            for (var offset = 0; offset < image.Length; offset += size)
+            {
+                while (_suspendProgress && !_updateCancelled && offset * 100L / image.Length >= _allowedPercentage)
+                {
+                    await Task.Delay(100);
+                }
+
+                if (_updateCancelled || !await _service.WriteCharacteristic(DfuCommand(id, AConnectionProtocol.DFUPacket, image.Skip(offset).Take(size).ToArray())))
+                {
+                    DfuFailed("frmUpLostCon");
+                    return;
+                }
+            }
+
+            if (!DfuSucceeded(await received, DFU_RECEIVE))
+            {
+                DfuFailed("frmUpNoNotification");
+                return;
+            }
+
+            DfuProgress(image.Length, "frmUpValidate");
+            if (!await DfuRequest(id, null, DFU_VALIDATE))
+            {
+                DfuFailed("frmUpFileNotValid");
+                return;
+            }
+
+            DfuProgress(image.Length, "frmUpRestart");
+            RestartDeviceAfterFirmwareUpdate();
+            _service.CharacteristicValueChanged -= OnDfuValueChanged;
+            DfuProgress(image.Length, "frmUpSuccess");
+            FirmwareUpdateComplete?.Invoke(this, new FirmwareUpdateCompleteEventArgs(true));
+        }
+
+        /// <summary>
+        /// Writes the command to DFUControlPoint and the packet (if any) to DFUPacket; true when the bootloader answers the
+        /// command with success.
+        /// </summary>
+        private async Task<bool> DfuRequest(Guid id, byte[] packet, params byte[] command)
+        {
+            var response = DfuResponse();
+            var written = await _service.WriteCharacteristic(DfuCommand(id, AConnectionProtocol.DFUControlPoint, command))
+                && (packet == null || await _service.WriteCharacteristic(DfuCommand(id, AConnectionProtocol.DFUPacket, packet)));
+            return written && DfuSucceeded(await response, command[0]);
+        }
+
+        /// <summary>
+        /// The bootloader's next answer, null after DFU_TIMEOUT.
+        /// </summary>
+        private async Task<byte[]> DfuResponse()
+        {
+            _dfuResponse = new TaskCompletionSource<byte[]>();
+            var response = _dfuResponse.Task;
+            return await Task.WhenAny(response, Task.Delay(DFU_TIMEOUT)) == response ? response.Result : null;
+        }
+
+        private static bool DfuSucceeded(byte[] response, byte operation)
+        {
+            return response?.Length >= 3 && response[1] == operation && response[2] == DFU_SUCCESS;
+        }
+
+        private void OnDfuValueChanged(object sender, GattValueUpdatedEventArgs e)
+        {
+            if (e.CharacteristicUUID != AConnectionProtocol.DFUControlPoint.UUID || e.Value == null || e.Value.Length < 3)
+            {
+                return;
+            }
+
+            if (e.Value[0] == DFU_RECEIPT && e.Value.Length >= 5)
+            {
+                DfuProgress(BitConverter.ToInt32(e.Value, 1), "frmUpUpdatingApp");
+            }
+            else if (e.Value[0] == DFU_RESPONSE)
+            {
+                _dfuResponse?.TrySetResult(e.Value);
+            }
+        }
+
+        private ICharacteristicWriteCommand DfuCommand(Guid id, Characteristic characteristic, params byte[] data)
+        {
+            return new CharacteristicWriteCommand
+            {
+                Id = id, ServiceUUID = AConnectionProtocol.FirmwareUpdateService, CharacteristicUUID = characteristic.UUID, Data = data
+            };
+        }
+
+        private void DfuProgress(int confirmedBytes, string message)
+        {
+            FirmwareUpdateProgress?.Invoke(this, new FirmwareUpdateProgressEventArgs(confirmedBytes, _dfuImage?.Length ?? 0, message, false));
+        }
+
+        /// <summary>
+        /// Tells the failure: its message (a stop when the update runs beside the gateway's), then FirmwareUpdateFailed.
+        /// </summary>
+        private void DfuFailed(string message)
+        {
+            Logger.Write(Level.Error, $"{nameof(BluetoothConnectionNew)}->{nameof(StartDeviceFirmwareUpdate)}: {message}");
+            _service.CharacteristicValueChanged -= OnDfuValueChanged;
+            FirmwareUpdateProgress?.Invoke(this, new FirmwareUpdateProgressEventArgs(0, 0, message, _suspendProgress));
+            FirmwareUpdateFailed?.Invoke(this, EventArgs.Empty);
+        }
+
+        private static byte[] ZipEntry(ZipArchive zip, string extension)
+        {
+            var entry = zip.Entries.FirstOrDefault(x => x.Name.EndsWith(extension, StringComparison.OrdinalIgnoreCase));
+            if (entry == null)
+            {
+                return new byte[0];
+            }
+
+            using (var stream = new System.IO.MemoryStream())
+            {
+                entry.Open().CopyTo(stream);
+                return stream.ToArray();
+            }
         }
     }
 }

@@ -264,6 +264,7 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
                 timer.SerialNumber = await BluetoothConnection.ReadSerialNumber(e.Id);
                 timer.DeviceInfo = await BluetoothConnection.ReadTimerType(e.Id);
                 _dataService.SetSelectedTimerType(timer.DeviceInfo);
+                CheckFirmwareVersion(timer);
                 if (UseChannelExtensions && DataHelper.CheckTimerType(timer, TimerType.TimerWithExtensions))
                 {
                     var known = timer.TimerSettings.Extensions;
@@ -346,6 +347,25 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
                 TransmissionStatus?.Invoke(this, new TransmissionEventArgs(null, null, $"{successful}/{count}", false, successful == count, count));
             });
         }
-        public Task<int> FWUpdateTimerType(ITalentoDevice device) => throw new NotImplementedException();
+
+        /// <summary>
+        /// The timer type that the device's bootloader tells, -1 when unread.
+        /// </summary>
+        public Task<int> FWUpdateTimerType(ITalentoDevice device)
+        {
+            return BluetoothConnection.FWUpdateReadTimerType(device.Id);
+        }
+
+        /// <summary>
+        /// Tells FirmwareUpdateAvailable when the firmware list has a newer version for the connected timer.
+        /// </summary>
+        private void CheckFirmwareVersion(ITimer timer)
+        {
+            var device = new Common.FirmwareDevices(timer).Devices[0];
+            if (device.IsFirmwareOutOfDate)
+            {
+                FirmwareUpdateAvailable?.Invoke(this, new FirmwareUpdateAvailableEventArgs(device.Name, device.CurrentVersion.ToString(), device.ServerVersion.ToString()));
+            }
+        }
     }
 }
