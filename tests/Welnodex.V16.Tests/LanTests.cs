@@ -187,9 +187,9 @@ namespace Welnodex.V16.Tests
         private readonly Process _process;
         private readonly List<string> _output = new List<string>();
 
-        public GatewayStandIn(string cloudFolder)
+        public GatewayStandIn(string cloudFolder, string pin = "1234")
         {
-            System.IO.File.WriteAllText(File, "{\"id\":\"" + Id + "\",\"serial\":\"LGW1\",\"pin\":\"1234\",\"name\":\"Talento LGW\",\"settings\":{},"
+            System.IO.File.WriteAllText(File, "{\"id\":\"" + Id + "\",\"serial\":\"LGW1\",\"pin\":\"" + pin + "\",\"name\":\"Talento LGW\",\"settings\":{},"
                 + "\"netconfig\":{\"mac\":\"02:00:00:00:00:01\",\"dhcp\":true},\"systems\":[" + Timer(1, "Pump", "") + "," + Timer(2, "Lights", "7777") + "]}");
             var dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "Welnodex.V16.Tests"), Path.Combine("stubs", "LanGateway")), "LanGateway.dll");
             _process = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{dll}\" {Port} \"{File}\" {cloudFolder}") { RedirectStandardOutput = true } };

@@ -1,0 +1,156 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using Xunit;
+
+namespace Welnodex.V16.Tests
+{
+    /// <summary>
+    /// The firmware updates over Bluetooth on the phone stand-in: a timer (B7) and the gateway's Bluetooth part beside its
+    /// LAN part (E5), with the firmware list and files in a folder that the setting FirmwareListPath names.
+    /// </summary>
+    public sealed class FirmwareTests : IDisposable
+    {
+        private const string Timer = @"{ ""Timers"": [
+  { ""Name"": ""Talento 0002"", ""Id"": ""5745c0ff-ee00-0000-0000-000000000002"", ""Address"": ""C0:FF:EE:00:00:02"", ""Type"": 48, ""Serial"": ""000000002"",
+    ""Uuid"": ""5745xxxx-4c4e-4f44-4558-563136000001"", ""Services"": [ ""0000"", ""000a"" ],
+    ""Gatt"": { ""0001"": ""303030303030303032"", ""0011"": ""050201030130000000000000"" } } ] }";
+
+        private const string Connect = "toolbar Search timers\ntoolbar Stop\ntap Talento 0002\nwait 2\n";
+
+        private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "welnodex-fw-" + Guid.NewGuid())).FullName;
+
+        private string TimersFile => Path.Combine(_folder, "timers.json");
+
+        public void Dispose()
+        {
+            Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public void AnOlderTimerIsBackedUpAndUpdatedViaWebAndShowsItsNewVersion()
+        {
+            File.WriteAllText(TimersFile, Timer);
+            Zip("780702000_503_eeprom.zip", Update("5.3.0"));
+            Start("Timer;780702000;503;1;1", null);
+
+            var output = Run(Connect + "tap BtnConnectDisconnect\ntap Send to timer\nwait 2\nback\ntoolbar Timer settings\ntap Firmware update\n"
+                + "tap Receive program\nwait 2\ntap Update firmware via web\nwait 4\n" + Connect + "toolbar Timer settings\nback\nquit\n");
+
+            Assert.Contains("Talento 0002 - Firmware update available (502 to 503)", output);
+            Assert.Contains("[3] button \"Update firmware via web\"", output.Split("> tap Receive program")[1]);
+            Assert.Contains("\"0011\": \"050300030130000000000000\"", File.ReadAllText(TimersFile));
+            Assert.Contains("label \"Firmware version\"\n[11] label \"503\"", output.Split("> back").Last());
+        }
+
+        [Fact]
+        public void ACutUpdateFileFailsWithItsMessageAndTheTimerStillConnects()
+        {
+            File.WriteAllText(TimersFile, Timer);
+            var cut = Update("5.3.0");
+            File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(_folder, "home", "sdcard", "Android", "data",
+                "welnodex.v16.mobile.droid", "files", "Download", "Firmware")).FullName, "cut.zip"), cut[..(cut.Length / 2)]);
+            Start("Timer;780702000;503;1;1", null);
+
+            var output = Run(Connect + "toolbar Timer settings\ntap Firmware update\ntap Next\ntap Update firmware from file\nanswer cut.zip\n"
+                + "tap Start update\nwait 1\nback\nback\nback\n" + Connect + "quit\n");
+
+            Assert.Contains("StartDeviceFirmwareUpdate: frmUpFileNotValid", output);
+            Assert.Contains("\"0011\": \"050201030130000000000000\"", File.ReadAllText(TimersFile));
+            Assert.Contains("Talento 0002 - Firmware update available (502 to 503)", output.Split("> tap Start update")[1]);
+        }
+
+        [Fact]
+        public void TheGatewayUpdatesItsLanAndBluetoothPartsFromItsSettingsTab()
+        {
+            File.WriteAllText(TimersFile, @"{ ""Timers"": [ { ""Name"": ""Gateway"", ""Id"": ""5745c0ff-ee00-0000-0000-0000000000b1"", ""Address"": ""C0:FF:EE:00:00:B1"",
+  ""Type"": 0, ""Serial"": ""LGW1"", ""Uuid"": ""5745xxxx-4c4e-4f44-4558-563136000001"", ""Services"": [], ""InBootloader"": true, ""Gatt"": { ""0011"": ""010000"" } } ] }");
+            var lan = new MemoryStream();
+            using (var zip = new ZipArchive(lan, ZipArchiveMode.Create, true))
+            {
+                Entry(zip, "lan.bin", Encoding.ASCII.GetBytes("2.1.0\n" + new string('x', 3000)));
+                Entry(zip, "ble.zip", Update("1.1.0"));
+            }
+            Zip("780701937_2.1.0.zip", lan.ToArray());
+            using (var gateway = new GatewayStandIn(null, ""))
+            {
+                Start("LanGateway;780701937;2.1.0;1;0", gateway.Port);
+
+                var output = Run("tab LAN gateways\nwait 3\ntap Talento LGW\ntap Read from LAN gateway\nwait 2\nback\ntap Talento LGW\ntoolbar LAN gateway settings\ntap Firmware update\n"
+                    + "tap Update firmware via web\nwait 16\ntap No\nback\ntap Read from LAN gateway\nwait 2\nback\ntap Talento LGW\ntoolbar LAN gateway settings\nquit\n");
+
+                gateway.WaitFor("firmware 2.1.0 taken");
+                Assert.Contains("The gateway firmware update is complete.", output);
+                Assert.Contains("\"0011\": \"010100\"", File.ReadAllText(TimersFile));
+                Assert.DoesNotContain("InBootloader", File.ReadAllText(TimersFile));
+                Assert.Contains("label \"Firmware on device\"\n[40] label \"2.1.0 IP\"", output.Split("> toolbar LAN gateway settings").Last());
+            }
+        }
+
+        /// <summary>
+        /// A Bluetooth update file: the image (its first line the version) and its init packet (the image's size).
+        /// </summary>
+        private static byte[] Update(string version)
+        {
+            var image = Encoding.ASCII.GetBytes(version + "\n" + new string('f', 500));
+            var file = new MemoryStream();
+            using (var zip = new ZipArchive(file, ZipArchiveMode.Create, true))
+            {
+                Entry(zip, "app.bin", image);
+                Entry(zip, "app.dat", BitConverter.GetBytes(image.Length));
+            }
+            return file.ToArray();
+        }
+
+        private static void Entry(ZipArchive zip, string name, byte[] data)
+        {
+            using (var stream = zip.CreateEntry(name).Open())
+            {
+                stream.Write(data);
+            }
+        }
+
+        private void Zip(string name, byte[] data)
+        {
+            File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(_folder, "server")).FullName, name), data);
+        }
+
+        /// <summary>
+        /// Starts the phone once (privacy policy accepted), then points its settings at the firmware list with this line
+        /// and, given a port, at the gateway there.
+        /// </summary>
+        private void Start(string listLine, string gatewayPort)
+        {
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(_folder, "server")).FullName, "firmware.csv"), listLine + "\n");
+            Run("answer Accept\nquit\n");
+            var settings = Directory.GetFiles(Path.Combine(_folder, "home"), "Settings.csv", SearchOption.AllDirectories).Single();
+            File.WriteAllLines(settings, File.ReadAllLines(settings).Select(x => x.StartsWith("FirmwareListPath;")
+                ? "FirmwareListPath;" + Path.Combine(_folder, "server", "firmware.csv")
+                : gatewayPort != null && x.StartsWith("LanScanAddress;") ? "LanScanAddress;127.0.0.1:" + gatewayPort : x));
+        }
+
+        private string Run(string commands)
+        {
+            var dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "Welnodex.V16.Tests"), Path.Combine("stubs", "AndroidDevice")), "AndroidDevice.dll");
+            var start = new ProcessStartInfo("dotnet", $"\"{dll}\"") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            start.Environment["HOME"] = Directory.CreateDirectory(Path.Combine(_folder, "home")).FullName;
+            start.Environment["WELNODEX_SIMULATED_TIMERS"] = TimersFile;
+            using (var process = Process.Start(start))
+            {
+                var log = new StringBuilder();
+                process.ErrorDataReceived += (sender, e) => log.AppendLine(e.Data);
+                process.BeginErrorReadLine();
+                process.StandardInput.Write(commands);
+                process.StandardInput.Close();
+                var output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000));
+                Assert.Equal(0, process.ExitCode);
+                process.WaitForExit();
+                return output + log;
+            }
+        }
+    }
+}
