@@ -60,7 +60,7 @@ namespace Welnodex.V16.Tests
             var details = output.Split("> wait 2")[1];
             Assert.Contains("label \"Premium3PlusChannel\"", details);
             Assert.Contains("label \"Channel count\"\n[5] label \"4\"", details);
-            Assert.Contains("row 2: CH2\n  [18] row 3: CH3\n  [19] row 4: CH4", details);
+            Assert.Contains("row 2: CH2\n  [19] row 3: CH3\n  [20] row 4: CH4", details);
             Assert.Contains("BluetoothName=\"TalentoCE2 00A3\" Offset=\"2\"", TimerFile("phone", "Talento 0001"));
         }
 
