@@ -124,7 +124,7 @@ namespace Welnodex.V16.Tests
         public void ManualSwitchingOfTimerAndExtensionChannelsIsKeptAndAServiceCounterResetZeroesIt()
         {
             File.WriteAllText(TimersFile, Timers.Replace("\"0001\": \"303030303030303031\",", "\"0001\": \"303030303030303031\", \"0007/0\": \"10000000\","));
-            Run("phone", "answer Accept\n" + string.Format(Connect, "Talento 0001") + "tap Fixed on\ntap 66\nwait 1\n"
+            Run("phone", "answer Accept\n" + string.Format(Connect, "Talento 0001") + "tap Fixed on\ntap 67\nwait 1\n"
                 + "toolbar Timer settings\ntap Reset\nback\ntap BtnConnectDisconnect\ntap Send to timer\nwait 2\nquit\n");
 
             var output = Run("phone", string.Format(Connect, "Talento 0001") + "quit\n").Split("> wait 2")[1];
