@@ -58,7 +58,7 @@ namespace Welnodex.V16.Tests
             var output = Run(Connect + "toolbar Timer settings\ntap Firmware update\ntap Next\ntap Update firmware from file\nanswer cut.zip\n"
                 + "tap Start update\nwait 1\nback\nback\nback\n" + Connect + "quit\n");
 
-            Assert.Contains("StartDeviceFirmwareUpdate: frmUpFileNotValid", output);
+            Assert.Contains("label lblStatusMessage \"Update file not valid\"", output);
             Assert.Contains("\"0011\": \"050201030130000000000000\"", File.ReadAllText(TimersFile));
             Assert.Contains("Talento 0002 - Firmware update available (502 to 503)", output.Split("> tap Start update")[1]);
         }
