@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -134,23 +133,7 @@ namespace Welnodex.V16.Tests
 
         private string Run(string commands)
         {
-            var dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "Welnodex.V16.Tests"), Path.Combine("stubs", "AndroidDevice")), "AndroidDevice.dll");
-            var start = new ProcessStartInfo("dotnet", $"\"{dll}\"") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-            start.Environment["HOME"] = Directory.CreateDirectory(Path.Combine(_folder, "home")).FullName;
-            start.Environment["WELNODEX_SIMULATED_TIMERS"] = TimersFile;
-            using (var process = Process.Start(start))
-            {
-                var log = new StringBuilder();
-                process.ErrorDataReceived += (sender, e) => log.AppendLine(e.Data);
-                process.BeginErrorReadLine();
-                process.StandardInput.Write(commands);
-                process.StandardInput.Close();
-                var output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(120000));
-                Assert.Equal(0, process.ExitCode);
-                process.WaitForExit();
-                return output + log;
-            }
+            return PhoneTests.Run(Directory.CreateDirectory(Path.Combine(_folder, "home")).FullName, commands, TimersFile);
         }
     }
 }
