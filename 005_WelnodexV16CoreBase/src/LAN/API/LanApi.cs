@@ -132,8 +132,7 @@ namespace Welnodex.V16.Core.Base.LAN.API
         /// </summary>
         public static ITimerProgram ReadProgram(JObject json)
         {
-            var program = (string)json["program"];
-            return string.IsNullOrEmpty(program) ? new TimerProgram() : TimerProgram.FromXml(XElement.Parse(program));
+            return ProgramFromXml((string)json["program"]);
         }
 
         /// <summary>
@@ -141,7 +140,23 @@ namespace Welnodex.V16.Core.Base.LAN.API
         /// </summary>
         public static JObject WriteProgram(ITimerProgram program)
         {
-            return new JObject { ["program"] = TimerProgram.ToXml(program)?.ToString(SaveOptions.DisableFormatting) };
+            return new JObject { ["program"] = ProgramToXml(program) };
+        }
+
+        /// <summary>
+        /// A program from the XML text it travels as, on the LAN and through the cloud; no text is an empty program.
+        /// </summary>
+        public static ITimerProgram ProgramFromXml(string xml)
+        {
+            return string.IsNullOrEmpty(xml) ? new TimerProgram() : TimerProgram.FromXml(XElement.Parse(xml));
+        }
+
+        /// <summary>
+        /// The XML text a program travels as.
+        /// </summary>
+        public static string ProgramToXml(ITimerProgram program)
+        {
+            return TimerProgram.ToXml(program)?.ToString(SaveOptions.DisableFormatting);
         }
 
         /// <summary>

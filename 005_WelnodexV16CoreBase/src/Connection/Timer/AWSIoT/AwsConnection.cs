@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Text;
 using System.Threading.Tasks;
-using System.Xml.Linq;
 using AwsCloud;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -117,8 +116,7 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.AWSIoT
             var result = await SignedIn(() => _service.ReceiveProgram(thingName, sysId));
             if (result.Successful)
             {
-                var xml = Encoding.UTF8.GetString((byte[])result.Result);
-                var program = string.IsNullOrEmpty(xml) ? new TimerProgram() : TimerProgram.FromXml(XElement.Parse(xml));
+                var program = LanApi.ProgramFromXml(Encoding.UTF8.GetString((byte[])result.Result));
                 result.Result = program;
                 ProgramReceived?.Invoke(this, new TimerProgramReceivedEventArgs(program));
             }
@@ -132,7 +130,7 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.AWSIoT
         /// </summary>
         public Task<ConnectionResult> SendProgram(string thingName, int sysId, ITimerProgram program)
         {
-            var bytes = Encoding.UTF8.GetBytes(TimerProgram.ToXml(program).ToString(SaveOptions.DisableFormatting));
+            var bytes = Encoding.UTF8.GetBytes(LanApi.ProgramToXml(program));
             return SignedIn(() => _service.SendProgram(thingName, sysId, bytes));
         }
 
