@@ -407,7 +407,7 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
         {
             var id = timer.Id;
             var settings = timer.TimerSettings;
-            var name = Text(await Read(id, CharacteristicType.DeviceName));
+            var name = await ReadTimerName(id);
             timer.Name = string.IsNullOrEmpty(name) ? timer.Name : name;
             var zone = BitConverter.ToInt32(await Read(id, CharacteristicType.TimeZoneOffset), 0);
             settings.TimeZone = new Base.TimeZone().GetTimeZoneByUTCOffsetQuarterHours(zone) ?? new Base.TimeZone("UTC", zone);
