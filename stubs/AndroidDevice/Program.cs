@@ -35,7 +35,8 @@ namespace AndroidDevice
   launch                     tap the app's launcher icon: starts it, or brings it back from the background
   open <path>                open a file (an ActionView intent, as a file manager sends it)
   show [<element>]           draw the screen again, or list all items of a picker
-  wait <seconds>             let the phone run that long (a scan, a timeout), then draw the screen
+  wait <seconds> [<text>]    let the phone run that long (a scan, a timeout), or until the screen shows the text,
+                             then draw the screen
   help                       this list
   quit                       end (also at the end of the input)";
 
@@ -218,7 +219,9 @@ namespace AndroidDevice
                     return null;
                 case "wait":
                     var clock = Stopwatch.StartNew();
-                    while (clock.Elapsed.TotalSeconds < (double.TryParse(rest, out var seconds) ? seconds : 1))
+                    var until = rest.Split(new[] { ' ' }, 2);
+                    while (clock.Elapsed.TotalSeconds < (double.TryParse(until[0], out var seconds) ? seconds : 1)
+                        && (until.Length < 2 || !_screen.Draw().Contains(until[1])))
                     {
                         Pump(TimeSpan.FromMilliseconds(50));
                     }

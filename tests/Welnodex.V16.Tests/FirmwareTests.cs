@@ -37,7 +37,7 @@ namespace Welnodex.V16.Tests
             Start("Timer;780702000;503;1;1", null);
 
             var output = Run(Connect + "tap BtnConnectDisconnect\ntap Send to timer\nwait 2\nback\ntoolbar Timer settings\ntap Firmware update\n"
-                + "tap Receive program\nwait 2\ntap Update firmware via web\nwait 4\n" + Connect + "toolbar Timer settings\nback\nquit\n");
+                + "tap Receive program\nwait 2\ntap Update firmware via web\nwait 60 == HomeView\n" + Connect + "toolbar Timer settings\nback\nquit\n");
 
             Assert.Contains("Talento 0002 - Firmware update available (502 to 503)", output);
             Assert.Contains("[3] button \"Update firmware via web\"", output.Split("> tap Receive program")[1]);
@@ -78,8 +78,8 @@ namespace Welnodex.V16.Tests
             {
                 Start("LanGateway;780701937;2.1.0;1;0", gateway.Port);
 
-                var output = Run("tab LAN gateways\nwait 3\ntap Talento LGW\ntap Read from LAN gateway\nwait 2\nback\ntap Talento LGW\ntoolbar LAN gateway settings\ntap Firmware update\n"
-                    + "tap Update firmware via web\nwait 16\ntap No\nback\ntap Read from LAN gateway\nwait 2\nback\ntap Talento LGW\ntoolbar LAN gateway settings\nquit\n");
+                var output = Run("tab LAN gateways\nwait 30 Talento LGW\ntap Talento LGW\ntap Read from LAN gateway\nwait 2\nback\ntap Talento LGW\ntoolbar LAN gateway settings\ntap Firmware update\n"
+                    + "tap Update firmware via web\nwait 120 Send the settings to the LAN gateway now?\ntap No\nback\ntap Read from LAN gateway\nwait 2\nback\ntap Talento LGW\ntoolbar LAN gateway settings\nquit\n");
 
                 gateway.WaitFor("firmware 2.1.0 taken");
                 Assert.Contains("The gateway firmware update is complete.", output);
