@@ -271,7 +271,7 @@ namespace AwsCloud
         private static ConnectionResult WithCode(JObject users, string username, string kind, string code, Action<JToken> change)
         {
             var user = users[username ?? ""];
-            if (user == null || (string)user[kind] != code)
+            if (user?[kind] == null || (string)user[kind] != code)
             {
                 return Fail("CodeMismatchException: Invalid verification code provided, please try again.");
             }

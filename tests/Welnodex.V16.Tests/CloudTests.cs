@@ -51,6 +51,7 @@ namespace Welnodex.V16.Tests
             Assert.False((await _aws.AuthenticateLogin("ann@example.org", "Wrong123")).Successful);
             Assert.True((await _aws.AuthenticateLogin("ann@example.org", "Secret123")).Successful);
 
+            Assert.False((await _aws.ConfirmForgotPassword("ann@example.org", "Newpass456", null)).Successful);
             Assert.True((await _aws.ForgotPassword("ann@example.org")).Successful);
             Assert.False((await _aws.ConfirmForgotPassword("ann@example.org", "Newpass456", "000000")).Successful);
             Assert.True((await _aws.ConfirmForgotPassword("ann@example.org", "Newpass456", PrintedCode())).Successful);
@@ -102,6 +103,29 @@ namespace Welnodex.V16.Tests
                 Assert.True((await _aws.ReceiveProgram(gateway.Id.ToString(), 2)).Successful);
                 Assert.Equal("Evening", received.SwitchingPrograms.Single().Name);
                 Assert.Empty(((ITimerProgram)(await _aws.ReceiveProgram(gateway.Id.ToString(), 1)).Result).SwitchingPrograms);
+            }
+        }
+
+        [Fact]
+        public async Task AGatewayAddedToTheCloudIsOnlineThroughItAfterARestartAndAWrongDeletePasswordIsShown()
+        {
+            using (var gateway = new GatewayStandIn(_cloud, ""))
+            {
+                await SignIn();
+                var home = Directory.CreateDirectory(Path.Combine(_app.FileSystem.Root, "phone")).FullName;
+                PhoneTests.Run(home, "answer Accept\nquit\n");
+                var settings = Directory.GetFiles(home, "Settings.csv", SearchOption.AllDirectories).Single();
+                File.WriteAllText(Path.Combine(Path.GetDirectoryName(settings), "AwsSettings.json"), "{\"StateFolder\":\"" + _cloud.Replace("\\", "\\\\") + "\"}");
+                File.WriteAllLines(settings, File.ReadAllLines(settings).Select(x => x.StartsWith("IsAwsAllowed;") ? "IsAwsAllowed;True"
+                    : x.StartsWith("Username;") ? "Username;bob@example.org" : x.StartsWith("Password;") ? "Password;Secret123"
+                    : x.StartsWith("LanScanAddress;") ? "LanScanAddress;127.0.0.1:" + GatewayStandIn.FreePort() : x));
+                PhoneTests.Run(home, $"tab LAN gateways\ntap No LAN gateways. Tap to add one.\ntap Add to cloud\nenter 2 {gateway.Id}\ntap Add\nquit\n");
+
+                var output = PhoneTests.Run(home, "tab LAN gateways\nwait 30 Online\ntap Talento LGW\ntap Read from LAN gateway\nback\n"
+                    + "tab Settings\ntap Delete user\nanswer Wrong999\nquit\n");
+                Assert.Contains("[Toast] Read successfully", output);
+                Assert.Contains("label \"NotAuthorizedException: Incorrect username or password.\"", output);
+                Assert.True((await _aws.AuthenticateLogin("bob@example.org", "Secret123")).Successful);
             }
         }
 

@@ -105,12 +105,17 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
         }
 
         /// <summary>
-        /// Searches the local network for gateways now and then every ten seconds until stopped.
+        /// Searches the local network for gateways now and then every ten seconds until stopped,
+        /// and asks the cloud once for the user's gateways when the cloud is allowed and a user is logged in.
         /// </summary>
         public void StartLanAutoScan()
         {
             StopLanAutoScan();
             _lanScanTimer = new System.Threading.Timer(state => LanConnection.StartLanScan(), null, 0, LAN_SCAN_INTERVAL);
+            if (ApplicationSettings.Instance.IsAwsAllowed && !string.IsNullOrEmpty(ApplicationSettings.Instance.Username))
+            {
+                _ = AwsConnection.ScanAwsForThings();
+            }
         }
 
         public void StopLanAutoScan()
