@@ -1237,6 +1237,7 @@ namespace Welnodex.V16.Core.Services
             // Stamped with local time. Views are refreshed only if this gateway is the selected
             // one.
             lanGateway.LastSync = DateTime.Now;
+            LanGatewayManager.Instance.SaveLanGateway(lanGateway);
             if (SelectedLanGateway != null && SelectedLanGateway.LanGatewayId.Equals(lanGateway.LanGatewayId))
             {
                 NotifyPropertyChanged("SelectedLanGateway");
