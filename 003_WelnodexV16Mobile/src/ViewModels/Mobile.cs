@@ -95,6 +95,7 @@ namespace Welnodex.V16.Mobile.ViewModels {
     ConnectionManagerMobile _connectionManagerMobile;
     bool _enterPin;
     bool _isProcessing;
+    ILanGateway _lanGateway;
     string _newPin;
     string _oldPin;
     readonly Func<string, Task<bool>> _pinAction;
@@ -219,6 +220,7 @@ namespace Welnodex.V16.Mobile.ViewModels {
       var lanGateway = SelectedLanGateway;
       if (!string.IsNullOrEmpty(LanGatewayName)) {
         // in this case the pin form is used to verify a password and the new pin is ignored
+        lanGateway = _lanGateway;
         var connectionResult =
           await ConnectionManagerMobile.ConnectionManager.LanConnection.ChangePin(
             lanGateway.NetConfig.GetAddress(), lanGateway.NetConfig.Port,
@@ -340,7 +342,8 @@ namespace Welnodex.V16.Mobile.ViewModels {
         if (lanGatewayId != null) {
           if (SelectedLanGateway == null) DataService.SetSelectedLanGateway((Guid)lanGatewayId);
 
-          LanGatewayName = DataService.GetLanGatewayById((Guid)lanGatewayId)?.Name;
+          _lanGateway = DataService.GetLanGatewayById((Guid)lanGatewayId);
+          LanGatewayName = _lanGateway?.Name;
           OnPropertyChanged(nameof(LanGatewayName));
         }
       }
