@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Threading.Tasks;
 using Welnodex.V16.Core.Interfaces.Common;
 using Welnodex.V16.Core.Interfaces.Devices;
@@ -286,6 +287,12 @@ namespace Welnodex.V16.Mobile.Views
                             if (SelectedLanGateway.IsFromStatus)
                             {
                                 result.ApplyStatus(SelectedLanGateway);
+                                // Each received timer keeps the id of the scanned timer with its
+                                // system number, so groups naming it still find it.
+                                foreach (var timer in result.LanGatewaySettings.ConnectedTimers)
+                                {
+                                    timer.TimerID = SelectedLanGateway.LanGatewaySettings.ConnectedTimers.FirstOrDefault(x => x.SystemCount == timer.SystemCount)?.TimerID ?? timer.TimerID;
+                                }
                                 Model.DataService.DeleteLanGateway(SelectedLanGateway.LanGatewayId);
                                 Model.DataService.AddLanGateway(result);
                                 Model.DataService.SetSelectedLanGateway(result.LanGatewayId);
