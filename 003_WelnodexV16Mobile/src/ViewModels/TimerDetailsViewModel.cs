@@ -1064,7 +1064,7 @@ namespace Welnodex.V16.Mobile.ViewModels
                 var result = await ConnectionManagerMobile.ConnectionManager.LanConnection.ReceiveChannelState(SelectedLanGateway.NetConfig.GetAddress(),
                                                                            SelectedLanGateway.NetConfig.Port,
                                                                            SelectedLanGateway.NetConfig.MacAddress,
-                                                                           SelectedLanGateway.Pin, SelectedTimer.SystemCount, channelId);
+                                                                           string.IsNullOrEmpty(SelectedLanGateway.Pin) ? SelectedLanGateway.TemporaryPin : SelectedLanGateway.Pin, SelectedTimer.SystemCount, channelId);
 
                 if (result.Successful)
                 {

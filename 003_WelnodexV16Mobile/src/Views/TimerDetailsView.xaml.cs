@@ -330,8 +330,9 @@ namespace Welnodex.V16.Mobile.Views
                 var check = await CheckPinState();
                 if (check)
                 {
-                    // The variable pin is still the empty value read before the prompt here. The
-                    // PIN entered in the dialog goes to lanGateway.TemporaryPin.
+                    // Re-read after the prompt, because the PIN entered in the dialog goes to
+                    // lanGateway.TemporaryPin.
+                    pin = string.IsNullOrEmpty(Model.SelectedLanGateway.Pin) ? Model.SelectedLanGateway.TemporaryPin : Model.SelectedLanGateway.Pin;
                     Model.ReceiveTimerData(pin);
                     // This closes the PIN page that CheckPinState opened.
                     EventCloseCurrentPage(null);
