@@ -1072,6 +1072,7 @@ namespace Welnodex.V16.Mobile.ViewModels
                     // channelId is used both as the channel number sent to the gateway and as the
                     // index into Channels, so it must be within the channel list.
                     Channels[channelId].RelaisStatus = channelState.Relais;
+                    Channels[channelId].State = channelState.Type;
                     Channels[channelId].LastStateUpdate = DateTime.Now.ToString("g", CultureInfo.CurrentCulture);
                     // The channel list is rebuilt after the relay state changes, then the Channels
                     // binding is raised so the view reads it again.
