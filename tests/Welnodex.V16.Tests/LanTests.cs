@@ -35,6 +35,7 @@ namespace Welnodex.V16.Tests
         private readonly ConnectionManagerNew _manager;
         private readonly string _file;
         private readonly string _port;
+        private readonly string _home = Path.Combine(Path.GetTempPath(), "welnodex-lan-" + Guid.NewGuid());
 
         public LanTests()
         {
@@ -48,6 +49,10 @@ namespace Welnodex.V16.Tests
         {
             _gateway.Dispose();
             _app.Dispose();
+            if (Directory.Exists(_home))
+            {
+                Directory.Delete(_home, true);
+            }
         }
 
         [Fact]
@@ -141,6 +146,70 @@ namespace Welnodex.V16.Tests
             Assert.Equal(new[] { "pinFailed", "pinFailed", "0/2" }, status.Select(e => e.Message));
         }
 
+        [Fact]
+        public void GatewaySettingsSentFromThePhoneAreKeptAfterARestartAndAProgramSend()
+        {
+            using (var gateway = new GatewayStandIn(null, ""))
+            {
+                Start(gateway.Port);
+                Run("tab LAN gateways\nwait 30 Talento LGW\ntap Talento LGW\ntap Read from LAN gateway\nback\ntap Talento LGW\ntoolbar LAN gateway settings\n"
+                    + "enter 2 Basement GW\npick pkrFirstWeekday Sunday\nback\ntap Send to LAN gateway\nquit\n");
+                gateway.WaitFor("POST /settings");
+
+                var output = Run("tab LAN gateways\nwait 30 Basement GW\ntap Basement GW\ntoolbar LAN gateway settings\nback\nback\ntap 9\ntap Pump\n"
+                    + "tap BtnConnectDisconnect\ntap Send to timer\nquit\n");
+                gateway.WaitFor("POST /settings");
+
+                Assert.Contains("picker pkrFirstWeekday = \"Sunday\"", output);
+                Assert.Matches("\"name\": \"Basement GW\"[^]]*\"firstDayOfWeek\": 0", File.ReadAllText(gateway.File));
+            }
+        }
+
+        [Fact]
+        public void AGroupOverTwoGatewaysGetsTheProgramAfterItsFirstReadWithThePinOfTheSecondGateway()
+        {
+            using (var gateway = new GatewayStandIn(null, "", "Garage", "02:00:00:00:00:02"))
+            {
+                Start(gateway.Port);
+                var output = Run($"tab LAN gateways\nwait 30 Garage\ntoolbar Search timers\ntap Add by IP address\nenter 2 {Ip}\nenter 4 {_port}\ntap Add\nwait 10 Talento LGW\n"
+                    + "toolbar Group\ntoolbar Add group\ntap Edit list\ntap 5\ntap 9\ntap Apply\ntap Create group\nback\n"
+                    + "tap Garage\ntap Read from LAN gateway\nback\ntap 9\ntap Pump\ntap BtnConnectDisconnect\n"
+                    + "tap Send to timer\ntap Send to timer\nenter txtNewPin 1234\ntap OK\nwait 10 2/2\nquit\n");
+
+                Assert.Contains("label \"2/2\"", output);
+                Assert.Contains("TimerProgram", File.ReadAllText(gateway.File));
+                Assert.Contains("TimerProgram", File.ReadAllText(_file));
+            }
+        }
+
+        [Fact]
+        public async Task ALanTimerReadsWithATypedPinNotKeptAndShowsItsChannelStates()
+        {
+            await _lan.SendChannelState((ILanGateway)(await _lan.ReceiveStatus(Ip, _port)).Result, "1234", "1", "0", ChannelStateType.FixOn);
+            Start(_port);
+            var output = Run("tab LAN gateways\nwait 30 Talento LGW\ntap 10\ntap Pump\nenter txtNewPin 1234\ntap OK\ntap 18\nwait 5 time_command_checked\n"
+                + "toolbar Timer settings\ntap 39\ntap 46\nwait 5 time_command_checked\nquit\n");
+            _gateway.WaitFor("GET /settings?sys=&channel= -> 200");
+
+            Assert.Matches("row 1: CH1 \\| .* \\| <manual_fixon_active.png> \\| <time_command_checked_inactive.png>", output.Split("> tap 18")[1]);
+            Assert.Matches("row 1: Service hour counter .*<manual_auto_active.png>.*<time_command_checked_inactive.png>", output.Split("> tap 46")[1]);
+        }
+
+        /// <summary>
+        /// Starts the phone once (privacy policy accepted), then points its LAN scan at the gateway on this port.
+        /// </summary>
+        private void Start(string scanPort)
+        {
+            Run("answer Accept\nquit\n");
+            var settings = Directory.GetFiles(_home, "Settings.csv", SearchOption.AllDirectories).Single();
+            File.WriteAllLines(settings, File.ReadAllLines(settings).Select(x => x.StartsWith("LanScanAddress;") ? $"LanScanAddress;{Ip}:{scanPort}" : x));
+        }
+
+        private string Run(string commands)
+        {
+            return PhoneTests.Run(Directory.CreateDirectory(_home).FullName, commands);
+        }
+
         private async Task<List<TransmissionEventArgs>> SendToGroup(IGroup group)
         {
             var status = new List<TransmissionEventArgs>();
@@ -187,10 +256,10 @@ namespace Welnodex.V16.Tests
         private readonly Process _process;
         private readonly List<string> _output = new List<string>();
 
-        public GatewayStandIn(string cloudFolder, string pin = "1234")
+        public GatewayStandIn(string cloudFolder, string pin = "1234", string name = "Talento LGW", string mac = "02:00:00:00:00:01")
         {
-            System.IO.File.WriteAllText(File, "{\"id\":\"" + Id + "\",\"serial\":\"LGW1\",\"pin\":\"" + pin + "\",\"name\":\"Talento LGW\",\"settings\":{},"
-                + "\"netconfig\":{\"mac\":\"02:00:00:00:00:01\",\"dhcp\":true},\"systems\":[" + Timer(1, "Pump", "") + "," + Timer(2, "Lights", "7777") + "]}");
+            System.IO.File.WriteAllText(File, "{\"id\":\"" + Id + "\",\"serial\":\"LGW1\",\"pin\":\"" + pin + "\",\"name\":\"" + name + "\",\"settings\":{},"
+                + "\"netconfig\":{\"mac\":\"" + mac + "\",\"dhcp\":true},\"systems\":[" + Timer(1, "Pump", "") + "," + Timer(2, "Lights", "7777") + "]}");
             var dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "Welnodex.V16.Tests"), Path.Combine("stubs", "LanGateway")), "LanGateway.dll");
             _process = new Process { StartInfo = new ProcessStartInfo("dotnet", $"\"{dll}\" {Port} \"{File}\" {cloudFolder}") { RedirectStandardOutput = true } };
             _process.OutputDataReceived += (sender, e) =>
