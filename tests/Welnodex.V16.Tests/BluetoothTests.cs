@@ -59,6 +59,7 @@ namespace Welnodex.V16.Tests
             var details = output.Split("> wait 2")[1];
             Assert.Contains("label \"Premium3PlusChannel\"", details);
             Assert.Contains("label \"Channel count\"\n[5] label \"4\"", details);
+            Assert.Contains("label \"Firmware version\"\n[11] label \"502\"", details);
             Assert.Matches("row 2: CH2.*\n.*row 3: CH3.*\n.*row 4: CH4", details);
             Assert.Contains("BluetoothName=\"TalentoCE2 00A3\" Offset=\"2\"", TimerFile("phone", "Talento 0001"));
         }
@@ -124,7 +125,7 @@ namespace Welnodex.V16.Tests
         public void ManualSwitchingOfTimerAndExtensionChannelsIsKeptAndAServiceCounterResetZeroesIt()
         {
             File.WriteAllText(TimersFile, Timers.Replace("\"0001\": \"303030303030303031\",", "\"0001\": \"303030303030303031\", \"0007/0\": \"10000000\","));
-            Run("phone", "answer Accept\n" + string.Format(Connect, "Talento 0001") + "tap Fixed on\ntap 67\nwait 1\n"
+            Run("phone", "answer Accept\n" + string.Format(Connect, "Talento 0001") + "tap Fixed on\ntap 68\nwait 1\n"
                 + "toolbar Timer settings\ntap Reset\nback\ntap BtnConnectDisconnect\ntap Send to timer\nwait 2\nquit\n");
 
             var output = Run("phone", string.Format(Connect, "Talento 0001") + "quit\n").Split("> wait 2")[1];

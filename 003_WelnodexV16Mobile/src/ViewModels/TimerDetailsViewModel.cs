@@ -680,6 +680,7 @@ namespace Welnodex.V16.Mobile.ViewModels
             TimerBluetoothAddress = SelectedTimer.BluetoothAddress;
             InitExtensionChannels();
 
+            OnPropertyChanged(nameof(SelectedTimer));
             OnPropertyChanged(nameof(IsTimerOnline));
             OnPropertyChanged(nameof(ChannelCount));
             OnPropertyChanged(nameof(Channels));
