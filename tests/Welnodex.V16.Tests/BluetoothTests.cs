@@ -85,7 +85,7 @@ namespace Welnodex.V16.Tests
         public void ChangedTimerSettingsArePushedAndReadBackByAnotherPhone()
         {
             Run("phone", "answer Accept\n" + string.Format(Connect, "Talento 0002") + "toolbar Timer settings\nenter 2 Kitchen\n"
-                + "pick pkrTimeZone (UTC+04:30) Kabul\npick pkrFirstWeekday Sunday\nenter 35 Pump\nback\n"
+                + "pick pkrTimeZone (UTC+04:30) Kabul\npick pkrFirstWeekday Sunday\nenter 35 Pump\nenter 36 1200\nback\n"
                 + "tap BtnConnectDisconnect\ntap Send to timer\nwait 2\nquit\n");
 
             var output = Run("other", "answer Accept\n" + string.Format(Connect, "Talento 0002")
@@ -95,7 +95,8 @@ namespace Welnodex.V16.Tests
             Assert.Contains("[2] entry = \"Kitchen\"", settings);
             Assert.Contains("pkrTimeZone = \"(UTC+04:30) Kabul\"", settings);
             Assert.Contains("pkrFirstWeekday = \"Sunday\"", settings);
-            Assert.Contains("entry = \"Pump\"", settings);
+            Assert.Contains("entry = \"Pump\"\n    [36] entry = \"1200\"", settings);
+            Assert.Contains("\"0006/0\": \"B0040000\"", File.ReadAllText(TimersFile));
         }
 
         [Fact]

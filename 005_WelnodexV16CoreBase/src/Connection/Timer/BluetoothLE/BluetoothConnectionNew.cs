@@ -380,7 +380,7 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
         }
 
         /// <summary>
-        /// Writes the settings characteristics.
+        /// Writes the settings characteristics, with each channel's service-hour target.
         /// </summary>
         public void SendTimerSettings(Guid id, ITimer timer)
         {
@@ -400,7 +400,7 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
         }
 
         /// <summary>
-        /// Reads the settings and the channel names into the timer and raises TimerSettingsReceived;
+        /// Reads the settings, the channels' service-hour targets and the channel names into the timer and raises TimerSettingsReceived;
         /// throws when a read fails.
         /// </summary>
         public async Task ReceiveTimerSettings(ITimer timer)
@@ -424,6 +424,11 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
             settings.Gps = new GeoPoint(BitConverter.ToInt16(gps, 2) / 100.0, BitConverter.ToInt16(gps, 0) / 100.0);
             settings.DisplayLight = (await Read(id, CharacteristicType.DisplaylightTime))[0];
             settings.IsAstroActive = (await Read(id, CharacteristicType.AstroCorrection))[0] == 1;
+            foreach (var channel in settings.Channels)
+            {
+                await SelectChannel(id, channel.ChannelIdWithOffset);
+                channel.ServiceHourCounter = BitConverter.ToUInt32(await Read(id, CharacteristicType.ServiceHourCounterDesiredValue), 0);
+            }
 
             foreach (var record in await ReadMemory(id) ?? throw new InvalidOperationException("memory not read"))
             {
@@ -610,6 +615,12 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.BluetoothLE
                 Command(id, CharacteristicType.DisplaylightTime, new[] { (byte)settings.DisplayLight }),
                 Command(id, CharacteristicType.AstroCorrection, new[] { (byte)(settings.IsAstroActive ? 1 : 0) })
             };
+            foreach (var channel in settings.Channels)
+            {
+                commands.Add(Command(id, CharacteristicType.ChannelId, new[] { (byte)channel.ChannelIdWithOffset }));
+                commands.Add(Command(id, CharacteristicType.ServiceHourCounterDesiredValue, BitConverter.GetBytes(channel.ServiceHourCounter)));
+            }
+
             if (settings.TimeSync)
             {
                 commands.Add(Command(id, CharacteristicType.Time, TimeBytes(DateTime.Now)));
