@@ -8,15 +8,17 @@ using Xunit;
 namespace Welnodex.V16.Tests
 {
     /// <summary>
-    /// The firmware updates over Bluetooth on the phone stand-in: a timer (B7) and the gateway's Bluetooth part beside its
-    /// LAN part (E5), with the firmware list and files in a folder that the setting FirmwareListPath names.
+    /// The firmware updates over Bluetooth on the phone stand-in: a timer and its channel extension (B7) and the gateway's
+    /// Bluetooth part beside its LAN part (E5), with the firmware list and files in a folder that the setting FirmwareListPath names.
     /// </summary>
     public sealed class FirmwareTests : IDisposable
     {
         private const string Timer = @"{ ""Timers"": [
-  { ""Name"": ""Talento 0002"", ""Id"": ""5745c0ff-ee00-0000-0000-000000000002"", ""Address"": ""C0:FF:EE:00:00:02"", ""Type"": 48, ""Serial"": ""000000002"",
+  { ""Name"": ""Talento 0002"", ""Id"": ""5745c0ff-ee00-0000-0000-000000000002"", ""Address"": ""C0:FF:EE:00:00:02"", ""Type"": 176, ""Serial"": ""000000002"",
     ""Uuid"": ""5745xxxx-4c4e-4f44-4558-563136000001"", ""Services"": [ ""0000"", ""000a"" ],
-    ""Gatt"": { ""0001"": ""303030303030303032"", ""0011"": ""050201030130000000000000"" } } ] }";
+    ""Gatt"": { ""0001"": ""303030303030303032"", ""0011"": ""0502010301B0000000000000"", ""001c"": ""C0FFEE0000A300000000000000A3"" } },
+  { ""Name"": ""TalentoCE2 00A3"", ""Id"": ""5745c0ff-ee00-0000-0000-0000000000a3"", ""Address"": ""C0:FF:EE:00:00:A3"", ""Type"": 224, ""Serial"": ""0000000A3"",
+    ""Uuid"": ""5745xxxx-4c4e-4f44-4558-563136000001"", ""Services"": [ ""001a"", ""000a"" ], ""Gatt"": { ""0011"": ""0101000101E0000000000000"" } } ] }";
 
         private const string Connect = "toolbar Search timers\ntoolbar Stop\ntap Talento 0002\nwait 2\n";
 
@@ -30,19 +32,25 @@ namespace Welnodex.V16.Tests
         }
 
         [Fact]
-        public void AnOlderTimerIsBackedUpAndUpdatedViaWebAndShowsItsNewVersion()
+        public void AnOlderTimerAndItsExtensionAreBackedUpAndUpdatedViaWebAndShowTheirNewVersions()
         {
             File.WriteAllText(TimersFile, Timer);
             Zip("780702000_503_eeprom.zip", Update("5.3.0"));
-            Start("Timer;780702000;503;1;1", null);
+            Zip("780702100_102_eeprom.zip", Update("1.2.0"));
+            Start("Timer;780702000;503;1;1\nChannelExtension;780702100;102;1;1", null);
 
             var output = Run(Connect + "tap BtnConnectDisconnect\ntap Send to timer\nwait 2\nback\ntoolbar Timer settings\ntap Firmware update\n"
-                + "tap Receive program\nwait 2\ntap Update firmware via web\nwait 60 == HomeView\n" + Connect + "toolbar Timer settings\nback\nquit\n");
+                + "tap Receive program\nwait 2\ntap Update firmware via web\nwait 60 Channel extension:\ntap Update firmware via web\n"
+                + "wait 60 The firmware update is complete\nback\n" + Connect + "quit\n");
 
-            Assert.Contains("Talento 0002 - Firmware update available (502 to 503)", output);
+            var reconnected = output.Split("> wait 2").Last();
+            Assert.Contains("TalentoCE2 00A3 - Firmware update available (101 to 102)", output);
             Assert.Contains("[3] button \"Update firmware via web\"", output.Split("> tap Receive program")[1]);
-            Assert.Contains("\"0011\": \"050300030130000000000000\"", File.ReadAllText(TimersFile));
-            Assert.Contains("label \"Firmware version\"\n[11] label \"503\"", output.Split("> back").Last());
+            Assert.Contains("[1] label \"Channel extension: TalentoCE2 00A3 (CH3, CH4)\"", output.Split("> wait 60 Channel extension:")[1]);
+            Assert.Contains("\"0011\": \"0503000301B0000000000000\"", File.ReadAllText(TimersFile));
+            Assert.Contains("\"0011\": \"0102000101E0000000000000\"", File.ReadAllText(TimersFile));
+            Assert.Contains("label \"Firmware version\"\n[11] label \"503\"", reconnected);
+            Assert.DoesNotContain("Firmware update available", reconnected);
         }
 
         [Fact]
@@ -58,7 +66,7 @@ namespace Welnodex.V16.Tests
                 + "tap Start update\nwait 1\nback\nback\nback\n" + Connect + "quit\n");
 
             Assert.Contains("label lblStatusMessage \"Update file not valid\"", output);
-            Assert.Contains("\"0011\": \"050201030130000000000000\"", File.ReadAllText(TimersFile));
+            Assert.Contains("\"0011\": \"0502010301B0000000000000\"", File.ReadAllText(TimersFile));
             Assert.Contains("Talento 0002 - Firmware update available (502 to 503)", output.Split("> tap Start update")[1]);
         }
 

@@ -562,7 +562,7 @@ namespace Welnodex.V16.Mobile.ViewModels
                 // timer record is changed even if the update fails later.
                 DataService.SelectedTimer.IsPinProtected = false;
                 DataService.SaveSelectedTimer();
-                _bluetoothConnection.StartDeviceFirmwareUpdate(DataService.SelectedTimer.Id,
+                _bluetoothConnection.StartDeviceFirmwareUpdate(_device.TalentoDevice.Id,
                     firmwareUpdateFilePath, true, TimerInBootloader);
             }
 
@@ -623,7 +623,7 @@ namespace Welnodex.V16.Mobile.ViewModels
                 DataService.SaveSelectedTimer();
                 // The third argument is false here and true on the download path; this is the only
                 // difference passed to the connection between the two sources.
-                _bluetoothConnection.StartDeviceFirmwareUpdate(DataService.SelectedTimer.Id, FirmwareUpdateFilePath,
+                _bluetoothConnection.StartDeviceFirmwareUpdate(_device.TalentoDevice.Id, FirmwareUpdateFilePath,
                     false, TimerInBootloader);
             }
 

@@ -137,7 +137,7 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
         /// <summary>
         /// Connects the selected timer. When connected, its serial and type are read, its type's
         /// properties and settings are taken (DataService.SetSelectedTimerType), its channel
-        /// extensions are read when UseChannelExtensions is on, and TimerConnected,
+        /// extensions and their firmware versions are read when UseChannelExtensions is on, and TimerConnected,
         /// TimerChannelsInitialized, the extensions' events and ExtensionChannelsInitialized follow.
         /// False when the timer could not be connected.
         /// </summary>
@@ -303,7 +303,7 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
                 timer.SerialNumber = await BluetoothConnection.ReadSerialNumber(e.Id);
                 timer.DeviceInfo = await BluetoothConnection.ReadTimerType(e.Id);
                 _dataService.SetSelectedTimerType(timer.DeviceInfo);
-                CheckFirmwareVersion(timer);
+                CheckFirmwareVersion(timer, timer);
                 if (UseChannelExtensions && DataHelper.CheckTimerType(timer, TimerType.TimerWithExtensions))
                 {
                     var known = timer.TimerSettings.Extensions;
@@ -328,6 +328,12 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
             if (extensions.Count > 0)
             {
                 await BluetoothConnection.TryFindExtensions(extensions);
+                foreach (var extension in extensions.Where(x => BluetoothConnection.IsConnectedToDevice(x.Id)))
+                {
+                    extension.DeviceInfo = await BluetoothConnection.ReadTimerType(extension.Id);
+                    CheckFirmwareVersion(timer, extension);
+                }
+
                 _dataService.SaveSelectedTimer();
                 ExtensionChannelsInitialized?.Invoke(this, e);
             }
@@ -396,11 +402,11 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
         }
 
         /// <summary>
-        /// Tells FirmwareUpdateAvailable when the firmware list has a newer version for the connected timer.
+        /// Tells FirmwareUpdateAvailable when the firmware list has a newer version for the connected timer or extension.
         /// </summary>
-        private void CheckFirmwareVersion(ITimer timer)
+        private void CheckFirmwareVersion(ITimer timer, ITalentoDevice talentoDevice)
         {
-            var device = new Common.FirmwareDevices(timer).Devices[0];
+            var device = new Common.FirmwareDevices(timer).Devices.First(x => x.TalentoDevice == talentoDevice);
             if (device.IsFirmwareOutOfDate)
             {
                 FirmwareUpdateAvailable?.Invoke(this, new FirmwareUpdateAvailableEventArgs(device.Name, device.CurrentVersion.ToString(), device.ServerVersion.ToString()));
