@@ -2,8 +2,9 @@
 // its bootloader. A write of "start" (0x01) to the running timer's control point (1531) puts it in bootloader mode:
 // it drops the connection and advertises as "TimerUpdate" with its own id (the timer's id with the last byte
 // inverted), offering only the update service ("InBootloader": true in the file, which a file may also give from
-// the start). There it is told the image size (start, then 12 bytes on the packet characteristic 1532: three sizes,
-// the third the application's), takes the init packet (0x02, then the size as 4 bytes) and the image (0x03, then
+// the start). There its version characteristic (1534, empty while running) reads its bootloader version "0.8", it
+// is told the image size (start, then 12 bytes on the packet characteristic 1532: three sizes, the third the
+// application's), takes the init packet (0x02, then the size as 4 bytes) and the image (0x03, then
 // packets), notifying on the control point the bytes received every n packets (0x08 n) and the answer to each step
 // (0x10, step, 1 for success, 6 for failure). Validate (0x04) checks that the told size came and that the image's
 // first line is a version "major.minor.patch"; activate (0x05) writes that version into 0011, leaves bootloader
@@ -25,6 +26,8 @@ namespace Plugin.BLE
         private const string DFU_SERVICE = "1530";
         private const string CONTROL_POINT = "1531";
         private const string PACKET = "1532";
+        private const string DFU_VERSION = "1534";
+        private const string BOOTLOADER_VERSION = "0.8";
         private const string VERSION = "0011";
 
         private readonly Guid _id;

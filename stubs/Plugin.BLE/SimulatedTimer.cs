@@ -142,6 +142,11 @@ namespace Plugin.BLE
                     return new byte[] { _pinState, (byte)((bool?)_node["NewPinHandling"] == true ? 1 : 0), 0, 0 };
                 }
 
+                if (code == DFU_VERSION)
+                {
+                    return Encoding.ASCII.GetBytes(InBootloader ? BOOTLOADER_VERSION : "");
+                }
+
                 return Hex((string)Gatt[Key(code)] ?? "");
             }
         }

@@ -8,8 +8,9 @@ using Xunit;
 namespace Welnodex.V16.Tests
 {
     /// <summary>
-    /// The firmware updates over Bluetooth on the phone stand-in: a timer and its channel extension (B7) and the gateway's
-    /// Bluetooth part beside its LAN part (E5), with the firmware list and files in a folder that the setting FirmwareListPath names.
+    /// The firmware updates over Bluetooth on the phone stand-in: a timer and its channel extension (B7), a timer in bootloader
+    /// mode, and the gateway's Bluetooth part beside its LAN part (E5), with the firmware list and files in a folder that the
+    /// setting FirmwareListPath names.
     /// </summary>
     public sealed class FirmwareTests : IDisposable
     {
@@ -51,6 +52,23 @@ namespace Welnodex.V16.Tests
             Assert.Contains("\"0011\": \"0102000101E0000000000000\"", File.ReadAllText(TimersFile));
             Assert.Contains("label \"Firmware version\"\n[11] label \"503\"", reconnected);
             Assert.DoesNotContain("Firmware update available", reconnected);
+        }
+
+        [Fact]
+        public void ATimerInBootloaderModeIsUpdatedFromItsDetailsPageAndComesBackUnderItsName()
+        {
+            File.WriteAllText(TimersFile, Timer.Replace("\"Type\": 176,", "\"Type\": 176, \"InBootloader\": true,"));
+            Zip("780702000_503_eeprom.zip", Update("5.3.0"));
+            Start("Timer;780702000;503;1;1", null);
+
+            var output = Run("toolbar Search timers\ntoolbar Stop\ntap TimerUpdate\nwait 2\ntap Firmware update\ntap Update firmware via web\n"
+                + "wait 60 == HomeView\n" + Connect + "quit\n");
+
+            Assert.Contains("[2] button \"Firmware update\"", output.Split("> wait 2")[1]);
+            Assert.Contains("\"0011\": \"0503000301B0000000000000\"", File.ReadAllText(TimersFile));
+            Assert.DoesNotContain("InBootloader", File.ReadAllText(TimersFile));
+            Assert.Contains("lblTimerName \"Talento 0002\"", output.Split("> wait 2").Last());
+            Assert.Contains("label \"Firmware version\"\n[11] label \"503\"", output.Split("> wait 2").Last());
         }
 
         [Fact]

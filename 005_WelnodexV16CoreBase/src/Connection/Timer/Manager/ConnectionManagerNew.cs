@@ -135,9 +135,9 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
         }
 
         /// <summary>
-        /// Connects the selected timer. When connected, its serial and type are read, its type's
-        /// properties and settings are taken (DataService.SetSelectedTimerType), its channel
-        /// extensions and their firmware versions are read when UseChannelExtensions is on, and TimerConnected,
+        /// Connects the selected timer. When connected, its bootloader version (empty unless in bootloader
+        /// mode), serial and type are read, its type's properties and settings are taken (DataService.SetSelectedTimerType),
+        /// its channel extensions and their firmware versions are read when UseChannelExtensions is on, and TimerConnected,
         /// TimerChannelsInitialized, the extensions' events and ExtensionChannelsInitialized follow.
         /// False when the timer could not be connected.
         /// </summary>
@@ -300,6 +300,7 @@ namespace Welnodex.V16.Core.Base.Connection.Timer.Manager
             timer.UseNewPinHandling = e.NewPinHandling;
             try
             {
+                timer.BootloaderVersion = await BluetoothConnection.ReadBootloaderVersion(e.Id);
                 timer.SerialNumber = await BluetoothConnection.ReadSerialNumber(e.Id);
                 timer.DeviceInfo = await BluetoothConnection.ReadTimerType(e.Id);
                 _dataService.SetSelectedTimerType(timer.DeviceInfo);
