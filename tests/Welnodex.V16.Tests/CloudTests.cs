@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -112,13 +113,10 @@ namespace Welnodex.V16.Tests
             using (var gateway = new GatewayStandIn(_cloud, ""))
             {
                 await SignIn();
-                var home = Directory.CreateDirectory(Path.Combine(_app.FileSystem.Root, "phone")).FullName;
-                PhoneTests.Run(home, "answer Accept\nquit\n");
-                var settings = Directory.GetFiles(home, "Settings.csv", SearchOption.AllDirectories).Single();
+                var home = Path.Combine(_app.FileSystem.Root, "phone");
+                var settings = PhoneTests.Start(home, new Dictionary<string, string> { ["IsAwsAllowed"] = "True", ["Username"] = "bob@example.org",
+                    ["Password"] = "Secret123", ["LanScanAddress"] = "127.0.0.1:" + GatewayStandIn.FreePort() });
                 File.WriteAllText(Path.Combine(Path.GetDirectoryName(settings), "AwsSettings.json"), "{\"StateFolder\":\"" + _cloud.Replace("\\", "\\\\") + "\"}");
-                File.WriteAllLines(settings, File.ReadAllLines(settings).Select(x => x.StartsWith("IsAwsAllowed;") ? "IsAwsAllowed;True"
-                    : x.StartsWith("Username;") ? "Username;bob@example.org" : x.StartsWith("Password;") ? "Password;Secret123"
-                    : x.StartsWith("LanScanAddress;") ? "LanScanAddress;127.0.0.1:" + GatewayStandIn.FreePort() : x));
                 PhoneTests.Run(home, $"tab LAN gateways\ntap No LAN gateways. Tap to add one.\ntap Add to cloud\nenter 2 {gateway.Id}\ntap Add\nquit\n");
 
                 var output = PhoneTests.Run(home, "tab LAN gateways\nwait 30 Online\ntap Talento LGW\ntap Read from LAN gateway\nback\n"

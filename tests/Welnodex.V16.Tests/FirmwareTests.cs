@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -150,11 +151,12 @@ namespace Welnodex.V16.Tests
         private void Start(string listLine, string gatewayPort)
         {
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(_folder, "server")).FullName, "firmware.csv"), listLine + "\n");
-            Run("answer Accept\nquit\n");
-            var settings = Directory.GetFiles(Path.Combine(_folder, "home"), "Settings.csv", SearchOption.AllDirectories).Single();
-            File.WriteAllLines(settings, File.ReadAllLines(settings).Select(x => x.StartsWith("FirmwareListPath;")
-                ? "FirmwareListPath;" + Path.Combine(_folder, "server", "firmware.csv")
-                : gatewayPort != null && x.StartsWith("LanScanAddress;") ? "LanScanAddress;127.0.0.1:" + gatewayPort : x));
+            var settings = new Dictionary<string, string> { ["FirmwareListPath"] = Path.Combine(_folder, "server", "firmware.csv") };
+            if (gatewayPort != null)
+            {
+                settings["LanScanAddress"] = "127.0.0.1:" + gatewayPort;
+            }
+            PhoneTests.Start(Path.Combine(_folder, "home"), settings);
         }
 
         private string Run(string commands)

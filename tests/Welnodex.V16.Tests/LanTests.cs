@@ -200,9 +200,7 @@ namespace Welnodex.V16.Tests
         /// </summary>
         private void Start(string scanPort)
         {
-            Run("answer Accept\nquit\n");
-            var settings = Directory.GetFiles(_home, "Settings.csv", SearchOption.AllDirectories).Single();
-            File.WriteAllLines(settings, File.ReadAllLines(settings).Select(x => x.StartsWith("LanScanAddress;") ? $"LanScanAddress;{Ip}:{scanPort}" : x));
+            PhoneTests.Start(_home, new Dictionary<string, string> { ["LanScanAddress"] = $"{Ip}:{scanPort}" });
         }
 
         private string Run(string commands)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -106,6 +107,18 @@ namespace Welnodex.V16.Tests
         private string Run(string commands)
         {
             return Run(_home, commands);
+        }
+
+        /// <summary>
+        /// Starts the phone once over the given HOME (privacy policy accepted), then gives these settings their values in
+        /// its Settings.csv, and returns that file's path.
+        /// </summary>
+        internal static string Start(string home, IDictionary<string, string> settings)
+        {
+            Run(Directory.CreateDirectory(home).FullName, "answer Accept\nquit\n");
+            var file = Directory.GetFiles(home, "Settings.csv", SearchOption.AllDirectories).Single();
+            File.WriteAllLines(file, File.ReadAllLines(file).Select(x => settings.TryGetValue(x.Split(';')[0], out var value) ? x.Split(';')[0] + ";" + value : x));
+            return file;
         }
 
         /// <summary>
