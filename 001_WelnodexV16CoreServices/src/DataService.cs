@@ -1721,6 +1721,7 @@ namespace Welnodex.V16.Core.Services
             ITimerProgram program = e.TimerProgram;
             // A null program is ignored and nothing is saved.
             if (program == null) return;
+            if (DataManager.Instance.SelectedTimer == null) return;
             // The received programs always go to the selected timer, whichever device sent them.
             // The whole collection is replaced, not merged.
             DataManager.Instance.SelectedTimer.TimerProgram.SwitchingPrograms = program.SwitchingPrograms;
