@@ -180,11 +180,10 @@ namespace Welnodex.V16.Mobile.Bluetooth
             // method never returns.
             if (_isScanning)
             {
-                _adapter.DeviceDiscovered -= OnDeviceDiscovered;
-                _adapter.StopScanningForDevices();
+                StopBluetoothScan();
 
-                // This waits in 50 ms steps. The flag is cleared by StopBluetoothScan, which the
-                // adapter's ScanTimeoutElapsed handler calls.
+                // This waits in 50 ms steps. The flag is cleared by StopBluetoothScan, which is
+                // called above.
                 while (_isScanning)
                 {
                     await Task.Delay(50);
@@ -228,9 +227,14 @@ namespace Welnodex.V16.Mobile.Bluetooth
                             {
                                 DeviceOffline?.Invoke(this, new DeviceDisconnectedEventArgs(keyValuePair.Value.Name, keyValuePair.Key));
                             }
+                            else if (!_newDevices.ContainsKey(keyValuePair.Key))
+                            {
+                                _newDevices.Add(keyValuePair.Key, keyValuePair.Value);
+                            }
                         }
 
-                        // Replacing _devices with this scan's set drops devices not seen again.
+                        // Replacing _devices with this scan's set drops unconnected devices not
+                        // seen again.
                         // This happens only when the counts differ, so a scan with the same count
                         // but different devices keeps the old set.
                         _devices = _newDevices;
