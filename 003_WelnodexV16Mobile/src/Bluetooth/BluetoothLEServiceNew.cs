@@ -270,13 +270,13 @@ namespace Welnodex.V16.Mobile.Bluetooth
                 {
                     // Scans only if the bootloader, advertising as "TimerUpdate", is not already
                     // known. It polls every 500 ms for at most 20 rounds, about 10 s.
-                    if (_adapter.DiscoveredDevices.FirstOrDefault(x => x.Name.Equals("TimerUpdate")) == null)
+                    if (_adapter.DiscoveredDevices.FirstOrDefault(x => x.Name == "TimerUpdate") == null)
                     {
                         Console.WriteLine("Adapter.WaitForUpdateService: Scan for Bootloader");
                         _adapter.ScanMode = ScanMode.LowLatency;
                         await _adapter.StartScanningForDevicesAsync(services);
                         int abort = 0;
-                        while (_adapter.DiscoveredDevices.FirstOrDefault(x => x.Name.Equals("TimerUpdate")) == null)
+                        while (_adapter.DiscoveredDevices.FirstOrDefault(x => x.Name == "TimerUpdate") == null)
                         {
                             await Task.Delay(500);
                             if (++abort == 20)
@@ -291,7 +291,7 @@ namespace Welnodex.V16.Mobile.Bluetooth
                 var device = GetDiscoveredFirmwareDeviceById(id);
                 if (device == null)
                 {
-                    device = _adapter.DiscoveredDevices.FirstOrDefault(x => x.Name.Equals("TimerUpdate"));
+                    device = _adapter.DiscoveredDevices.FirstOrDefault(x => x.Name == "TimerUpdate");
                 }
 				
                 if (device != null)
@@ -299,7 +299,7 @@ namespace Welnodex.V16.Mobile.Bluetooth
                     Console.WriteLine("WaitForUpdateService: Connect to TimerUpdate");
                     await _adapter.ConnectToDeviceAsync(device);
                     int abort = 0;
-                    while (_adapter.ConnectedDevices.FirstOrDefault(x => x.Name.Equals("TimerUpdate")) == null)
+                    while (_adapter.ConnectedDevices.FirstOrDefault(x => x.Name == "TimerUpdate") == null)
                     {
                         await Task.Delay(500);
                         if (++abort == 20)
@@ -307,7 +307,7 @@ namespace Welnodex.V16.Mobile.Bluetooth
                     }
 
                     abort = 0;
-                    device = _adapter.ConnectedDevices.FirstOrDefault(x => x.Name.Equals("TimerUpdate"));
+                    device = _adapter.ConnectedDevices.FirstOrDefault(x => x.Name == "TimerUpdate");
                     if (device != null)
                     {
                         Console.WriteLine("WaitForUpdateService: Connected - Discover services");
@@ -599,12 +599,12 @@ namespace Welnodex.V16.Mobile.Bluetooth
 
         private IDevice GetConnectedFirmwareDeviceById(Guid id)
         {
-            return _adapter.ConnectedDevices.FirstOrDefault(t => t.Id.Equals(id) && t.Name.Equals("TimerUpdate"));
+            return _adapter.ConnectedDevices.FirstOrDefault(t => t.Id.Equals(id) && t.Name == "TimerUpdate");
         }
 
         private IDevice GetDiscoveredFirmwareDeviceById(Guid id)
         {
-            return _adapter.DiscoveredDevices.FirstOrDefault(t => t.Id.Equals(id) && t.Name.Equals("TimerUpdate"));
+            return _adapter.DiscoveredDevices.FirstOrDefault(t => t.Id.Equals(id) && t.Name == "TimerUpdate");
         }
 
         private async Task<ICharacteristic> GetCharacteristic(Guid id, Guid serviceUUID, Guid characteristicUUID)
@@ -748,7 +748,7 @@ namespace Welnodex.V16.Mobile.Bluetooth
                     x.Type.Equals(AdvertisementRecordType.ShortenedLocalName));
                 // The complete local name is preferred over the shortened one and is passed on as
                 // hex text, so bytes 41 42 become "4142".
-                var name = BitConverter.ToString((advRecName ?? advRecShortName).Data).Replace("-", "");
+                var name = BitConverter.ToString((advRecName ?? advRecShortName)?.Data ?? new byte[0]).Replace("-", "");
 
                 var advRecSerial = advertisementRecords.FirstOrDefault(x =>
                     x.Type.Equals(AdvertisementRecordType.ManufacturerSpecificData));
@@ -820,7 +820,9 @@ namespace Welnodex.V16.Mobile.Bluetooth
                     $"BluetoothLEService->{nameof(OnDeviceDisconnected)}: Device disconnected while connecting");
                 Logger.Write(Core.Interfaces.Common.Level.Warning,
                     $"BluetoothLEService->{nameof(OnDeviceDisconnected)}: Try connecting again - Count: {_connectCounter}");
+                var retries = _connectCounter;
                 ConnectToDevice(e.Device.Id);
+                _connectCounter = retries;
             }
             else
             {
