@@ -255,7 +255,7 @@ namespace Welnodex.V16.Mobile.Common
             RemoveReceiveTimerProgramEvents();
             RemoveSendTimerDataEvents();
             RemoveExtensionConnectEvents(keepDisconnectEvent);
-            RemoveTimerConnectEvents();
+            RemoveTimerConnectEvents(keepDisconnectEvent);
         }
 
         private void CleanUpDisconnectEvents()
@@ -410,8 +410,8 @@ namespace Welnodex.V16.Mobile.Common
 
         /// <summary>
         /// By default this also drops the disconnect handler. Pass true to keep disconnect
-        /// notifications. The channel-initialized handlers added in AddTimerConnectEvents are not
-        /// removed here.
+        /// notifications. The channel-initialized handlers added in AddTimerConnectEvents are
+        /// removed here too.
         /// </summary>
         private void RemoveTimerConnectEvents(bool keepDisconnectEvent = false)
         {
@@ -419,6 +419,8 @@ namespace Welnodex.V16.Mobile.Common
             if (!keepDisconnectEvent)
                 RemoveTimerDisconnectEvents();
             ConnectionManager.TimerConnectionFailed -= OnTimerConnectionFailed;
+            ConnectionManager.TimerChannelsInitialized -= OnTimerChannelsInitialized;
+            ConnectionManager.ExtensionChannelsInitialized -= OnExtensionChannelsInitialized;
             ConnectionManager.PinFailed -= OnPinFailed;
             ConnectionManager.PinRequired -= OnPinRequired;
             ConnectionManager.PinSuccessful -= OnPinSuccessful;
