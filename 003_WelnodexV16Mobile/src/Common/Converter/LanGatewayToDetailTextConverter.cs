@@ -26,7 +26,7 @@ namespace Welnodex.V16.Mobile.Common.Converter
             bool showManufacture = parameter.ToString() == "True" ? true : false;
 
             var newLine = "\r\n";
-            StringHelper.LanGatewayDetailText(lg);
+            returnValue = StringHelper.LanGatewayDetailText(lg);
             if (showManufacture)
             {
                 string manufacturer = string.Empty;
