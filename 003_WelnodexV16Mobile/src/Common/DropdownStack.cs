@@ -507,7 +507,7 @@ namespace Welnodex.V16.Mobile.Common
             var gridIndex = HeaderGrid.ColumnDefinitions.Count - 1;
             for (var i = IconOrder.Count - 1; i >= 0; i--)
             {
-                var image = BarIcons.Where(x => ImageHelper.IsImageFromType(x, IconOrder[i])).FirstOrDefault();
+                var image = icons.Where(x => ImageHelper.IsImageFromType(x, IconOrder[i])).FirstOrDefault();
                 if (image != null)
                 {
                     HeaderGrid.Children.Add(image, gridIndex--, 0);
@@ -516,12 +516,12 @@ namespace Welnodex.V16.Mobile.Common
         }
 
         /// <summary>
-        /// Reverse changes the list in place. When the list passed in is BarIcons itself, its
-        /// stored order flips on every call.
+        /// The icons are reversed in a copy, so the list passed in keeps its stored order, even
+        /// when it is BarIcons itself.
         /// </summary>
         private void FillBarImagesWithoutOrder(List<View> icons)
         {
-            icons.Reverse();
+            icons = Enumerable.Reverse(icons).ToList();
             var gridIndex = HeaderGrid.ColumnDefinitions.Count - 1;
             foreach (var icon in icons)
             {
