@@ -638,9 +638,6 @@ namespace Welnodex.V16.Mobile.Common
                 case PageFunction.Add:
                     // Guid.Empty marks a new program that has no id yet.
                     param.Add(PageParameter.SwitchingProgramId, Guid.Empty);
-                    // Not awaited. This pushes the current page instance again, so it sits twice
-                    // on the stack below the new view.
-                    MainPage.PushAsync(MainPage.CurrentPage, false);
                     page = GetPage<SwitchingProgramView>(param);
                     break;
                 case PageFunction.Edit:
