@@ -69,7 +69,7 @@ namespace Welnodex.V16.Mobile.Common
                         _infoMessages.Remove(this);
                     });
 
-                    return true;
+                    return false;
                 }
                 catch (Exception)
                 {
