@@ -47,6 +47,7 @@ namespace Welnodex.V16.Mobile.Controls
 
         private void UpdateLayout()
         {
+            Device.BeginInvokeOnMainThread(() => Children.Clear());
             AddSunMarkers();
             var ranges = IntMapToRang(_dayRelaisState);
             foreach (var range in ranges)
