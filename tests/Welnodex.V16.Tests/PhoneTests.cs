@@ -69,6 +69,15 @@ namespace Welnodex.V16.Tests
         }
 
         [Fact]
+        public void WorkdaysAreMondayToFridayWhenTheWeekStartsOnSunday()
+        {
+            Run(NewTemplate + "pick pkrFirstWeekday Sunday\nback\ntap BtnTable\ntoolbar Add switching program\ntap btnSaveInAddModus\n"
+                + "tap Off\ntap btnWorkdays\ntoolbar saveAndExit\nquit\n");
+
+            Assert.Contains("WeekDays=\"1 2 3 4 5\"", TemplateFile());
+        }
+
+        [Fact]
         public void EditedDateRangeIsSavedWithItsProgram()
         {
             Run(NewTemplate + NewRangeThenOpenProgram + "tap 9\ntap 6\nenter 5 2027-01-10\ntoolbar save\nback\nquit\n");

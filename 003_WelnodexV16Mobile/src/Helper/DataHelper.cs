@@ -66,16 +66,16 @@ namespace Welnodex.V16.Mobile.Helper
 
 
 		public static List<DayOfWeek> WorkingDays(int firstDayOfWeek) {
-			var allDaysOfWeek = AllDaysOfWeek(firstDayOfWeek);
-			// The first five days of the ordered week count as working days.
+			var allDaysOfWeek = Const.ALL_DAYS;
+			// The first five days of Const.ALL_DAYS count as working days, whatever day the week starts on.
 			return allDaysOfWeek.GetRange(0, 5);
 		}
 
 
 		public static List<DayOfWeek> WeekendDays(int firstDayOfWeek) {
-			var allDaysOfWeek = AllDaysOfWeek(firstDayOfWeek);
-			// Days six and seven count as the weekend. With a Sunday start this relies on the
-			// ordering built in AllDaysOfWeek.
+			var allDaysOfWeek = Const.ALL_DAYS;
+			// Days six and seven of Const.ALL_DAYS count as the weekend, whatever day the week
+			// starts on.
 			return allDaysOfWeek.GetRange(5, 2);
 		}
 
