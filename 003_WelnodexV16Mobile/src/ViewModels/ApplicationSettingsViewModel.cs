@@ -174,10 +174,9 @@ namespace Welnodex.V16.Mobile.ViewModels
             get => LayoutHelper.GetBacklightStateIndexBySeconds(Settings.DisplayLightSwitchOff);
             set
             {
-                // Compared against the cached _backlightIndex, not against the getter, which
-                // derives the index from the stored seconds. The cache starts at 0, so selecting
-                // index 0 first is ignored.
-                if (_backlightIndex != value)
+                // Compared against the getter, which derives the index from the stored seconds,
+                // so the comparison does not depend on the cached _backlightIndex.
+                if (BacklightIndex != value)
                 {
                     _backlightIndex = value;
                     Settings.DisplayLightSwitchOff = LayoutHelper.GetBacklightStateBySeconds(value);
