@@ -14,7 +14,8 @@ namespace Welnodex.V16.Mobile.ViewModels
             set
             {
                 _data = value;
-                // Change is raised only under these two names, never as ChannelData.
+                // Change is raised as ChannelData and also under these two names.
+                OnPropertyChanged("ChannelData");
                 OnPropertyChanged("swtStatus");
                 OnPropertyChanged("lblTotalCounter");
             }
