@@ -225,8 +225,10 @@ namespace Welnodex.V16.Mobile.ViewModels
             }
 
             // A new chart type or selection always starts unzoomed, so any zoom window from the
-            // previous chart is ignored.
+            // previous chart is cleared.
             IsZoomed = false;
+            _zoomStart = default(DateTime);
+            _zoomEnd = default(DateTime);
             UpdateParameter();
         }
 
@@ -345,10 +347,13 @@ namespace Welnodex.V16.Mobile.ViewModels
                         Convert.ToInt32(endDate.TimeOfDay.TotalSeconds - startDate.TimeOfDay.TotalSeconds);
 
                     // The window shifts by whole days only when it is not already against the edge
-                    // it moves toward. AddDays then clamps the window to the range.
+                    // it moves toward. The shift is limited so the window stops at the range edge.
                     if (moveDays < 0 && _zoomStart.DayOfYear > _minDate.DayOfYear ||
                         moveDays > 0 && _zoomEnd.DayOfYear < _maxDate.DayOfYear)
                     {
+                        moveDays = moveDays < 0
+                            ? Math.Max(moveDays, _minDate.DayOfYear - _zoomStart.DayOfYear)
+                            : Math.Min(moveDays, _maxDate.DayOfYear - _zoomEnd.DayOfYear);
                         _zoomStart = AddDays(_zoomStart, moveDays);
                         _zoomEnd = AddDays(_zoomEnd, moveDays);
                     }
@@ -477,16 +482,16 @@ namespace Welnodex.V16.Mobile.ViewModels
                     Convert.ToInt32(((endDate.DayOfYear - startDate.DayOfYear) * yScale -
                                      (endDate.DayOfYear - startDate.DayOfYear)) / 2), 1);
 
-                // When the start is not yet on day 1, it is widened from whichever is earlier, the
-                // current zoom start or the plotted start.
-                if (_zoomStart.DayOfYear != 1)
+                // When the start is not yet on the first day of the range, it is widened from
+                // whichever is earlier, the current zoom start or the plotted start.
+                if (_zoomStart.DayOfYear != _minDate.DayOfYear)
                 {
                     if (_zoomStart.DayOfYear < startDate.DayOfYear)
                     {
                         startDate = _zoomStart;
                     }
 
-                    startDate = AddDays(startDate, -days);
+                    startDate = AddDays(startDate, -Math.Min(days, startDate.DayOfYear - _minDate.DayOfYear));
                     zoomStart = true;
                 }
 
