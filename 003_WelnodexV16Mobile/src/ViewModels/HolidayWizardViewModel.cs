@@ -90,9 +90,9 @@ namespace Welnodex.V16.Mobile.ViewModels
           _lastSelectedRegion = _selectedRegion;
         _selectedCountry = value;
         UpdateRegions();
-        // The restored index is not checked against the new region count, so a country with fewer
-        // regions can leave an index that is out of range in UpdateHolidayList.
-        if (Regions.Count > 0)
+        // The restored index is used only when the new country has that many regions; otherwise
+        // no region stays selected.
+        if (Regions.Count > 0 && _lastSelectedRegion < Regions.Count)
           _selectedRegion = _lastSelectedRegion;
       }
     }
