@@ -61,8 +61,7 @@ namespace Welnodex.V16.Mobile.ViewModels
             // read this gateway from the start.
             DataService.SetSelectedLanGateway(lanGatewayId);
             
-            // These two handlers are attached here but RemoveEvents does not detach them, so the
-            // shared connection keeps this view model alive and still raises its notifications.
+            // These two handlers are attached here and detached again in RemoveEvents.
             ConnectionManagerMobile.ConnectionManager.LanConnection.ConnectionError += OnConnectionError;
             ConnectionManagerMobile.ConnectionManager.LanConnection.FirmwareUpdateAvailable +=
                 OnFirmwareUpdateAvailable;
@@ -275,6 +274,9 @@ namespace Welnodex.V16.Mobile.ViewModels
         public override void RemoveEvents()
         {
             DataService.PropertyChanged -= OnDataServicePropertyChanged;
+            ConnectionManagerMobile.ConnectionManager.LanConnection.ConnectionError -= OnConnectionError;
+            ConnectionManagerMobile.ConnectionManager.LanConnection.FirmwareUpdateAvailable -=
+                OnFirmwareUpdateAvailable;
         }
 
         private void OnFirmwareUpdateAvailable(object sender, FirmwareUpdateAvailableEventArgs e)
