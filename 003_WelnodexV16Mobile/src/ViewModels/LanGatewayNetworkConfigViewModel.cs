@@ -26,8 +26,8 @@ namespace Welnodex.V16.Mobile.ViewModels
 
         public bool Dhcp
         {
-            // Unlike NetConfig, this has no null guard and throws when no gateway is selected.
-            get => SelectedLanGateway.NetConfig.Dhcp;
+            // Like NetConfig, this reads as false when no gateway is selected.
+            get => SelectedLanGateway?.NetConfig?.Dhcp ?? false;
             set
             {
                 SelectedLanGateway.NetConfig.Dhcp = value;
@@ -43,6 +43,7 @@ namespace Welnodex.V16.Mobile.ViewModels
             {
                 OnPropertyChanged(nameof(SelectedLanGateway));
                 OnPropertyChanged(nameof(NetConfig));
+                OnPropertyChanged(nameof(Dhcp));
             }
         }
     }
