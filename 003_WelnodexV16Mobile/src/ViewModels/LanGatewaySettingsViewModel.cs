@@ -429,7 +429,7 @@ namespace Welnodex.V16.Mobile.ViewModels
                 {
                     IsGPSSearchInProgress = true;
                     // Waits up to 5000 ms for a position. If that throws, the catch below runs and
-                    // IsGPSSearchInProgress stays true.
+                    // clears IsGPSSearchInProgress.
                     var position = await _geolocator.GetPositionAsync(5000, CancellationToken.None);
 
                     if (_geolocator.IsGeolocationAvailable)
@@ -451,6 +451,7 @@ namespace Welnodex.V16.Mobile.ViewModels
             }
             catch (Exception exception)
             {
+                IsGPSSearchInProgress = false;
                 Logger.Write(Level.Error, $"Error: {exception}");
             }
         }
