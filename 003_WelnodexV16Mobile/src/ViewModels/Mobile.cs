@@ -228,7 +228,7 @@ namespace Welnodex.V16.Mobile.ViewModels {
         if (!connectionResult.Successful)
           //For security measures
           NewPin = "fail";
-        success = await _pinAction?.Invoke(NewPin);
+        success = _pinAction != null && await _pinAction(NewPin);
         return success;
       }
 
@@ -242,7 +242,7 @@ namespace Welnodex.V16.Mobile.ViewModels {
         lanGateway.IsPinProtected = true;
 
         DataService.SaveSelectedLanGateway();
-        success = await _pinAction?.Invoke(NewPin);
+        success = _pinAction != null && await _pinAction(NewPin);
         if (success)
           await DependencyService.Get<IMessage>(DependencyFetchTarget
             .GlobalInstance).LongAlert(Localisation.Translate("pinEntered"));
