@@ -38,6 +38,8 @@ namespace Welnodex.V16.Mobile.ViewModels
 
         private bool _isFirstCallSliderOffset;
 
+        private bool _isOffsetLoaded;
+
         private bool _isNotEditForm;
 
         private ITimeCommand _lastChanged;
@@ -203,13 +205,12 @@ namespace Welnodex.V16.Mobile.ViewModels
             set
             {
                 // In edit mode, the first set after the offset field is shown loads the stored
-                // offset and ignores the incoming value. It then clears _editModus, so every later
-                // set is clamped normally. Clearing it also flips EditModus and AddModus, with no
-                // change notification for either.
-                if (_editModus && HasCommandTypeOffsetValue)
+                // offset and ignores the incoming value. It then marks the offset as loaded, so
+                // every later set is clamped normally.
+                if (_editModus && HasCommandTypeOffsetValue && !_isOffsetLoaded)
                 {
                     _offset = TimeCommand.Offset;
-                    _editModus = false;
+                    _isOffsetLoaded = true;
                     return;
                 }
 
@@ -237,12 +238,12 @@ namespace Welnodex.V16.Mobile.ViewModels
                 // offset.
                 if (value == 0)
                 {
-                    // In edit mode, the first zero loads the stored offset and uses up the edit
-                    // flag, like Offset does.
-                    if (_editModus && HasCommandTypeSliderOffsetValue)
+                    // In edit mode, the first zero loads the stored offset and marks it as
+                    // loaded, like Offset does.
+                    if (_editModus && HasCommandTypeSliderOffsetValue && !_isOffsetLoaded)
                     {
                         _sliderOffset = TimeCommand.Offset;
-                        _editModus = false;
+                        _isOffsetLoaded = true;
                     }
                     else
                     {
@@ -762,6 +763,7 @@ namespace Welnodex.V16.Mobile.ViewModels
                 // take effect only through SaveTimeCommand.
                 TimeCommand = DataService.GetTimeCommandById(timeCommandId)?.Clone(-1);
                 SwitchingProgram = DataService.GetSwitchingProgramByTimeCommandId(TimeCommand.Id);
+                _selectedAstroCorrectionIndex = TimeCommand.AstroCorrection;
             }
             else
             {
