@@ -152,7 +152,7 @@ namespace Welnodex.V16.Mobile.ViewModels
             get
             {
                 string channelCount = Localisation.Translate("unknown");
-                if (SelectedTimer?.TimerProperties.ChannelCount != null)
+                if (SelectedTimer?.TimerProperties?.ChannelCount != null)
                 {
                     channelCount = SelectedTimer.TimerProperties.ChannelCount.ToString();
                 }
@@ -321,7 +321,7 @@ namespace Welnodex.V16.Mobile.ViewModels
                 {
                     // A null channel list makes the comparison false, so the timer is not ready
                     // for work.
-                    return SelectedTimer.TimerSettings?.TimerChannels.Count > 0;
+                    return SelectedTimer.TimerSettings?.TimerChannels?.Count > 0;
                 }
 
                 return false;
