@@ -613,6 +613,7 @@ namespace Welnodex.V16.Mobile.ViewModels
             }
             catch (Exception exception)
             {
+                IsGPSSearchInProgress = false;
                 Logger.Write(Level.ERROR,
                     "Error: " + exception.Message + " | StackTrace: " + exception.StackTrace);
             }
@@ -699,12 +700,11 @@ namespace Welnodex.V16.Mobile.ViewModels
                     if (result.Successful)
                     {
                         var state = result.Result as ChannelState;
-                        // Indexes the Channels property, which may be the filtered Android
-                        // collection, not TimerSettings.Channels.
-                        Channels[channelIdWithOffset].RelaisStatus = state.Relais;
-                        Channels[channelIdWithOffset].LastStateUpdate =
+                        // Indexes TimerSettings.Channels, whose positions include the offset.
+                        TimerSettings.Channels[channelIdWithOffset].RelaisStatus = state.Relais;
+                        TimerSettings.Channels[channelIdWithOffset].LastStateUpdate =
                             DateTime.Now.ToString("g", CultureInfo.CurrentCulture);
-                        Channels[channelIdWithOffset].State = state.Type;
+                        TimerSettings.Channels[channelIdWithOffset].State = state.Type;
                         TimerSettings.UpdateChannels();
                         OnPropertyChanged(nameof(Channels));
                     }
