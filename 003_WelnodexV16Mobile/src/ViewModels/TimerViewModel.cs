@@ -275,7 +275,7 @@ namespace Welnodex.V16.Mobile.ViewModels
         public void StartSearchingTimer()
         {
             // delete all timers with OemType USB from search
-            foreach (var item in DataService.Devices)
+            foreach (var item in DataService.Devices.ToList())
             {
                 if (item.TimerProperties.OemTimerType.Equals(OemTimerType.USB))
                 {
