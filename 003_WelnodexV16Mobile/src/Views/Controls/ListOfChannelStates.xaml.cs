@@ -94,9 +94,9 @@ namespace Welnodex.V16.Mobile.Views.Controls
 
 		public Guid? ConnectionId
 		{
-			// Casting to Guid, not Guid?, means a null stored value throws here instead of
-			// returning null.
-			get => (Guid) GetValue(ConnectionIdProperty);
+			// Casting to Guid?, not Guid, means a null stored value is returned as null
+			// instead of throwing.
+			get => (Guid?) GetValue(ConnectionIdProperty);
 			set
 			{
 				Dev("ConnectionId", "SET", value);
@@ -223,7 +223,7 @@ namespace Welnodex.V16.Mobile.Views.Controls
 			// The overlay is shown before the early returns; the "failed" and non-ChannelBox paths
 			// leave it visible and the buttons untouched.
 			ShowOverlay();
-			if (_connectionAddress.Equals("failed"))
+			if (_connectionAddress != null && _connectionAddress.Equals("failed"))
 			{
 				return;
 			}
