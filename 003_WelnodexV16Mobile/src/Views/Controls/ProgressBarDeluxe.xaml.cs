@@ -23,10 +23,9 @@ namespace Welnodex.V16.Mobile.Views.Controls
             }
         }
         /// <summary>
-        /// Instance field rather than static, so each control builds its own property definition
-        /// for the bar colour.
+        /// Static field, so all controls share one property definition for the bar colour.
         /// </summary>
-        public BindableProperty BarColorProperty = BindableProperty.Create<ProgressBarDeluxe, Color>(ctrl => ctrl.BarColor, Color.Black, BindingMode.OneWay, null, null, (bindable, oldValue, newValue) => { (bindable as ProgressBarDeluxe).BarColor = newValue; });
+        public static BindableProperty BarColorProperty = BindableProperty.Create<ProgressBarDeluxe, Color>(ctrl => ctrl.BarColor, Color.Black, BindingMode.OneWay, null, null, (bindable, oldValue, newValue) => { (bindable as ProgressBarDeluxe).BarColor = newValue; });
         public Color BarBackgroundColor
         {
             get
@@ -39,13 +38,13 @@ namespace Welnodex.V16.Mobile.Views.Controls
                 bvwBarInactivePart.BackgroundColor = value;
             }
         }
-        public BindableProperty BarBackgroundColorProperty = BindableProperty.Create<ProgressBarDeluxe, Color>(ctrl => ctrl.BarBackgroundColor, Color.White, BindingMode.OneWay, null, null, (bindable, oldValue, newValue) => { (bindable as ProgressBarDeluxe).BarBackgroundColor = newValue; });
+        public static BindableProperty BarBackgroundColorProperty = BindableProperty.Create<ProgressBarDeluxe, Color>(ctrl => ctrl.BarBackgroundColor, Color.White, BindingMode.OneWay, null, null, (bindable, oldValue, newValue) => { (bindable as ProgressBarDeluxe).BarBackgroundColor = newValue; });
         public static BindableProperty BarHeightProperty = BindableProperty.Create<ProgressBarDeluxe, string>(ctrl => ctrl.BarHeight, "15", BindingMode.OneWay, null, null, (bindable, oldValue, newValue) => { (bindable as ProgressBarDeluxe).BarHeight = newValue; });
         public static BindableProperty CountProperty = BindableProperty.Create<ProgressBarDeluxe, string>(ctrl => ctrl.Count, "0", BindingMode.OneWay, null, null, (bindable, oldValue, newValue) => 
         {
             // Skipping equal values avoids re-parsing and resizing the bar when a binding pushes
             // the same count again.
-            if (!oldValue.Equals(newValue))
+            if (!string.Equals(oldValue, newValue))
             {
                 (bindable as ProgressBarDeluxe).Count = newValue;
             }
@@ -69,10 +68,9 @@ namespace Welnodex.V16.Mobile.Views.Controls
         {
             InitializeComponent();
             InitFields();
-            // The track width is only known after layout, so it is re-read on every size change;
-            // the bar parts are not resized here and take the new width at the next
-            // UpdateProgressBar call.
-            stkMainStack.SizeChanged += (sender, args) => UpdateProgressBarWidth();
+            // The track width is only known after layout, so it is re-read on every size change
+            // and the bar parts are resized to the new width.
+            stkMainStack.SizeChanged += (sender, args) => { UpdateProgressBarWidth(); UpdateProgressBar(); };
         }
 
         public double ProgressBarSize => _relativeValue * ProgressBarWidth;
