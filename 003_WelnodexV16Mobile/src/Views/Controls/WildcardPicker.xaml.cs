@@ -63,9 +63,9 @@ namespace Welnodex.V16.Mobile.Views.Controls
             get => (string)GetValue(DateAsStringProperty);
             set
             {
-                // Equals throws if the current value is null. The default is string.Empty, so this
-                // holds unless null is bound in. The label is only updated on a real change.
-                if (!DateAsString.Equals(value))
+                // Compared against the label text, because the bindable value is already stored
+                // when the property-changed callback runs. The label is only updated on a real change.
+                if (lblDateAsString.Text != value)
                 {
                     SetValue(DateAsStringProperty, value);
                     lblDateAsString.Text = value;
