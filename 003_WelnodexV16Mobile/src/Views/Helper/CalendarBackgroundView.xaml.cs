@@ -10,7 +10,8 @@ namespace Welnodex.V16.Mobile.Views.Helper
     {
         // BindableProperty signals change to binding (one way binding)
         public static readonly BindableProperty TimerSettingsProperty =
-            BindableProperty.Create("TimerSettings", typeof(ITimerSettings), typeof(CalendarBackgroundView), null, BindingMode.OneWay);
+            BindableProperty.Create("TimerSettings", typeof(ITimerSettings), typeof(CalendarBackgroundView), null, BindingMode.OneWay,
+                propertyChanged: (bindable, oldValue, newValue) => ((CalendarBackgroundView)bindable).SetupTimeLabels());
 
         public ITimerSettings TimerSettings
         {
@@ -21,8 +22,7 @@ namespace Welnodex.V16.Mobile.Views.Helper
              set
              {
                  SetValue(TimerSettingsProperty, value);
-                 // Runs only when assigned through this property; a value set by a binding does
-                 // not update the labels.
+                 // A value set by a binding updates the labels through the property-changed callback.
                  SetupTimeLabels();
              }
         }
