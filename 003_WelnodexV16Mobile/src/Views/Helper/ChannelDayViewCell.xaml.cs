@@ -16,7 +16,7 @@ namespace Welnodex.V16.Mobile.Views.Helper
 
         /// <summary>
         /// Builds the cell for one channel's day. A null model leaves the channel name unset, and
-        /// on Android the subscription below then dereferences the null model.
+        /// skips the subscription below.
         /// </summary>
         public ChannelDayViewCell(ChannelDayCellViewModel model)
         {
@@ -29,7 +29,7 @@ namespace Welnodex.V16.Mobile.Views.Helper
 
             // Expand/collapse is only handled on Android; elsewhere toggling Expanded never adds
             // or removes the time command rows.
-            if (Device.RuntimePlatform == Device.Android)
+            if (Device.RuntimePlatform == Device.Android && _model != null)
                 _model.PropertyChanged += OnViewModelPropertyChanged;
         }
 
