@@ -22,8 +22,8 @@ namespace Welnodex.V16.Mobile.Common
 
             // Other names of the states above, as the callers write them.
             Closed = HeaderOnly,
-            InvisibleRight = Complete,
-            VisibleUp = HeaderOnly
+            InvisibleRight = HeaderOnly,
+            VisibleUp = Complete
         }
 
         public enum Headers

@@ -152,6 +152,9 @@ namespace Welnodex.V16.Mobile.Views
             // its first check.
             _onPage = true;
             base.OnAppearing();
+            InitLanConnectionEvents();
+            Model.DataService.PropertyChanged -= DataService_PropertyChanged;
+            Model.DataService.PropertyChanged += DataService_PropertyChanged;
             // The list is drawn once straight away. The loop after this only redraws on later
             // changes.
             UpdateContent();
@@ -181,6 +184,9 @@ namespace Welnodex.V16.Mobile.Views
             }
             OnDisappearing(true);
             ConnectionManagerMobile.Instance.ConnectionManager.StopLanAutoScan();
+            ConnectionManagerMobile.Instance.ConnectionManager.LanConnection.LanGatewayDiscoveryFailed -= OnDiscoveryFailed;
+            ConnectionManagerMobile.Instance.ConnectionManager.LanConnection.ConnectionError -= OnConnectionError;
+            Model.DataService.PropertyChanged -= DataService_PropertyChanged;
         }
         #endregion override
 
@@ -359,11 +365,11 @@ namespace Welnodex.V16.Mobile.Views
         private void AddLanGatewayBlock(ILanGateway lanGateway, bool isContentVisible = false)
         {
             Guid lanGatewayId = lanGateway.LanGatewayId;
-            // The flag and the enum are paired crosswise: a stored true maps to InvisibleRight and
-            // false maps to VisibleUp. This mapping has to stay in step with how DropdownStack
+            // A stored true maps to VisibleUp and false maps to InvisibleRight. This mapping has
+            // to stay in step with how DropdownStack
             // interprets VisibleStatus and with the IsVisible values read in
             // CreateCurrentVisibleList. Otherwise expanded states flip on every refresh.
-            var visibility = isContentVisible ? DropdownStack.Visible.InvisibleRight : DropdownStack.Visible.VisibleUp;
+            var visibility = isContentVisible ? DropdownStack.Visible.VisibleUp : DropdownStack.Visible.InvisibleRight;
             var backgroundColor = App.GetResource<Color>("BackgroundColorApplication");
             var headerTextColor = App.GetResource<Color>("TextColorHeadline");
             var contentTextColor = App.GetResource<Color>("TextColorStandard");
