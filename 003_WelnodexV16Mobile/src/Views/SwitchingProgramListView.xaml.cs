@@ -821,10 +821,9 @@ namespace Welnodex.V16.Mobile.Views
 
         private DropdownStack GetTimeCommandDropdownStackById(Guid switchingProgramId)
         {
-            // Finds the time command dropdown by comparing header text with TimeCommandText, which
-            // depends on _maxHeadlineLength; if the width changed since the list was built, the
-            // texts differ, the lookup returns null and the caller's UpdateHeaderIcons throws.
-            return _referenceSwitchingProgramToLayout[switchingProgramId].FirstOrDefault(x => x.HeaderText.Equals(TimeCommandText));
+            // Takes the time command dropdown at index 1, the order in which AddSwitchingProgramBlock
+            // saves it through SaveStackLayout, so a width change since the build does not matter.
+            return _referenceSwitchingProgramToLayout[switchingProgramId][1];
         }
 
         private void ContentOnItemSelected(object sender, SelectedItemChangedEventArgs selectedItemChangedEventArgs)
