@@ -34,7 +34,7 @@ namespace Welnodex.V16.Mobile.Views
         {
             // The base closing logic runs only in edit mode; a new program leaves the page without
             // it.
-            if (((SwitchingProgramViewModel)BindingContext).EditModus)
+            if (IsEditForm)
             {
                 base.OnDisappearing(true);
             }
