@@ -177,9 +177,13 @@ namespace Welnodex.V16.Mobile.Views
                     await DependencyService.Get<IMessage>().LongAlert(Localisation.Translate("notAllLanAccessable"));
                 }
             }
-            else
+            else if (await CheckPinState(group))
             {
                 Model.TransmitProgramToGroup(group);
+            }
+            else
+            {
+                await DependencyService.Get<IMessage>().LongAlert(Localisation.Translate("notAllLanAccessable"));
             }
         }
 
@@ -350,7 +354,7 @@ namespace Welnodex.V16.Mobile.Views
                     return false;
                 }
 
-                if (lanGateway.LanOnlineState && lanGateway.IsPinProtected && string.IsNullOrEmpty(lanGateway.Pin))
+                if (lanGateway.LanOnlineState && lanGateway.IsPinProtected && string.IsNullOrEmpty(lanGateway.Pin) && string.IsNullOrEmpty(lanGateway.TemporaryPin))
                 {
                     gateways.Add(lanGateway);
                 }
