@@ -265,5 +265,10 @@ namespace Java.Util
         {
             return _name;
         }
+
+        /// <summary>
+        /// The language part, e.g. "de".
+        /// </summary>
+        public string Language => _name.Split('_')[0];
     }
 }

@@ -30,7 +30,23 @@ namespace Welnodex.V16.Mobile.Droid.Common
         {
             var androidLocale = Java.Util.Locale.Default;
             var netLanguage = androidLocale.ToString().Replace("_", "-");
-            var ci = new CultureInfo(netLanguage);
+            CultureInfo ci;
+            try
+            {
+                ci = new CultureInfo(netLanguage);
+            }
+            catch (CultureNotFoundException)
+            {
+                // Fall back to the language part alone; keep the current cultures if that is unknown too.
+                try
+                {
+                    ci = new CultureInfo(androidLocale.Language);
+                }
+                catch (CultureNotFoundException)
+                {
+                    return;
+                }
+            }
             // Both the formatting culture and the resource-lookup culture follow the device
             // locale.
             Thread.CurrentThread.CurrentCulture = ci;
