@@ -141,5 +141,13 @@ namespace Xamarin.Essentials
         {
             Xamarin.Forms.Device.BeginInvokeOnMainThread(action);
         }
+
+        /// <summary>
+        /// Runs the function on the main thread and hands on its result, through Xamarin.Forms.
+        /// </summary>
+        public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask)
+        {
+            return Xamarin.Forms.Device.InvokeOnMainThreadAsync(funcTask);
+        }
     }
 }

@@ -35,12 +35,8 @@ namespace Welnodex.V16.Mobile.Droid.Common
                 });
             }
 
-            // The request is only queued here, so the result below normally reflects the earlier
-            // check rather than the user's answer.
-            MainThread.BeginInvokeOnMainThread(async () =>
-            {
-                status = await Permissions.RequestAsync<BLEExtensions.BLEPermission>();
-            });
+            // The request runs on the main thread, and the result below reflects the user's answer.
+            status = await MainThread.InvokeOnMainThreadAsync(() => Permissions.RequestAsync<BLEExtensions.BLEPermission>());
 
             return status == PermissionStatus.Granted;
         }
