@@ -98,7 +98,11 @@ namespace Welnodex.V16.Mobile.Droid.Common
                     File.Copy(filename, targetPath, true);
                 }
             }
-            catch (Java.IO.IOException)
+            catch (IOException)
+            {
+                return string.Empty;
+            }
+            catch (System.UnauthorizedAccessException)
             {
                 return string.Empty;
             }
