@@ -676,9 +676,9 @@ namespace Welnodex.V16.Mobile.Bluetooth
                         
                         // The sender is cast to ICharacteristic. A sender of another type throws
                         // here, inside the library's event raise.
-                        var char1 = (ICharacteristic)sender;
-                        Logger.Write(Level.DEBUG, $"{BitConverter.ToString(char1.Value)}aklfgnosdf{char1.Name} {char1.ID} ->{char1.StringValue}: Value written - {char1.Uuid}");
-                        Logger.Write(Level.DEBUG, $"{BitConverter.ToString(characteristic.Value)}aklfgnosdf{characteristic.Name} {characteristic.ID} ->{characteristic.StringValue}: Value written - {characteristic.Uuid}");
+                        var writtenCharacteristic = (ICharacteristic)sender;
+                        Logger.Write(Level.DEBUG, $"{BitConverter.ToString(writtenCharacteristic.Value)} - {writtenCharacteristic.Name} {writtenCharacteristic.ID} ->{writtenCharacteristic.StringValue}: Value written - {writtenCharacteristic.Uuid}");
+                        Logger.Write(Level.DEBUG, $"{BitConverter.ToString(characteristic.Value)} - {characteristic.Name} {characteristic.ID} ->{characteristic.StringValue}: Value written - {characteristic.Uuid}");
                     };
 
                     // The handler is attached before Write so that a confirmation raised

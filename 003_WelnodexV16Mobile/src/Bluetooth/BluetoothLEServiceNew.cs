@@ -686,16 +686,16 @@ namespace Welnodex.V16.Mobile.Bluetooth
                     // one with the most characteristics is chosen, the first one on a tie. If none
                     // match, ElementAt throws and null is returned.
                     var serviceString = serviceUUID.ToString().Substring(0, 4);
-                    var q = services.Where(x => x.Id.ToString().StartsWith(serviceString)).ToList();
-                    var tmpCharacteristics = new List<int>();
-                    foreach (var service in q)
+                    var matchingServices = services.Where(x => x.Id.ToString().StartsWith(serviceString)).ToList();
+                    var characteristicCounts = new List<int>();
+                    foreach (var service in matchingServices)
                     {
                         var characteristic = await service.GetCharacteristicsAsync();
-                        tmpCharacteristics.Add(characteristic.Count);
+                        characteristicCounts.Add(characteristic.Count);
                     }
 
-                    var serv = q.ElementAt(tmpCharacteristics.IndexOf(tmpCharacteristics.Max()));
-                    newServiceUUID = serv.Id;
+                    var bestService = matchingServices.ElementAt(characteristicCounts.IndexOf(characteristicCounts.Max()));
+                    newServiceUUID = bestService.Id;
                 }
 
                 var newService = await device.GetServiceAsync(newServiceUUID);

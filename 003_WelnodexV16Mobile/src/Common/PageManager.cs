@@ -26,7 +26,7 @@ namespace Welnodex.V16.Mobile.Common
     public class PageManager : IPageManager
     {
         private IUnityContainer _container;
-        private TaskCompletionSource<bool> _tsc;
+        private TaskCompletionSource<bool> _tcs;
 
         /// <summary>
         /// The order matters. Services and language must exist before the home view is built, and
@@ -243,7 +243,7 @@ namespace Welnodex.V16.Mobile.Common
         {
             // A fresh completion source is made for each close so that HandleEventOpenPage waits
             // on this close, not an earlier one that has already finished.
-            _tsc = new TaskCompletionSource<bool>();
+            _tcs = new TaskCompletionSource<bool>();
             try
             {
                 await CloseFrontPage();
@@ -255,17 +255,17 @@ namespace Welnodex.V16.Mobile.Common
 
             // Set even when the pop threw, so a waiting open never has to sit out the full
             // three-second delay.
-            _tsc.TrySetResult(true);
+            _tcs.TrySetResult(true);
         }
 
         private async void HandleEventCloseAllPages(object sender, EventArgs args)
         {
-            _tsc = new TaskCompletionSource<bool>();
+            _tcs = new TaskCompletionSource<bool>();
             Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, "PageManager->HandleEventCloseAllPages: Pop to root");
-            // Any exception from the pop is not caught here, so _tsc is then never completed and a
+            // Any exception from the pop is not caught here, so _tcs is then never completed and a
             // waiting open resumes only after its three-second delay.
             await MainPage.PopToRootAsync();
-            _tsc.TrySetResult(true);
+            _tcs.TrySetResult(true);
         }
 
         private async Task CloseFrontPage()
@@ -275,13 +275,13 @@ namespace Welnodex.V16.Mobile.Common
 
         private async void HandleEventOpenPage(object sender, EventArgs args)
         {
-            if (_tsc != null)
+            if (_tcs != null)
             {
                 Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, $"{nameof(PageManager)}=>{nameof(HandleEventOpenPage)}:  Wait for task or 3 sek");
                 // Handlers that open a page wait for the last close to finish, or at most 3000 ms,
                 // so the new page is not pushed while a pop is still running. If no close has ever
-                // run, _tsc is null and the page opens at once.
-                await Task.WhenAny(_tsc.Task, Task.Delay(3000));
+                // run, _tcs is null and the page opens at once.
+                await Task.WhenAny(_tcs.Task, Task.Delay(3000));
             }
             Core.Interfaces.Utils.Logging.Logger.Write(Level.Info, $"{nameof(PageManager)}=>{nameof(HandleEventOpenPage)}:  Show page {args.GetType()}");
             ShowPage(CreatePage(args as ControlEventArgs));

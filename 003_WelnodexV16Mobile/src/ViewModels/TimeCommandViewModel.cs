@@ -336,15 +336,15 @@ namespace Welnodex.V16.Mobile.ViewModels
             }
         }
 
-        public bool IsNotEditNotEditForm
+        public bool IsNotEditForm
         {
             get => _isNotEditForm;
             private set
             {
-                if (IsNotEditNotEditForm != value)
+                if (IsNotEditForm != value)
                 {
                     _isNotEditForm = value;
-                    OnPropertyChanged(nameof(IsNotEditNotEditForm));
+                    OnPropertyChanged(nameof(IsNotEditForm));
                 }
             }
         }

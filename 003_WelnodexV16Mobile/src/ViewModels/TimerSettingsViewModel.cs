@@ -52,7 +52,7 @@ namespace Welnodex.V16.Mobile.ViewModels
         private int _selectedYear;
         private ICommand _time24ModusComand;
         private int _timeZoneIndex;
-        private DaylightSavingTimeMode _dlsti;
+        private DaylightSavingTimeMode _daylightSavingTimeMode;
 
         /// <summary>
         /// Requires PageParameter.TimerId (a Guid) and PageParameter.Modus (a PageFunction) in the

@@ -277,8 +277,8 @@ namespace Welnodex.V16.Mobile.Views
                             // The estimated line count is the text width divided by the usable
                             // width, truncated, plus one. For example, 500 units of text in a 300
                             // wide area is 500 / 240, truncated to 2, plus one, giving 3 lines.
-                            var textWidth = (int)(DependencyService.Get<ITextWidth>().GetTextWidth(mes.Message, 18)/maxWidthInPixel)+1;
-                            currentLinesCount = currentLinesCount + (int)textWidth;
+                            var lineCount = (int)(DependencyService.Get<ITextWidth>().GetTextWidth(mes.Message, 18)/maxWidthInPixel)+1;
+                            currentLinesCount = currentLinesCount + lineCount;
                         }
                         // Each line counts as 23 units. For example, 4 lines on Android with 2
                         // messages give 92 - 2 = 90.

@@ -175,19 +175,18 @@ namespace Welnodex.V16.Mobile.Droid.Common
                 // Returns the Firmware subfolder of the external Downloads directory, else that
                 // Downloads directory itself, else an empty string when neither exists.
                 string firmwareFileDirectory = string.Empty;
-                string rootPath = string.Empty;
-                rootPath = Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryDownloads).AbsolutePath;
+                string rootPath = Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryDownloads).AbsolutePath;
                 string folderPath = System.IO.Path.Combine(rootPath, "Firmware");
 
-                var f1 = new Java.IO.File(folderPath);
-                if (f1.Exists())
+                var firmwareFolder = new Java.IO.File(folderPath);
+                if (firmwareFolder.Exists())
                 {
                     firmwareFileDirectory = folderPath;
                 }
                 else
                 {
-                    var f2 = new Java.IO.File(rootPath);
-                    if (f2.Exists())
+                    var downloadsFolder = new Java.IO.File(rootPath);
+                    if (downloadsFolder.Exists())
                     {
                         firmwareFileDirectory = rootPath;
                     }

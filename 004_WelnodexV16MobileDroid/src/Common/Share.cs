@@ -57,9 +57,9 @@ namespace Welnodex.V16.Mobile.Droid.Common
             // Create Content-Send-Stream
             var intent = new Intent(Intent.ActionSend);
             intent.SetType(type);
-            var file2 = new Java.IO.File(file);
+            var sharedFile = new Java.IO.File(file);
             // A file URI is passed rather than a FileProvider content URI.
-            intent.PutExtra(Intent.ExtraStream, Android.Net.Uri.FromFile(file2.AbsoluteFile));
+            intent.PutExtra(Intent.ExtraStream, Android.Net.Uri.FromFile(sharedFile.AbsoluteFile));
 
             // Add Description-Text
             intent.PutExtra(Intent.ExtraText, message ?? string.Empty);

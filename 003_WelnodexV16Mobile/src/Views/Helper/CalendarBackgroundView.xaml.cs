@@ -102,17 +102,17 @@ namespace Welnodex.V16.Mobile.Views.Helper
         
         public void UpdateCurrentTimeMarker()
         {
-            int const_minute = 60;
+            int marginMinutes = 60;
             // The axis covers 24 hours plus one hour of margin on each side, 1560 minutes, so
             // midnight sits at 60/1560 of the width.
-            int current_day_minute = (24 * 60) + (const_minute * 2);           
+            int minutesOnAxis = (24 * 60) + (marginMinutes * 2);           
             // E.g. 12:00 gives (720 + 60) / 1560 = 0.5, the middle.
-            int current_time_space_minute = (DateTime.Now.Hour * 60) + (DateTime.Now.Minute) + const_minute;            
+            int currentMinuteOnAxis = (DateTime.Now.Hour * 60) + (DateTime.Now.Minute) + marginMinutes;            
 
-            int align_correction = -5;
+            int alignCorrection = -5;
             
-            var percentValue = (double)current_time_space_minute / current_day_minute;
-            TimeMarker.TranslationX = (Width * percentValue) + align_correction;
+            var percentValue = (double)currentMinuteOnAxis / minutesOnAxis;
+            TimeMarker.TranslationX = (Width * percentValue) + alignCorrection;
         }
 
         private void SetSunriseMarkerPosition(DateTime date)
@@ -133,11 +133,11 @@ namespace Welnodex.V16.Mobile.Views.Helper
 
         private double CalculatePositionPercent(int minute)
         {
-            int const_minute = 60;
-            int current_day_minute = (24 * 60) + (const_minute * 2);           
+            int marginMinutes = 60;
+            int minutesOnAxis = (24 * 60) + (marginMinutes * 2);           
             
             // Same scale as the time marker: minute 0 falls at 60/1560, minute 1440 at 1500/1560.
-            return (double)(minute + const_minute) / current_day_minute;
+            return (double)(minute + marginMinutes) / minutesOnAxis;
         }
     }
 }
