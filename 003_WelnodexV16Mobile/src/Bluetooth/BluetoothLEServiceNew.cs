@@ -698,9 +698,7 @@ namespace Welnodex.V16.Mobile.Bluetooth
                     newServiceUUID = bestService.Id;
                 }
 
-                var newService = await device.GetServiceAsync(newServiceUUID);
-
-                return newService;
+                return await device.GetServiceAsync(newServiceUUID);
             }
             catch (Exception e)
             {

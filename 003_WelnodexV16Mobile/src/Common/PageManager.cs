@@ -539,7 +539,7 @@ namespace Welnodex.V16.Mobile.Common
                 case PageFunction.Apply:
                     // Apply needs a selected timer. With none, this throws a
                     // NullReferenceException.
-                    param.Add(PageParameter.TimerId, (Guid)DataService.SelectedTimer.TimerID);
+                    param.Add(PageParameter.TimerId, DataService.SelectedTimer.TimerID);
                     param.Add(PageParameter.ShowGroups, parameters.Item);
                     page = GetPage<ApplyTemplateView>(param);
                     break;

@@ -224,7 +224,7 @@ namespace Welnodex.V16.Mobile.ViewModels {
         var connectionResult =
           await ConnectionManagerMobile.ConnectionManager.LanConnection.ChangePin(
             lanGateway.NetConfig.GetAddress(), lanGateway.NetConfig.Port,
-            ((ITalentoDevice)lanGateway).BluetoothAddress, NewPin, NewPin, SystemCount.ToString());
+            lanGateway.BluetoothAddress, NewPin, NewPin, SystemCount.ToString());
         if (!connectionResult.Successful)
           //For security measures
           NewPin = "fail";

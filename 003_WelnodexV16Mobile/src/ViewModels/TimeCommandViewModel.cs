@@ -290,7 +290,7 @@ namespace Welnodex.V16.Mobile.ViewModels
                     // From 02:00 onward the fixed minimum applies. Earlier times are limited to
                     // the minutes since midnight: 01:30 gives -90.
                     if (TimeCommand.Time.Hours >= 2)
-                        return (int) Const.OFFSET_MIN;
+                        return Const.OFFSET_MIN;
 
                     return -1 * GetMinutes(TimeCommand.Time);
                 }
@@ -311,7 +311,7 @@ namespace Welnodex.V16.Mobile.ViewModels
                     // Up to 21:59 the fixed maximum applies. Later times are limited to the
                     // minutes left until 23:59: 22:15 gives 1440 - 1335 - 1 = 104.
                     if (TimeCommand.Time.Hours <= 21)
-                        return (int) Const.OFFSET_MAX;
+                        return Const.OFFSET_MAX;
 
                     return 1440 - GetMinutes(TimeCommand.Time) - 1;
                 }
@@ -320,8 +320,8 @@ namespace Welnodex.V16.Mobile.ViewModels
             }
         }
 
-        public int OffsetMinimum => (int) Const.OFFSET_MIN;
-        public int OffsetMaximum => (int) Const.OFFSET_MAX;
+        public int OffsetMinimum => Const.OFFSET_MIN;
+        public int OffsetMaximum => Const.OFFSET_MAX;
 
         public int TimeCommandCount
         {
