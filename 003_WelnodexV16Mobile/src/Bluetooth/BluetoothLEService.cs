@@ -200,7 +200,7 @@ namespace Welnodex.V16.Mobile.Bluetooth
             _isScanning = true;
             // The scan timeout is 10000 ms. When it elapses, the constructor's handler stops the
             // scan and forwards ScanTimeoutElapsed.
-            _adapter.StartScanningForDevices(devicesToScan, 10000);   
+            _adapter.StartScanningForDevices(devicesToScan, Definitions.Const.TIMER_BLUETOOTH_SEARCH_TIME);   
         }
 
         /// <summary>

@@ -150,7 +150,7 @@ namespace Welnodex.V16.Mobile.Bluetooth
                 {
                     // The scan ends after 10000 ms, when the adapter's timeout event stops it and
                     // raises ScanTimeoutElapsed.
-                    _adapter.ScanTimeout = 10000;
+                    _adapter.ScanTimeout = Definitions.Const.TIMER_BLUETOOTH_SEARCH_TIME;
                     _adapter.ScanMode = ScanMode.Balanced;
                     await _adapter.StartScanningForDevicesAsync(servicesToScan.ToArray());
                 }

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Task = System.Threading.Tasks.Task;
+using Welnodex.V16.Core.Base.Draw.Helper;
 
 namespace Welnodex.V16.Mobile.Controls
 {
@@ -55,7 +56,7 @@ namespace Welnodex.V16.Mobile.Controls
                 // The timeline covers the 1440-minute day plus 60 minutes of margin on each side,
                 // 1560 minutes in all.
                 int orderBoundary = 60;
-                int minutesInSummary = 1440 + orderBoundary * 2;
+                int minutesInSummary = SwitchingMapCreator.MINUTES_PER_DAY + orderBoundary * 2;
                 var startMinute = range.StartMinute + orderBoundary;
                 // The end is inclusive and the length is at least 1 minute. A range from 480 to
                 // 539 gives 59/1560 of the width.
@@ -136,7 +137,7 @@ namespace Welnodex.V16.Mobile.Controls
         private double CalculatePositionPercent(int minute)
         {
             int orderBoundary = 60;
-            int minutesInSummary = 1440 + orderBoundary * 2;
+            int minutesInSummary = SwitchingMapCreator.MINUTES_PER_DAY + orderBoundary * 2;
             return (double)(minute + orderBoundary) / minutesInSummary;
         }
 
@@ -155,7 +156,7 @@ namespace Welnodex.V16.Mobile.Controls
             {
                 switch (dayRelaisState[index])
                 {
-                    case 1:
+                    case SwitchingMapCreator.STATE_ON:
                         if (null == currentRange)
                             currentRange = new Range(index, CommandType.HoldOnState);
                         else
@@ -165,7 +166,7 @@ namespace Welnodex.V16.Mobile.Controls
                             currentRange = new Range(index, CommandType.HoldOnState);
                         }
                         break;
-                    case 2:
+                    case SwitchingMapCreator.STATE_RANDOM:
                         if (null == currentRange)
                             currentRange = new Range(index, CommandType.Random);
                         else
@@ -175,7 +176,7 @@ namespace Welnodex.V16.Mobile.Controls
                             currentRange = new Range(index, CommandType.Random);
                         }
                         break;
-                    case 0:
+                    case SwitchingMapCreator.STATE_OFF:
                         if (null != currentRange)
                         {
                             currentRange = AddRange(result, currentRange, index);

@@ -3,6 +3,7 @@ using Welnodex.V16.Core.Interfaces.Utils.Logging;
 using Welnodex.V16.Mobile.Extensions;
 using System;
 using Xamarin.Forms;
+using Welnodex.V16.Core.Base.Draw.Helper;
 
 namespace Welnodex.V16.Mobile.Controls
 {
@@ -39,7 +40,7 @@ namespace Welnodex.V16.Mobile.Controls
                 // This uses the same 1560-minute scale as CalendarDayRelaisStateLayout: a
                 // 1440-minute day plus 60 minutes of margin on each side.
                 int orderBoundary = 60;
-                int minutesInSummary = 1440 + orderBoundary * 2;
+                int minutesInSummary = SwitchingMapCreator.MINUTES_PER_DAY + orderBoundary * 2;
                 double start = TimeCommand.Time.TotalMinutes + orderBoundary;
                 double duration = TimeCommand.Type == CommandType.Impulse ? TimeCommand.Duration.TotalMinutes : TimeCommand.Time.TotalMinutes;
                 double stop = start + duration;

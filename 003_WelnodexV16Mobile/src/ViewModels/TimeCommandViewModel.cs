@@ -17,6 +17,7 @@ using Unity;
 using Xamarin.Forms;
 using static Welnodex.V16.Mobile.Helper.ImageHelper;
 using Const = Welnodex.V16.Core.Interfaces.Utils.Definitions.Const;
+using Welnodex.V16.Core.Base.Draw.Helper;
 
 namespace Welnodex.V16.Mobile.ViewModels
 {
@@ -313,7 +314,7 @@ namespace Welnodex.V16.Mobile.ViewModels
                     if (TimeCommand.Time.Hours <= 21)
                         return Const.OFFSET_MAX;
 
-                    return 1440 - GetMinutes(TimeCommand.Time) - 1;
+                    return SwitchingMapCreator.MINUTES_PER_DAY - GetMinutes(TimeCommand.Time) - 1;
                 }
 
                 return OffsetMaximum;

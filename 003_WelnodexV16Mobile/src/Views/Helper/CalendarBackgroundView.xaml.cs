@@ -3,6 +3,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Welnodex.V16.Core.Base.Astro;
 using Welnodex.V16.Core.Interfaces.Common;
+using Welnodex.V16.Core.Base.Draw.Helper;
 
 namespace Welnodex.V16.Mobile.Views.Helper
 {
@@ -105,7 +106,7 @@ namespace Welnodex.V16.Mobile.Views.Helper
             int marginMinutes = 60;
             // The axis covers 24 hours plus one hour of margin on each side, 1560 minutes, so
             // midnight sits at 60/1560 of the width.
-            int minutesOnAxis = (24 * 60) + (marginMinutes * 2);           
+            int minutesOnAxis = SwitchingMapCreator.MINUTES_PER_DAY + (marginMinutes * 2);           
             // E.g. 12:00 gives (720 + 60) / 1560 = 0.5, the middle.
             int currentMinuteOnAxis = (DateTime.Now.Hour * 60) + (DateTime.Now.Minute) + marginMinutes;            
 
@@ -134,7 +135,7 @@ namespace Welnodex.V16.Mobile.Views.Helper
         private double CalculatePositionPercent(int minute)
         {
             int marginMinutes = 60;
-            int minutesOnAxis = (24 * 60) + (marginMinutes * 2);           
+            int minutesOnAxis = SwitchingMapCreator.MINUTES_PER_DAY + (marginMinutes * 2);           
             
             // Same scale as the time marker: minute 0 falls at 60/1560, minute 1440 at 1500/1560.
             return (double)(minute + marginMinutes) / minutesOnAxis;
