@@ -1,36 +1,63 @@
-using Welnodex.V16.Core.Interfaces.Common;
+using System.Collections.Generic;
 
 namespace Welnodex.V16.Core.Interfaces.Helper
 {
     /// <summary>
-    /// Parameters that select and zoom chart data.
+    /// Keyed by ChartParameterType, while ChartParameters below uses ParameterType.
     /// </summary>
-    public enum ChartParameterType
+    public class ChartParameter
     {
-        Channel,
-        Year,
-        Week,
-        Day,
-        DateRange,
-        ZoomStart,
-        ZoomEnd,
+        #region Public Constructors
 
-        // Other names of the parameters above, as the callers write them.
-        ChannelParameter = Channel,
-        ChannelIndex = Channel,
-        YearParameter = Year,
-        WeekDayParameter = Week,
-        StartDay = Day
+        public ChartParameter()
+        {
+            Data = new Dictionary<ChartParameterType, object>();
+        }
+        #endregion Public Constructors
+
+        #region Public Properties
+
+        public Dictionary<ChartParameterType, object> Data { get; set; }
+
+        #endregion Public Properties
+
+        #region Public Methods
+
+        /// <summary>
+        /// Dictionary.Add throws ArgumentException on a duplicate key, so assign through Data[key]
+        /// to overwrite. Values are object, so readers must cast.
+        /// </summary>
+        public void Add(ChartParameterType key, object value)
+        {
+            Data.Add(key, value);
+        }
+
+        #endregion Public Methods
     }
 
-    /// <summary>
-    /// Axes along which a chart may zoom.
-    /// </summary>
-    public enum ZoomMode
+    public class ChartParameters
     {
-        None,
-        xAxis,
-        yAxis,
-        Both
+        #region Public Constructors
+
+        public ChartParameters()
+        {
+            Data = new Dictionary<ParameterType, object>();
+        }
+        #endregion Public Constructors
+
+        #region Public Properties
+
+        public Dictionary<ParameterType, object> Data { get; set; }
+
+        #endregion Public Properties
+
+        #region Public Methods
+
+        public void Add(ParameterType key, object value)
+        {
+            Data.Add(key, value);
+        }
+
+        #endregion Public Methods
     }
 }
