@@ -7,15 +7,14 @@ namespace Welnodex.V16.Core.Interfaces.Utils
     {
         AutoEurope,
         AutoUSA,
-        Kalib1,
-        Kalib2,
+        /// <summary>
+        /// The two modes in which the user picks the switch dates.
+        /// </summary>
+        ManualStart,
+        ManualStartEnd,
         /// <summary>
         /// No daylight saving adjustment.
         /// </summary>
         None,
-
-        // The two modes in which the user picks the switch dates.
-        ManualStart = Kalib1,
-        ManualStartEnd = Kalib2,
     }
 }

@@ -19,7 +19,7 @@ using ImageButton = XLabs.Forms.Controls.ImageButton;
 namespace Welnodex.V16.Mobile.Helper
 {
     /// <summary>
-    /// Class with extensions and help functions for QT layout manipulation
+    /// Class with extensions and help functions for Xamarin.Forms layout manipulation
     /// </summary>
     public static class LayoutHelper
     {

@@ -89,8 +89,8 @@ namespace Welnodex.V16.Core.Base.Astro
                     start = FirstSunday(year, 3).AddDays(7);
                     end = FirstSunday(year, 11);
                     break;
-                case DaylightSavingTimeMode.Kalib1:
-                case DaylightSavingTimeMode.Kalib2:
+                case DaylightSavingTimeMode.ManualStart:
+                case DaylightSavingTimeMode.ManualStartEnd:
                     start = SameDayIn(year, daylightSavingTime.FixedDateSummer);
                     end = SameDayIn(year, daylightSavingTime.FixedDateWinter);
                     break;
