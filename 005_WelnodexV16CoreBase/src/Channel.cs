@@ -78,16 +78,16 @@ namespace Welnodex.V16.Core.Base
 
         internal static XElement ToXml(IChannel c)
         {
-            return new XElement(nameof(Channel), XmlHelper.A("Id", c.Id), XmlHelper.A("Offset", c.Offset), XmlHelper.A("Name", c.Name),
-                XmlHelper.A("State", (int)c.State), XmlHelper.A("ServiceHourCounter", c.ServiceHourCounter),
-                XmlHelper.A("ServiceHourCounterActual", c.ServiceHourCounterActual));
+            return new XElement(nameof(Channel), XmlHelper.Attr("Id", c.Id), XmlHelper.Attr("Offset", c.Offset), XmlHelper.Attr("Name", c.Name),
+                XmlHelper.Attr("State", (int)c.State), XmlHelper.Attr("ServiceHourCounter", c.ServiceHourCounter),
+                XmlHelper.Attr("ServiceHourCounterActual", c.ServiceHourCounterActual));
         }
 
         internal static Channel FromXml(XElement e)
         {
-            var channel = new Channel(e.I("Id"), e.I("Offset"));
-            channel.Name = e.S("Name") ?? channel.Name;
-            channel.State = (ChannelStateType)e.I("State");
+            var channel = new Channel(e.ReadInt("Id"), e.ReadInt("Offset"));
+            channel.Name = e.ReadString("Name") ?? channel.Name;
+            channel.State = (ChannelStateType)e.ReadInt("State");
             channel.ServiceHourCounter = (uint?)e.Attribute("ServiceHourCounter") ?? 0;
             channel.ServiceHourCounterActual = (uint?)e.Attribute("ServiceHourCounterActual") ?? 0;
             return channel;

@@ -60,18 +60,18 @@ namespace Welnodex.V16.Core.Base
 
         internal static XElement ToXml(IChannelExtension x)
         {
-            return new XElement(nameof(ChannelExtension), XmlHelper.A("Id", x.Id), XmlHelper.A("DeviceID", x.DeviceID),
-                XmlHelper.A("NativeMac", x.NativeMac), XmlHelper.A("BluetoothAddress", x.BluetoothAddress),
-                XmlHelper.A("BluetoothName", x.BluetoothName), XmlHelper.A("Offset", x.ChannelOffset),
+            return new XElement(nameof(ChannelExtension), XmlHelper.Attr("Id", x.Id), XmlHelper.Attr("DeviceID", x.DeviceID),
+                XmlHelper.Attr("NativeMac", x.NativeMac), XmlHelper.Attr("BluetoothAddress", x.BluetoothAddress),
+                XmlHelper.Attr("BluetoothName", x.BluetoothName), XmlHelper.Attr("Offset", x.ChannelOffset),
                 x.Channels.Select(Channel.ToXml));
         }
 
         internal static ChannelExtension FromXml(XElement e)
         {
-            return new ChannelExtension(e.I("Offset"), 0)
+            return new ChannelExtension(e.ReadInt("Offset"), 0)
             {
-                Id = e.G("Id"), DeviceID = e.S("DeviceID"), NativeMac = e.S("NativeMac"),
-                BluetoothAddress = e.S("BluetoothAddress"), BluetoothName = e.S("BluetoothName"),
+                Id = e.ReadGuid("Id"), DeviceID = e.ReadString("DeviceID"), NativeMac = e.ReadString("NativeMac"),
+                BluetoothAddress = e.ReadString("BluetoothAddress"), BluetoothName = e.ReadString("BluetoothName"),
                 Channels = new ObservableCollection<IChannel>(e.Elements(nameof(Channel)).Select(Channel.FromXml))
             };
         }

@@ -32,17 +32,17 @@ namespace Welnodex.V16.Core.Base
 
         internal static XElement ToXml(ICustomerInfo c)
         {
-            return c == null ? null : new XElement(nameof(CustomerInfo), XmlHelper.A("Number", c.CustomerNumber),
-                XmlHelper.A("Name", c.CustomerName), XmlHelper.A("Address", c.CustomerAddress),
-                XmlHelper.A("Info", c.CustomerAdditionalInfo), XmlHelper.A("Pin", c.PIN));
+            return c == null ? null : new XElement(nameof(CustomerInfo), XmlHelper.Attr("Number", c.CustomerNumber),
+                XmlHelper.Attr("Name", c.CustomerName), XmlHelper.Attr("Address", c.CustomerAddress),
+                XmlHelper.Attr("Info", c.CustomerAdditionalInfo), XmlHelper.Attr("Pin", c.PIN));
         }
 
         internal static CustomerInfo FromXml(XElement e)
         {
             return e == null ? new CustomerInfo() : new CustomerInfo
             {
-                CustomerNumber = e.S("Number"), CustomerName = e.S("Name"), CustomerAddress = e.S("Address"),
-                CustomerAdditionalInfo = e.S("Info"), PIN = e.S("Pin")
+                CustomerNumber = e.ReadString("Number"), CustomerName = e.ReadString("Name"), CustomerAddress = e.ReadString("Address"),
+                CustomerAdditionalInfo = e.ReadString("Info"), PIN = e.ReadString("Pin")
             };
         }
     }

@@ -24,17 +24,17 @@ namespace Welnodex.V16.Core.Base
         /// <summary>The group as XML.</summary>
         public string ToXml()
         {
-            return new XElement(nameof(Group), XmlHelper.A("Name", Name), XmlHelper.A("GroupId", GroupId),
-                TimerList.Select(id => new XElement("Timer", XmlHelper.A("Id", id)))).ToString();
+            return new XElement(nameof(Group), XmlHelper.Attr("Name", Name), XmlHelper.Attr("GroupId", GroupId),
+                TimerList.Select(id => new XElement("Timer", XmlHelper.Attr("Id", id)))).ToString();
         }
 
         /// <summary>Reads name, id and timers from XML.</summary>
         public void FromXml(string xmlContent)
         {
             var e = XElement.Parse(xmlContent);
-            Name = e.S("Name");
-            GroupId = e.G("GroupId");
-            TimerList = new ObservableCollection<Guid>(e.Elements("Timer").Select(x => x.G("Id")));
+            Name = e.ReadString("Name");
+            GroupId = e.ReadGuid("GroupId");
+            TimerList = new ObservableCollection<Guid>(e.Elements("Timer").Select(x => x.ReadGuid("Id")));
         }
     }
 }

@@ -95,12 +95,12 @@ namespace Welnodex.V16.Core.Base
         /// <summary>The gateway as XML text.</summary>
         public string ToXml()
         {
-            return new XElement(nameof(LanGateway), XmlHelper.A("Name", Name), XmlHelper.A("LanGatewayId", LanGatewayId),
-                XmlHelper.A("Id", Id), XmlHelper.A("BluetoothAddress", BluetoothAddress), XmlHelper.A("NativeMac", NativeMac),
-                XmlHelper.A("BluetoothName", BluetoothName), XmlHelper.A("SerialNumber", SerialNumber), XmlHelper.A("Pin", Pin),
-                XmlHelper.A("IsPinProtected", IsPinProtected), XmlHelper.A("ConnectedToAws", ConnectedToAws),
-                XmlHelper.A("IsDeviceUpToDate", IsDeviceUpToDate), XmlHelper.A("LastSync", LastSync),
-                XmlHelper.A("LastModified", LastModified), XmlHelper.A("LastTransmitted", LastTransmitted),
+            return new XElement(nameof(LanGateway), XmlHelper.Attr("Name", Name), XmlHelper.Attr("LanGatewayId", LanGatewayId),
+                XmlHelper.Attr("Id", Id), XmlHelper.Attr("BluetoothAddress", BluetoothAddress), XmlHelper.Attr("NativeMac", NativeMac),
+                XmlHelper.Attr("BluetoothName", BluetoothName), XmlHelper.Attr("SerialNumber", SerialNumber), XmlHelper.Attr("Pin", Pin),
+                XmlHelper.Attr("IsPinProtected", IsPinProtected), XmlHelper.Attr("ConnectedToAws", ConnectedToAws),
+                XmlHelper.Attr("IsDeviceUpToDate", IsDeviceUpToDate), XmlHelper.Attr("LastSync", LastSync),
+                XmlHelper.Attr("LastModified", LastModified), XmlHelper.Attr("LastTransmitted", LastTransmitted),
                 NetConfig?.ToXml(), LanGatewayProperties?.ToXml(), LanGatewaySettings?.ToXml()).ToString();
         }
 
@@ -108,20 +108,20 @@ namespace Welnodex.V16.Core.Base
         public void FromXml(string xmlContent)
         {
             var e = XElement.Parse(xmlContent);
-            Name = e.S("Name");
-            LanGatewayId = e.G("LanGatewayId");
-            Id = e.G("Id");
-            BluetoothAddress = e.S("BluetoothAddress") ?? "";
-            NativeMac = e.S("NativeMac");
-            BluetoothName = e.S("BluetoothName");
-            SerialNumber = e.S("SerialNumber");
-            Pin = e.S("Pin");
-            IsPinProtected = e.B("IsPinProtected");
-            ConnectedToAws = e.B("ConnectedToAws");
-            IsDeviceUpToDate = e.B("IsDeviceUpToDate");
-            LastSync = e.D("LastSync");
-            LastModified = e.L("LastModified");
-            LastTransmitted = e.L("LastTransmitted");
+            Name = e.ReadString("Name");
+            LanGatewayId = e.ReadGuid("LanGatewayId");
+            Id = e.ReadGuid("Id");
+            BluetoothAddress = e.ReadString("BluetoothAddress") ?? "";
+            NativeMac = e.ReadString("NativeMac");
+            BluetoothName = e.ReadString("BluetoothName");
+            SerialNumber = e.ReadString("SerialNumber");
+            Pin = e.ReadString("Pin");
+            IsPinProtected = e.ReadBool("IsPinProtected");
+            ConnectedToAws = e.ReadBool("ConnectedToAws");
+            IsDeviceUpToDate = e.ReadBool("IsDeviceUpToDate");
+            LastSync = e.ReadDateTime("LastSync");
+            LastModified = e.ReadLong("LastModified");
+            LastTransmitted = e.ReadLong("LastTransmitted");
             NetConfig = new NetConfig();
             NetConfig.FromXml(e.Element(nameof(NetConfig)) ?? new XElement(nameof(NetConfig)));
             LanGatewayProperties = new LanGatewayProperties();

@@ -34,21 +34,21 @@ namespace Welnodex.V16.Core.Base
         /// <summary>The properties as XML.</summary>
         public XElement ToXml()
         {
-            return new XElement(nameof(LanGatewayProperties), XmlHelper.A("AwsConnectionAllowed", AwsConnectionAllowed),
-                XmlHelper.A("Bluetooth", Bluetooth), XmlHelper.A("LanModuleFirmwareVersion", LanModuleFirmwareVersion),
-                XmlHelper.A("BleModuleFirmwareVersion", BleModuleFirmwareVersion), XmlHelper.A("Manufacturer", Manufacturer),
-                XmlHelper.A("OEMVersion", (int)OEMVersion));
+            return new XElement(nameof(LanGatewayProperties), XmlHelper.Attr("AwsConnectionAllowed", AwsConnectionAllowed),
+                XmlHelper.Attr("Bluetooth", Bluetooth), XmlHelper.Attr("LanModuleFirmwareVersion", LanModuleFirmwareVersion),
+                XmlHelper.Attr("BleModuleFirmwareVersion", BleModuleFirmwareVersion), XmlHelper.Attr("Manufacturer", Manufacturer),
+                XmlHelper.Attr("OEMVersion", (int)OEMVersion));
         }
 
         /// <summary>Reads the properties from XML.</summary>
         public void FromXml(XElement properties)
         {
-            AwsConnectionAllowed = properties.B("AwsConnectionAllowed");
-            Bluetooth = properties.B("Bluetooth");
-            LanModuleFirmwareVersion = properties.S("LanModuleFirmwareVersion");
-            BleModuleFirmwareVersion = properties.S("BleModuleFirmwareVersion");
-            Manufacturer = properties.S("Manufacturer");
-            OEMVersion = (OEMVersion)properties.I("OEMVersion");
+            AwsConnectionAllowed = properties.ReadBool("AwsConnectionAllowed");
+            Bluetooth = properties.ReadBool("Bluetooth");
+            LanModuleFirmwareVersion = properties.ReadString("LanModuleFirmwareVersion");
+            BleModuleFirmwareVersion = properties.ReadString("BleModuleFirmwareVersion");
+            Manufacturer = properties.ReadString("Manufacturer");
+            OEMVersion = (OEMVersion)properties.ReadInt("OEMVersion");
         }
 
         /// <summary>A copy.</summary>

@@ -64,20 +64,20 @@ namespace Welnodex.V16.Core.Base
         /// <summary>The settings and their timers as XML.</summary>
         public XElement ToXml()
         {
-            return new XElement(nameof(LanGatewaySettings), XmlHelper.A("Language", Language?.Name),
-                XmlHelper.A("FirstDayOfWeek", FirstDayOfWeek), XmlHelper.A("Time24hMode", Time24hMode),
-                XmlHelper.A("DisplayLight", DisplayLight), XmlHelper.A("Aws", Aws),
+            return new XElement(nameof(LanGatewaySettings), XmlHelper.Attr("Language", Language?.Name),
+                XmlHelper.Attr("FirstDayOfWeek", FirstDayOfWeek), XmlHelper.Attr("Time24hMode", Time24hMode),
+                XmlHelper.Attr("DisplayLight", DisplayLight), XmlHelper.Attr("Aws", Aws),
                 XmlHelper.Dst(DaylightSavingTime), XmlHelper.Zone(TimeZone), XmlHelper.Gps(Gps), ConnectedTimers.Select(t => t.ToXml()));
         }
 
         /// <summary>Reads the settings and their timers from XML.</summary>
         public void FromXml(XElement settings)
         {
-            Language = XmlHelper.Culture(settings.S("Language"));
-            FirstDayOfWeek = settings.I("FirstDayOfWeek");
-            Time24hMode = settings.B("Time24hMode");
-            DisplayLight = settings.I("DisplayLight");
-            Aws = settings.B("Aws");
+            Language = XmlHelper.Culture(settings.ReadString("Language"));
+            FirstDayOfWeek = settings.ReadInt("FirstDayOfWeek");
+            Time24hMode = settings.ReadBool("Time24hMode");
+            DisplayLight = settings.ReadInt("DisplayLight");
+            Aws = settings.ReadBool("Aws");
             DaylightSavingTime = XmlHelper.ReadDst(settings);
             TimeZone = XmlHelper.ReadZone(settings) ?? TimeZone;
             Gps = XmlHelper.ReadGps(settings) ?? Gps;

@@ -65,11 +65,11 @@ namespace Welnodex.V16.Core.Base
         /// <summary>The configuration as XML.</summary>
         public XElement ToXml()
         {
-            var e = new XElement(nameof(NetConfig), XmlHelper.A("dhcp", Dhcp), XmlHelper.A("oldIp", OldAddress));
+            var e = new XElement(nameof(NetConfig), XmlHelper.Attr("dhcp", Dhcp), XmlHelper.Attr("oldIp", OldAddress));
             var values = Values(this);
             for (var i = 0; i < Keys.Length; i++)
             {
-                e.Add(XmlHelper.A(Keys[i], values[i]));
+                e.Add(XmlHelper.Attr(Keys[i], values[i]));
             }
             return e;
         }
@@ -77,9 +77,9 @@ namespace Welnodex.V16.Core.Base
         /// <summary>Reads the configuration from XML.</summary>
         public void FromXml(XElement config)
         {
-            Set(k => config.S(k));
-            Dhcp = config.B("dhcp");
-            OldAddress = config.S("oldIp");
+            Set(k => config.ReadString(k));
+            Dhcp = config.ReadBool("dhcp");
+            OldAddress = config.ReadString("oldIp");
         }
 
         /// <summary>The configuration as JSON.</summary>

@@ -91,12 +91,12 @@ namespace Welnodex.V16.Core.Base
 
         internal static XElement ToXml(ISwitchingProgram p)
         {
-            return new XElement(nameof(SwitchingProgram), XmlHelper.A("Id", p.Id), XmlHelper.A("Name", p.Name),
-                XmlHelper.A("Priority", p.Priority), XmlHelper.A("YearProgramType", p.YearProgramType),
-                p.DateRanges.Select(r => new XElement(nameof(DateRange), XmlHelper.A("Name", r.Name), XmlHelper.A("Start", r.StartDate),
-                    XmlHelper.A("End", r.EndDate), XmlHelper.A("StartMonthIsWildcard", r.StartMonthIsWildcard),
-                    XmlHelper.A("EndMonthIsWildcard", r.EndMonthIsWildcard), XmlHelper.A("StartYearIsWildcard", r.StartYearIsWildcard),
-                    XmlHelper.A("EndYearIsWildcard", r.EndYearIsWildcard))),
+            return new XElement(nameof(SwitchingProgram), XmlHelper.Attr("Id", p.Id), XmlHelper.Attr("Name", p.Name),
+                XmlHelper.Attr("Priority", p.Priority), XmlHelper.Attr("YearProgramType", p.YearProgramType),
+                p.DateRanges.Select(r => new XElement(nameof(DateRange), XmlHelper.Attr("Name", r.Name), XmlHelper.Attr("Start", r.StartDate),
+                    XmlHelper.Attr("End", r.EndDate), XmlHelper.Attr("StartMonthIsWildcard", r.StartMonthIsWildcard),
+                    XmlHelper.Attr("EndMonthIsWildcard", r.EndMonthIsWildcard), XmlHelper.Attr("StartYearIsWildcard", r.StartYearIsWildcard),
+                    XmlHelper.Attr("EndYearIsWildcard", r.EndYearIsWildcard))),
                 p.TimeCommands.Select(TimeCommand.ToXml));
         }
 
@@ -104,19 +104,19 @@ namespace Welnodex.V16.Core.Base
         {
             var program = new SwitchingProgram
             {
-                Id = (Guid?)e.Attribute("Id") ?? Guid.NewGuid(), Name = e.S("Name"), YearProgramType = e.B("YearProgramType"),
+                Id = (Guid?)e.Attribute("Id") ?? Guid.NewGuid(), Name = e.ReadString("Name"), YearProgramType = e.ReadBool("YearProgramType"),
                 TimeCommands = new ObservableCollection<ITimeCommand>(e.Elements(nameof(TimeCommand)).Select(TimeCommand.FromXml))
             };
             foreach (var r in e.Elements(nameof(DateRange)))
             {
                 program.DateRanges.SortedAdd(new DateRange
                 {
-                    Name = r.S("Name"), StartDate = r.D("Start"), EndDate = r.D("End"),
-                    StartMonthIsWildcard = r.B("StartMonthIsWildcard"), EndMonthIsWildcard = r.B("EndMonthIsWildcard"),
-                    StartYearIsWildcard = r.B("StartYearIsWildcard"), EndYearIsWildcard = r.B("EndYearIsWildcard")
+                    Name = r.ReadString("Name"), StartDate = r.ReadDateTime("Start"), EndDate = r.ReadDateTime("End"),
+                    StartMonthIsWildcard = r.ReadBool("StartMonthIsWildcard"), EndMonthIsWildcard = r.ReadBool("EndMonthIsWildcard"),
+                    StartYearIsWildcard = r.ReadBool("StartYearIsWildcard"), EndYearIsWildcard = r.ReadBool("EndYearIsWildcard")
                 });
             }
-            program.Priority = e.I("Priority");
+            program.Priority = e.ReadInt("Priority");
             return program;
         }
     }

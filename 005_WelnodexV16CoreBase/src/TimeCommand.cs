@@ -119,21 +119,21 @@ namespace Welnodex.V16.Core.Base
 
         internal static XElement ToXml(ITimeCommand c)
         {
-            return new XElement(nameof(TimeCommand), XmlHelper.A("Id", c.Id), XmlHelper.A("Type", (int)c.Type),
-                XmlHelper.A("TimeType", (int)c.TimeType), XmlHelper.A("Time", c.Time), XmlHelper.A("Duration", c.Duration),
-                XmlHelper.A("Pause", c.Pause), XmlHelper.A("Offset", c.Offset), XmlHelper.A("AstroCorrection", c.AstroCorrection),
-                XmlHelper.A("Channels", XmlHelper.Join(c.Channels)), XmlHelper.A("WeekDays", XmlHelper.Join(c.WeekDays)));
+            return new XElement(nameof(TimeCommand), XmlHelper.Attr("Id", c.Id), XmlHelper.Attr("Type", (int)c.Type),
+                XmlHelper.Attr("TimeType", (int)c.TimeType), XmlHelper.Attr("Time", c.Time), XmlHelper.Attr("Duration", c.Duration),
+                XmlHelper.Attr("Pause", c.Pause), XmlHelper.Attr("Offset", c.Offset), XmlHelper.Attr("AstroCorrection", c.AstroCorrection),
+                XmlHelper.Attr("Channels", XmlHelper.Join(c.Channels)), XmlHelper.Attr("WeekDays", XmlHelper.Join(c.WeekDays)));
         }
 
         internal static TimeCommand FromXml(XElement e)
         {
             var command = new TimeCommand
             {
-                Id = (Guid?)e.Attribute("Id") ?? Guid.NewGuid(), Type = (CommandType)e.I("Type"), TimeType = (TimeType)e.I("TimeType"), Time = e.T("Time"),
-                Duration = e.T("Duration"), Pause = e.T("Pause"), Offset = e.I("Offset"), AstroCorrection = e.I("AstroCorrection"),
-                WeekDays = new ObservableCollection<DayOfWeek>(XmlHelper.Split(e.S("WeekDays")).Select(d => (DayOfWeek)d))
+                Id = (Guid?)e.Attribute("Id") ?? Guid.NewGuid(), Type = (CommandType)e.ReadInt("Type"), TimeType = (TimeType)e.ReadInt("TimeType"), Time = e.ReadTimeSpan("Time"),
+                Duration = e.ReadTimeSpan("Duration"), Pause = e.ReadTimeSpan("Pause"), Offset = e.ReadInt("Offset"), AstroCorrection = e.ReadInt("AstroCorrection"),
+                WeekDays = new ObservableCollection<DayOfWeek>(XmlHelper.Split(e.ReadString("WeekDays")).Select(d => (DayOfWeek)d))
             };
-            foreach (var channel in XmlHelper.Split(e.S("Channels")))
+            foreach (var channel in XmlHelper.Split(e.ReadString("Channels")))
             {
                 command.Channels.SortedAdd(channel);
             }

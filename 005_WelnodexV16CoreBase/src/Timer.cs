@@ -124,15 +124,15 @@ namespace Welnodex.V16.Core.Base
         /// <summary>The timer as XML, the content of its .tsml file.</summary>
         public XElement ToXml()
         {
-            return new XElement(nameof(Timer), XmlHelper.A("Name", Name), XmlHelper.A("TimerID", TimerID), XmlHelper.A("Id", Id),
-                XmlHelper.A("TypeID", TypeID), XmlHelper.A("BluetoothAddress", BluetoothAddress), XmlHelper.A("NativeMac", NativeMac),
-                XmlHelper.A("BluetoothName", BluetoothName), XmlHelper.A("SerialNumber", SerialNumber),
-                XmlHelper.A("LastModified", LastModified), XmlHelper.A("LastTransmitted", LastTransmitted),
-                XmlHelper.A("IsTimerTemplate", IsTimerTemplate), XmlHelper.A("IsLanTimer", IsLanTimer), XmlHelper.A("IsCE2", IsCE2),
-                XmlHelper.A("SystemCount", SystemCount), XmlHelper.A("Pin", IsPinStored ? Pin : null),
-                XmlHelper.A("UseNewPinHandling", UseNewPinHandling), XmlHelper.A("RotationCount", RotationCount),
-                XmlHelper.A("IsPinProtected", IsPinProtected), XmlHelper.A("IsPinStored", IsPinStored),
-                XmlHelper.A("BootloaderVersion", BootloaderVersion), XmlHelper.A("IsDeviceUpToDate", IsDeviceUpToDate),
+            return new XElement(nameof(Timer), XmlHelper.Attr("Name", Name), XmlHelper.Attr("TimerID", TimerID), XmlHelper.Attr("Id", Id),
+                XmlHelper.Attr("TypeID", TypeID), XmlHelper.Attr("BluetoothAddress", BluetoothAddress), XmlHelper.Attr("NativeMac", NativeMac),
+                XmlHelper.Attr("BluetoothName", BluetoothName), XmlHelper.Attr("SerialNumber", SerialNumber),
+                XmlHelper.Attr("LastModified", LastModified), XmlHelper.Attr("LastTransmitted", LastTransmitted),
+                XmlHelper.Attr("IsTimerTemplate", IsTimerTemplate), XmlHelper.Attr("IsLanTimer", IsLanTimer), XmlHelper.Attr("IsCE2", IsCE2),
+                XmlHelper.Attr("SystemCount", SystemCount), XmlHelper.Attr("Pin", IsPinStored ? Pin : null),
+                XmlHelper.Attr("UseNewPinHandling", UseNewPinHandling), XmlHelper.Attr("RotationCount", RotationCount),
+                XmlHelper.Attr("IsPinProtected", IsPinProtected), XmlHelper.Attr("IsPinStored", IsPinStored),
+                XmlHelper.Attr("BootloaderVersion", BootloaderVersion), XmlHelper.Attr("IsDeviceUpToDate", IsDeviceUpToDate),
                 Base.TimerProperties.ToXml(TimerProperties), Base.TimerSettings.ToXml(TimerSettings), Base.TimerProgram.ToXml(TimerProgram));
         }
 
@@ -144,27 +144,27 @@ namespace Welnodex.V16.Core.Base
 
         internal Timer FromXml(XElement e)
         {
-            Name = e.S("Name");
+            Name = e.ReadString("Name");
             TimerID = (Guid?)e.Attribute("TimerID") ?? Guid.NewGuid();
-            Id = e.G("Id");
-            TypeID = e.I("TypeID");
-            BluetoothAddress = e.S("BluetoothAddress") ?? "";
-            NativeMac = e.S("NativeMac");
-            BluetoothName = e.S("BluetoothName");
-            SerialNumber = e.S("SerialNumber");
-            LastModified = e.L("LastModified");
-            LastTransmitted = e.L("LastTransmitted");
-            IsTimerTemplate = e.B("IsTimerTemplate");
-            IsLanTimer = e.B("IsLanTimer");
-            IsCE2 = e.B("IsCE2");
-            SystemCount = e.I("SystemCount");
-            Pin = e.S("Pin");
-            UseNewPinHandling = e.B("UseNewPinHandling");
-            RotationCount = e.I("RotationCount");
-            IsPinProtected = e.B("IsPinProtected");
-            IsPinStored = e.B("IsPinStored");
-            BootloaderVersion = e.S("BootloaderVersion");
-            IsDeviceUpToDate = e.B("IsDeviceUpToDate");
+            Id = e.ReadGuid("Id");
+            TypeID = e.ReadInt("TypeID");
+            BluetoothAddress = e.ReadString("BluetoothAddress") ?? "";
+            NativeMac = e.ReadString("NativeMac");
+            BluetoothName = e.ReadString("BluetoothName");
+            SerialNumber = e.ReadString("SerialNumber");
+            LastModified = e.ReadLong("LastModified");
+            LastTransmitted = e.ReadLong("LastTransmitted");
+            IsTimerTemplate = e.ReadBool("IsTimerTemplate");
+            IsLanTimer = e.ReadBool("IsLanTimer");
+            IsCE2 = e.ReadBool("IsCE2");
+            SystemCount = e.ReadInt("SystemCount");
+            Pin = e.ReadString("Pin");
+            UseNewPinHandling = e.ReadBool("UseNewPinHandling");
+            RotationCount = e.ReadInt("RotationCount");
+            IsPinProtected = e.ReadBool("IsPinProtected");
+            IsPinStored = e.ReadBool("IsPinStored");
+            BootloaderVersion = e.ReadString("BootloaderVersion");
+            IsDeviceUpToDate = e.ReadBool("IsDeviceUpToDate");
             TimerProperties = Base.TimerProperties.FromXml(e.Element(nameof(TimerProperties))) ?? DataHelper.DefaultTimerProperties();
             TimerSettings = Base.TimerSettings.FromXml(e.Element(nameof(TimerSettings))) ?? new TimerSettings();
             TimerProgram = Base.TimerProgram.FromXml(e.Element(nameof(TimerProgram)));

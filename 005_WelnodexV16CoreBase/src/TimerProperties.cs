@@ -69,25 +69,25 @@ namespace Welnodex.V16.Core.Base
 
         internal static XElement ToXml(ITimerProperties p)
         {
-            return p == null ? null : new XElement(nameof(TimerProperties), XmlHelper.A("ChannelCount", p.ChannelCount),
-                XmlHelper.A("TimerTypeName", p.TimerTypeName), XmlHelper.A("TimerType", (int)p.TimerType),
-                XmlHelper.A("OemTimerType", (int)p.OemTimerType), XmlHelper.A("AdvancedMode", p.AdvancedMode), XmlHelper.A("Astro", p.Astro),
-                XmlHelper.A("MemorySpaces", p.MemorySpaces), XmlHelper.A("MaxTotalNumberOfPrograms", p.MaxTotalNumberOfPrograms),
-                XmlHelper.A("MaxNumberProgramsWithDate", p.MaxNumberProgramsWithDate), XmlHelper.A("MaxChannelExtensions", p.MaxChannelExtensions),
-                XmlHelper.A("Bluetooth", p.Bluetooth), XmlHelper.A("FirmwareVersion", p.FirmwareVersion), XmlHelper.A("ModelName", p.ModelName),
-                XmlHelper.A("Manufacturer", p.Manufacturer), XmlHelper.A("OEMVersion", (int)p.OEMVersion));
+            return p == null ? null : new XElement(nameof(TimerProperties), XmlHelper.Attr("ChannelCount", p.ChannelCount),
+                XmlHelper.Attr("TimerTypeName", p.TimerTypeName), XmlHelper.Attr("TimerType", (int)p.TimerType),
+                XmlHelper.Attr("OemTimerType", (int)p.OemTimerType), XmlHelper.Attr("AdvancedMode", p.AdvancedMode), XmlHelper.Attr("Astro", p.Astro),
+                XmlHelper.Attr("MemorySpaces", p.MemorySpaces), XmlHelper.Attr("MaxTotalNumberOfPrograms", p.MaxTotalNumberOfPrograms),
+                XmlHelper.Attr("MaxNumberProgramsWithDate", p.MaxNumberProgramsWithDate), XmlHelper.Attr("MaxChannelExtensions", p.MaxChannelExtensions),
+                XmlHelper.Attr("Bluetooth", p.Bluetooth), XmlHelper.Attr("FirmwareVersion", p.FirmwareVersion), XmlHelper.Attr("ModelName", p.ModelName),
+                XmlHelper.Attr("Manufacturer", p.Manufacturer), XmlHelper.Attr("OEMVersion", (int)p.OEMVersion));
         }
 
         internal static TimerProperties FromXml(XElement e)
         {
             return e == null ? null : new TimerProperties
             {
-                ChannelCount = e.I("ChannelCount"), TimerTypeName = e.S("TimerTypeName"), TimerType = (TimerType)e.I("TimerType"),
-                OemTimerType = (OemTimerType)e.I("OemTimerType"), AdvancedMode = e.B("AdvancedMode"), Astro = e.B("Astro"),
-                MemorySpaces = e.I("MemorySpaces"), MaxTotalNumberOfPrograms = e.I("MaxTotalNumberOfPrograms"),
-                MaxNumberProgramsWithDate = e.I("MaxNumberProgramsWithDate"), MaxChannelExtensions = e.I("MaxChannelExtensions"),
-                Bluetooth = e.B("Bluetooth"), FirmwareVersion = e.I("FirmwareVersion"), ModelName = e.S("ModelName"),
-                Manufacturer = e.S("Manufacturer"), OEMVersion = (OEMVersion)e.I("OEMVersion")
+                ChannelCount = e.ReadInt("ChannelCount"), TimerTypeName = e.ReadString("TimerTypeName"), TimerType = (TimerType)e.ReadInt("TimerType"),
+                OemTimerType = (OemTimerType)e.ReadInt("OemTimerType"), AdvancedMode = e.ReadBool("AdvancedMode"), Astro = e.ReadBool("Astro"),
+                MemorySpaces = e.ReadInt("MemorySpaces"), MaxTotalNumberOfPrograms = e.ReadInt("MaxTotalNumberOfPrograms"),
+                MaxNumberProgramsWithDate = e.ReadInt("MaxNumberProgramsWithDate"), MaxChannelExtensions = e.ReadInt("MaxChannelExtensions"),
+                Bluetooth = e.ReadBool("Bluetooth"), FirmwareVersion = e.ReadInt("FirmwareVersion"), ModelName = e.ReadString("ModelName"),
+                Manufacturer = e.ReadString("Manufacturer"), OEMVersion = (OEMVersion)e.ReadInt("OEMVersion")
             };
         }
     }

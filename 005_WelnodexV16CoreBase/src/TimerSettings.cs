@@ -125,9 +125,9 @@ namespace Welnodex.V16.Core.Base
 
         internal static XElement ToXml(ITimerSettings s)
         {
-            return s == null ? null : new XElement(nameof(TimerSettings), XmlHelper.A("Language", s.Language?.Name),
-                XmlHelper.A("FirstDayOfWeek", s.FirstDayOfWeek), XmlHelper.A("Time24hMode", s.Time24hMode),
-                XmlHelper.A("IsAstroActive", s.IsAstroActive), XmlHelper.A("DisplayLight", s.DisplayLight), XmlHelper.A("TimeSync", s.TimeSync),
+            return s == null ? null : new XElement(nameof(TimerSettings), XmlHelper.Attr("Language", s.Language?.Name),
+                XmlHelper.Attr("FirstDayOfWeek", s.FirstDayOfWeek), XmlHelper.Attr("Time24hMode", s.Time24hMode),
+                XmlHelper.Attr("IsAstroActive", s.IsAstroActive), XmlHelper.Attr("DisplayLight", s.DisplayLight), XmlHelper.Attr("TimeSync", s.TimeSync),
                 XmlHelper.Dst(s.DaylightSavingTime), XmlHelper.Zone(s.TimeZone), XmlHelper.Gps(s.Gps),
                 Base.CustomerInfo.ToXml(s.CustomerInfo), s.TimerChannels.Select(Channel.ToXml),
                 s.Extensions.OfType<IChannelExtension>().Select(ChannelExtension.ToXml));
@@ -140,12 +140,12 @@ namespace Welnodex.V16.Core.Base
                 return null;
             }
             var settings = new TimerSettings();
-            settings.Language = XmlHelper.Culture(e.S("Language"));
-            settings.FirstDayOfWeek = e.I("FirstDayOfWeek");
-            settings.Time24hMode = e.B("Time24hMode");
-            settings.IsAstroActive = e.B("IsAstroActive");
-            settings.DisplayLight = e.I("DisplayLight");
-            settings.TimeSync = e.B("TimeSync");
+            settings.Language = XmlHelper.Culture(e.ReadString("Language"));
+            settings.FirstDayOfWeek = e.ReadInt("FirstDayOfWeek");
+            settings.Time24hMode = e.ReadBool("Time24hMode");
+            settings.IsAstroActive = e.ReadBool("IsAstroActive");
+            settings.DisplayLight = e.ReadInt("DisplayLight");
+            settings.TimeSync = e.ReadBool("TimeSync");
             settings.DaylightSavingTime = XmlHelper.ReadDst(e);
             settings.TimeZone = XmlHelper.ReadZone(e) ?? settings.TimeZone;
             settings.Gps = XmlHelper.ReadGps(e) ?? settings.Gps;

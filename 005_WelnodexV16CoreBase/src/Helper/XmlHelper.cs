@@ -15,50 +15,50 @@ namespace Welnodex.V16.Core.Base.Helper
         /// <summary>
         /// An attribute, or nothing when the value is null.
         /// </summary>
-        public static XAttribute A(string name, object value)
+        public static XAttribute Attr(string name, object value)
         {
             return value == null ? null : new XAttribute(name, value);
         }
 
-        public static string S(this XElement element, string name)
+        public static string ReadString(this XElement element, string name)
         {
             return (string)element.Attribute(name);
         }
 
-        public static int I(this XElement element, string name)
+        public static int ReadInt(this XElement element, string name)
         {
             return (int?)element.Attribute(name) ?? 0;
         }
 
-        public static bool B(this XElement element, string name)
+        public static bool ReadBool(this XElement element, string name)
         {
             return (bool?)element.Attribute(name) ?? false;
         }
 
-        public static long L(this XElement element, string name)
+        public static long ReadLong(this XElement element, string name)
         {
             return (long?)element.Attribute(name) ?? 0;
         }
 
-        public static Guid G(this XElement element, string name)
+        public static Guid ReadGuid(this XElement element, string name)
         {
             return (Guid?)element.Attribute(name) ?? Guid.Empty;
         }
 
-        public static DateTime D(this XElement element, string name)
+        public static DateTime ReadDateTime(this XElement element, string name)
         {
             return (DateTime?)element.Attribute(name) ?? DateTime.MinValue;
         }
 
-        public static TimeSpan T(this XElement element, string name)
+        public static TimeSpan ReadTimeSpan(this XElement element, string name)
         {
             return (TimeSpan?)element.Attribute(name) ?? TimeSpan.Zero;
         }
 
         public static XElement Dst(DaylightSavingTime dst)
         {
-            return dst == null ? null : new XElement(nameof(DaylightSavingTime), A("Mode", (int)dst.Mode),
-                A("Summer", dst.FixedDateSummer), A("Winter", dst.FixedDateWinter));
+            return dst == null ? null : new XElement(nameof(DaylightSavingTime), Attr("Mode", (int)dst.Mode),
+                Attr("Summer", dst.FixedDateSummer), Attr("Winter", dst.FixedDateWinter));
         }
 
         public static DaylightSavingTime ReadDst(XElement parent)
@@ -66,24 +66,24 @@ namespace Welnodex.V16.Core.Base.Helper
             var e = parent.Element(nameof(DaylightSavingTime));
             return e == null ? new DaylightSavingTime() : new DaylightSavingTime
             {
-                Mode = (DaylightSavingTimeMode)e.I("Mode"), FixedDateSummer = e.D("Summer"), FixedDateWinter = e.D("Winter")
+                Mode = (DaylightSavingTimeMode)e.ReadInt("Mode"), FixedDateSummer = e.ReadDateTime("Summer"), FixedDateWinter = e.ReadDateTime("Winter")
             };
         }
 
         public static XElement Zone(ITimeZone zone)
         {
-            return zone == null ? null : new XElement("TimeZone", A("Name", zone.Name), A("QuarterHours", zone.UTCOffsetInQuarterHours));
+            return zone == null ? null : new XElement("TimeZone", Attr("Name", zone.Name), Attr("QuarterHours", zone.UTCOffsetInQuarterHours));
         }
 
         public static ITimeZone ReadZone(XElement parent)
         {
             var e = parent.Element("TimeZone");
-            return e == null ? null : TimeZone.Find(e.S("Name"), e.I("QuarterHours"));
+            return e == null ? null : TimeZone.Find(e.ReadString("Name"), e.ReadInt("QuarterHours"));
         }
 
         public static XElement Gps(GeoPoint gps)
         {
-            return gps == null ? null : new XElement("Gps", A("Longitude", gps.Longitude), A("Latitude", gps.Latitude));
+            return gps == null ? null : new XElement("Gps", Attr("Longitude", gps.Longitude), Attr("Latitude", gps.Latitude));
         }
 
         public static GeoPoint ReadGps(XElement parent)
