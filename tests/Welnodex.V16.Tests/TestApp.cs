@@ -22,11 +22,11 @@ namespace Welnodex.V16.Tests
         public TestApp()
         {
             var root = AppContext.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "004_WelnodexV16MobileDroid")))
+            while (!Directory.Exists(Path.Combine(root, "Welnodex.V16.Mobile.Droid")))
             {
                 root = Path.GetDirectoryName(root);
             }
-            foreach (var file in Directory.GetFiles(Path.Combine(root, "004_WelnodexV16MobileDroid", "Assets", "Files", "Settings")))
+            foreach (var file in Directory.GetFiles(Path.Combine(root, "Welnodex.V16.Mobile.Droid", "Assets", "Files", "Settings")))
             {
                 FileSystem.SaveFile(Path.Combine(FileSystem.ApplicationFilesPath, Path.GetFileName(file)), File.ReadAllText(file));
             }
