@@ -405,8 +405,7 @@ namespace Welnodex.V16.Mobile.Bluetooth
 
         public async Task<bool> WriteCharacteristic(ICharacteristicWriteCommand writecommand)
         {
-            var result = await WriteCharacteristicToDevice(writecommand);
-            return result;
+            return await WriteCharacteristicToDevice(writecommand);
         }
 
         /// <summary>

@@ -34,8 +34,7 @@ namespace Welnodex.V16.Mobile.ViewModels
     {
       // The key "parameters" must match the constructor parameter name of TimerViewModel for Unity
       // to apply the override.
-      var parameter = new ParameterOverrides {{"parameters", new FormParameters {{PageParameter.Modus, type}}}};
-      return parameter;
+      return new ParameterOverrides {{"parameters", new FormParameters {{PageParameter.Modus, type}}}};
     }
   }
 }

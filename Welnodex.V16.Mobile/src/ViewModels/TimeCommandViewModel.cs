@@ -609,8 +609,7 @@ namespace Welnodex.V16.Mobile.ViewModels
         {
             get
             {
-                int[] channels = Timer.TimerSettings.Channels.Select(ch => ch.Id + ch.Offset).ToArray();
-                return channels;
+                return Timer.TimerSettings.Channels.Select(ch => ch.Id + ch.Offset).ToArray();
             }
         }
 

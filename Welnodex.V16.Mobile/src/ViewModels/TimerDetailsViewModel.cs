@@ -863,8 +863,7 @@ namespace Welnodex.V16.Mobile.ViewModels
 
             // Address comparison is an exact, case-sensitive string match; the first extension
             // with that address wins if several share it.
-            var device = extensions.FirstOrDefault(extension => extension.BluetoothAddress.Equals(macAddress));
-            return device;
+            return extensions.FirstOrDefault(extension => extension.BluetoothAddress.Equals(macAddress));
         }
 
         /// <summary>

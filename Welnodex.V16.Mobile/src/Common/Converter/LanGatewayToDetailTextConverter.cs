@@ -34,8 +34,7 @@ namespace Welnodex.V16.Mobile.Common.Converter
                 // still added.
                 if (lg.LanGatewayProperties != null)
                 {
-                    var manu = lg.LanGatewayProperties.Manufacturer;
-                    manufacturer = "manufacturer".Translate() + ": " + manu;
+                    manufacturer = "manufacturer".Translate() + ": " + lg.LanGatewayProperties.Manufacturer;
                 }
 
                 returnValue = manufacturer + newLine + returnValue;

@@ -12,8 +12,7 @@ namespace Welnodex.V16.Mobile.Common.Converter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var color = ((bool)value) ?  Color.LightGray : Design.TextColorActive;
-            return color;
+            return ((bool)value) ?  Color.LightGray : Design.TextColorActive;
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
