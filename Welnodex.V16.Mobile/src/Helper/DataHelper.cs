@@ -66,17 +66,15 @@ namespace Welnodex.V16.Mobile.Helper
 
 
 		public static List<DayOfWeek> WorkingDays(int firstDayOfWeek) {
-			var allDaysOfWeek = Const.ALL_DAYS;
 			// The first five days of Const.ALL_DAYS count as working days, whatever day the week starts on.
-			return allDaysOfWeek.GetRange(0, 5);
+			return Const.ALL_DAYS.GetRange(0, 5);
 		}
 
 
 		public static List<DayOfWeek> WeekendDays(int firstDayOfWeek) {
-			var allDaysOfWeek = Const.ALL_DAYS;
 			// Days six and seven of Const.ALL_DAYS count as the weekend, whatever day the week
 			// starts on.
-			return allDaysOfWeek.GetRange(5, 2);
+			return Const.ALL_DAYS.GetRange(5, 2);
 		}
 
 

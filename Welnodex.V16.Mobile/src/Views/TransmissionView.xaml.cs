@@ -160,24 +160,9 @@ namespace Welnodex.V16.Mobile.Views
 
         private async void TransmitProgramToGroup(IGroup group)
         {
-            // Null-conditional here because this also runs from OnAppearing for a group template,
-            // where LanGateway may be unset.
-            var pin = string.IsNullOrEmpty(LanGateway?.Pin) ? LanGateway?.TemporaryPin : LanGateway?.Pin;
-
-            if (string.IsNullOrEmpty(pin))
-            {
-                // Every gateway in the group is checked, and any missing PIN is prompted for
-                // before anything is sent.
-                if (await CheckPinState(group))
-                {
-                    Model.TransmitProgramToGroup(group);
-                }
-                else
-                {
-                    await DependencyService.Get<IMessage>().LongAlert(Localisation.Translate("notAllLanAccessable"));
-                }
-            }
-            else if (await CheckPinState(group))
+            // Every gateway in the group is checked, whatever PIN the selected gateway holds, and
+            // any missing PIN is prompted for before anything is sent.
+            if (await CheckPinState(group))
             {
                 Model.TransmitProgramToGroup(group);
             }
