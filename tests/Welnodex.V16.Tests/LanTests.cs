@@ -193,6 +193,10 @@ namespace Welnodex.V16.Tests
 
             Assert.Matches("row 1: CH1 \\| .* \\| <manual_fixon_active.png> \\| <time_command_checked_inactive.png>", output.Split("> tap 18")[1]);
             Assert.Matches("row 1: Service hour counter .*<manual_auto_active.png>.*<time_command_checked_inactive.png>", output.Split("> tap 46")[1]);
+
+            // Offline, the timer's details open without a PIN prompt.
+            _gateway.Dispose();
+            Assert.Contains("== TimerDetailsView", Run("tab LAN gateways\nwait 15 Offline\ntap 10\ntap Pump\nquit\n").Split("> tap Pump")[1]);
         }
 
         /// <summary>

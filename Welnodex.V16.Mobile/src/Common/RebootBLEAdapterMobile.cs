@@ -11,6 +11,7 @@ namespace Welnodex.V16.Mobile.Common
 
         public void RebootBLEAdapter()
         {
+            _bleAdapter.RebootBLEAdapter();
             // Replaces the app-wide BLE instance and its adapter with the current plugin ones, so
             // later scans use a fresh adapter object.
             App.NewBle = CrossBluetoothLE.Current;

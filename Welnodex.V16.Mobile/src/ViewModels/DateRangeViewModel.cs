@@ -237,10 +237,11 @@ namespace Welnodex.V16.Mobile.ViewModels
             }
             else
             {
-                // An edit replaces the original reference with the edited clone. Removing the
-                // clone first keeps the list sorted and free of duplicates.
+                // An edit replaces the original reference with the edited clone, which then
+                // stands as the original, so a second save replaces it and adds no duplicate.
                 _switchingProgram.DateRanges.Remove(_dateRangeRef);
                 _switchingProgram.DateRanges.SortedAdd(DateRange);
+                _dateRangeRef = DateRange;
                 DataService.SaveSwitchingProgram(_switchingProgram, false);
                 NotificationMessage = Localisation.Translate("dateModified");
             }

@@ -391,11 +391,11 @@ namespace Welnodex.V16.Mobile.ViewModels
         /// <summary>
         /// The &amp;&amp; terms bind before ||, so any device whose UpdateDevice reports IsCE2
         /// counts as an extension. UpdateDevice is a cast of TalentoDevice to ITimer and is null
-        /// for a non-timer device; when the first group is false, reading IsCE2 then throws.
+        /// for a non-timer device, which then does not count through IsCE2.
         /// </summary>
         private bool IsDeviceAChannelExtension => FirmwareDevices.Devices.Contains(_device) && _device != null &&
                                                   _device.TalentoDevice.GetType() == typeof(ChannelExtension)
-                                                  || UpdateDevice.IsCE2;
+                                                  || UpdateDevice?.IsCE2 == true;
 
         private void BackupTimer()
         {
@@ -564,11 +564,8 @@ namespace Welnodex.V16.Mobile.ViewModels
                 DataService.SaveSelectedTimer();
                 _bluetoothConnection.StartDeviceFirmwareUpdate(_device.TalentoDevice.Id,
                     firmwareUpdateFilePath, true, TimerInBootloader);
+                StartUpdateProgress();
             }
-
-            // Runs even when no path was found, so the progress state is entered without a
-            // transfer. Only the watcher is skipped on that branch.
-            StartUpdateProgress();
         }
 
         /// <summary>
@@ -718,6 +715,7 @@ namespace Welnodex.V16.Mobile.ViewModels
             ProgressBarValue = 1;
             ProgressBarMaxValue = 1;
             InUpdateProgress = false;
+            UpdateUpdateProperties();
             DataService.DeleteBootloader();
         }
 

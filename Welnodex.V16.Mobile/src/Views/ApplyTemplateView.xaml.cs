@@ -64,7 +64,7 @@ namespace Welnodex.V16.Mobile.Views
             }
             else
             {
-                EventOpenNewPageAfterClosingAllPages(PageType.TimerList, PageFunction.View);
+                await EventOpenNewPageAfterClosingAllPages(PageType.TimerList, PageFunction.View);
                 // Short pause so the close-all and list navigation settles before the details page
                 // is pushed.
                 await System.Threading.Tasks.Task.Delay(100);

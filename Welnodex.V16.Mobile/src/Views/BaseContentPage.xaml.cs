@@ -101,10 +101,10 @@ namespace Welnodex.V16.Mobile.Views
         }
 
         /// <summary>
-        /// async void: callers continue before navigation finishes. On iOS the new page opens 500
-        /// ms after the close request.
+        /// Callers that do not await it continue before navigation finishes. On iOS the new page
+        /// opens 500 ms after the close request.
         /// </summary>
-        protected virtual async void EventOpenNewPageAfterClosingAllPages(PageType type, PageFunction function = PageFunction.View, object item = null, bool wizard = false)
+        protected virtual async Task EventOpenNewPageAfterClosingAllPages(PageType type, PageFunction function = PageFunction.View, object item = null, bool wizard = false)
         {
             EventCloseAllPages();
             if (Device.RuntimePlatform.Equals("iOS"))

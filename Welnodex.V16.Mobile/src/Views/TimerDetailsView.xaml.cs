@@ -316,8 +316,9 @@ namespace Welnodex.V16.Mobile.Views
 
 		/// <summary>
 		/// This is async void, so it is fire and forget from the constructor, and exceptions are
-		/// not observed by any caller. When no PIN is stored and the check fails, it calls itself
-		/// again without awaiting. That repeats until a PIN is entered or the check succeeds.
+		/// not observed by any caller. When no PIN is stored and the PIN prompt fails, it calls
+		/// itself again without awaiting. That repeats until a PIN is entered or the check
+		/// succeeds. A gateway that is missing or offline over LAN gets no prompt and no retry.
 		/// </summary>
 		async void OpenLanTimerPinView()
 		{
@@ -337,7 +338,7 @@ namespace Welnodex.V16.Mobile.Views
                     // This closes the PIN page that CheckPinState opened.
                     EventCloseCurrentPage(null);
                 }
-                else
+                else if (Model.SelectedLanGateway?.LanOnlineState == true)
                 {
                     // The page is closed before the retry, so that the next prompt does not stack
                     // on top of it.
